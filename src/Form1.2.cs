@@ -1,0 +1,510 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Numerics;
+using System.Runtime.CompilerServices;
+using System.Runtime.Intrinsics;
+using System.Runtime.Intrinsics.X86;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+namespace N_88Grph {
+	public partial class Form1 : Form {
+		/// <summary>
+		/// Half the logical processors, never fewer than 1: 8 gives 4, and 1 gives 1.
+		/// </summary>
+		public static readonly ParallelOptions max_cpu_para = new ParallelOptions { MaxDegreeOfParallelism = Environment.ProcessorCount > 1 ? Environment.ProcessorCount >> 1 : 1 };
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private (short[][] rgb, short[][] ex, short[][] rgb2, short[][] ex2, int[] iro_cnt, short[][] cyu, short[][] cyu2) Dot_add(int max, PC_Setting pc_sel, byte[][][] col, int[] a_col) {
+			#region アナログ16色高速
+			// When an analog image already has no more colours than the palette allows, it is
+			// mapped directly. Only rgb and the colour list come back, and every other slot is
+			// null.
+			if (pc_sel.is_analog && a_col.Length <= pc_sel.Max_col) {
+				return (Col_ary_y(col, a_col, pc_sel), null, null, null, a_col, null, null);
+			}
+			#endregion
+			Vector128<short>[] zpal = null;
+			// The palette is built while the diffusion runs. Tsk_end must be reached before any
+			// loop reads zpal, or the workers could see null.
+			Task t_pal = Task.Run(() => zpal = Palette_default_new(pc_sel));
+			int leng = col[0].Length, length = col[0][0].Length;
+			byte[][][] r_pix = new byte[3][][];
+			short[][] ret1 = new short[leng][], ex1 = new short[leng][], cyu1 = new short[leng][];
+			// Rows are split into max_para chunks, and worker ix handles rows start[ix] up to but
+			// not including start[ix + 1].
+			PTask.Tsk_init_ary(out int max_para, out int[] start, max_cpu_para.MaxDegreeOfParallelism, leng, 1);
+			if (pc_sel.tiling) {
+				int kaku = 1;
+				// The diffusion step is 64 for 16 colours and 128 for 8 or fewer.
+				byte sa = 64;
+				if (pc_sel.Max_col <= 8) {
+					sa = 128;
+				}
+				r_pix = Cyu.Kakusan_proc(col, kaku, sa, 1, 0, max);
+				short[][] ret2 = new short[leng][], ex2 = new short[leng][], cyu2 = new short[leng][];
+				PTask.Tsk_end(ref t_pal);
+				if (pc_sel.Max_col == 16) {
+					Parallel.For(0, max_para, max_cpu_para, (int ix) => {
+						for (int i = start[ix + 1], j = start[ix]; j < i; j++) {
+							// yoko alternates 0, -1 by row parity and tate cycles 0, -1, -2 over
+							// three rows. Row 5, for example, gives yoko -1 and tate -2.
+							int yoko = -(j % 2), tate = -(j % 3);
+							(ret1[j], ex1[j], cyu1[j]) = Col_ary_16(zpal, true, yoko, tate,
+								r_pix[0][j], r_pix[1][j], r_pix[2][j], pc_sel);
+							(ret2[j], ex2[j], cyu2[j]) = Col_ary_16(zpal, false, yoko, tate,
+								col[0][j], col[1][j], col[2][j], pc_sel);
+						}
+					});
+				} else {
+					Parallel.For(0, max_para, max_cpu_para, (int ix) => {
+						for (int i = start[ix + 1], j = start[ix]; j < i; j++) {
+							int yoko = -(j % 2), tate = -(j % 3);
+							(ret1[j], ex1[j], cyu1[j]) = Col_ary_8(zpal, true, yoko, tate,
+							r_pix[0][j], r_pix[1][j], r_pix[2][j], pc_sel);
+							(ret2[j], ex2[j], cyu2[j]) = Col_ary_8(zpal, false, yoko, tate,
+								col[0][j], col[1][j], col[2][j], pc_sel);
+						}
+					});
+				}
+				// Tiling returns the diffused result and the raw-colour result side by side.
+				return (ret1, ex1, ret2, ex2, null, cyu1, cyu2);
+			} else if (pc_sel.is_analog) {
+				r_pix = Ana_Dot_add(col);
+				PTask.Tsk_end(ref t_pal);
+				//dis_ckしないcyu_16を算出
+				if (pc_sel.Max_col == 16) {
+					Parallel.For(0, max_para, max_cpu_para, (int ix) => {
+						for (int i = start[ix + 1], j = start[ix]; j < i; j++) {
+							(ret1[j], ex1[j], cyu1[j]) = Col_ary_16(zpal, false, -(j % 2), -(j % 3),
+							r_pix[0][j], r_pix[1][j], r_pix[2][j], pc_sel);
+						}
+					});
+				} else {
+					Parallel.For(0, max_para, max_cpu_para, (int ix) => {
+						for (int i = start[ix + 1], j = start[ix]; j < i; j++) {
+							(ret1[j], ex1[j], cyu1[j]) = Col_ary_8(zpal, false, -(j % 2), -(j % 3),
+							r_pix[0][j], r_pix[1][j], r_pix[2][j], pc_sel);
+						}
+					});
+				}
+				return (ret1, ex1, null, null, null, cyu1, null);
+			} else {//アナログ2/8/4
+				const bool is_dis = true;
+				byte sa = 255;
+				int kaku = 2;
+				double _g = 1, _w = 0, _s = 0;
+				if (pc_sel.Max_col == 8) {
+					kaku = 1;
+					_s = 1;
+					_w = 213.0;
+				} else if (pc_sel.Max_col == 4) {
+					kaku = 1;
+					_s = 1;
+					_w = 201;
+				}
+				r_pix = Cyu.Kakusan_proc(col, kaku, sa, _g, _s, _w);
+				PTask.Tsk_end(ref t_pal);
+				if (pc_sel.Max_col == 16) {
+					Parallel.For(0, max_para, max_cpu_para, (int ix) => {
+						for (int i = start[ix + 1], j = start[ix]; j < i; j++) {
+							(ret1[j], ex1[j], cyu1[j]) = Col_ary_16(zpal, is_dis, -(j % 2), -(j % 3),
+								r_pix[0][j], r_pix[1][j], r_pix[2][j], pc_sel);
+						}
+					});
+				} else {
+					Parallel.For(0, max_para, max_cpu_para, (int ix) => {
+						for (int i = start[ix + 1], j = start[ix]; j < i; j++) {
+							(ret1[j], ex1[j], cyu1[j]) = Col_ary_8(zpal, is_dis, -(j % 2), -(j % 3),
+							r_pix[0][j], r_pix[1][j], r_pix[2][j], pc_sel);
+						}
+					});
+				}
+			}
+			return (ret1, ex1, null, null, null, cyu1, null);
+		}
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		static byte[][][] Ana_Dot_add(byte[][][] col) {
+			// Channels 0 and 1 are refined on tasks while channel 2 runs on this thread. Both
+			// tasks are awaited before returning.
+			byte[][][] r_pix = Cyu.Kakusan_proc(col, 4, 64, 1, 1, 0);
+			Span<Task> ret = new Task[] { Task.Run(()=>Ana_Dot_add_tsk(ref r_pix[0],col[0] ,0.75f)),
+			Task.Run(()=>Ana_Dot_add_tsk(ref r_pix[1],col[1] ,0.75f))};
+			Ana_Dot_add_tsk(ref r_pix[2], col[2], 0.75f);
+			PTask.Tsk_end_ary(ref ret);
+			return r_pix;
+		}
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private (short[][] c_col, int[]) Gray(byte[][] col, PC_Setting pc_sel, int kakusan) {
+			const double _g = 1.0, _w = 1.0;
+			int col_len = col.Length;
+			int[] pallete = Gray_pallete(pc_sel);
+			short[][] ret = new short[col_len][];
+			byte[][] gosa = Cyu.Kakusan1(col, kakusan, 1, 1, _g, _w);
+			PTask.Tsk_init_ary(out int max_para, out int[] start, max_cpu_para.MaxDegreeOfParallelism, col_len, 1);
+			int plus = 4;
+			switch (pc_sel.Max_col) {
+				// plus is 4 by default, 8 for 8 or 2 colours, and 16 for 4 colours.
+				case 8: plus <<= 1; break;
+				case 4: plus <<= 2; break;
+				case 2: plus <<= 1; break;
+				default: break;
+			}
+			Parallel.For(0, max_para, max_cpu_para, (int i) => {
+				Span<int> mono_rgb = stackalloc int[col[0].Length];
+				for (int j = start[i + 1], loop = start[i]; loop < j; loop++) {
+					int yoko = -(loop % 2), tate = -(loop % 3);
+					mono_rgb = Mono_ary(col[loop], pc_sel, tate, yoko, plus);
+					for (int k = 0; k < col[loop].Length; k++) {
+						// 0 from Mono_ary means no fixed level, so the error-diffused value is
+						// taken. int.MaxValue is forced to black.
+						if (mono_rgb[k] == 0) {
+							mono_rgb[k] = gosa[loop][k];
+						} else if (mono_rgb[k] == int.MaxValue) {
+							/*モノクロの都合上、上限であれば黒決め打ち*/
+							mono_rgb[k] = 0;
+						}
+					}
+					ret[loop] = Ok_gray_dot(mono_rgb, yoko);
+				}
+			});
+			return (ret, pallete);
+		}
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static int Col_conv_byte_gray(byte byt) => unchecked((int)0xFF_00_00_00) | (byt << 16) | (byt << 8) | byt;
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static int Gray16_analog_set(int col) {
+			Span<short> mono16_16 = stackalloc short[]{
+				0, 15, 31, 47,
+				63, 79, 95, 111,
+				127, 143, 159, 175,
+				191, 207, 223, 239,
+				255, 271
+			};
+
+			int pixel = 0;
+			// The table starts at index 1, so 15 maps to level 0. Within ±5 of an entry gives
+			// level i - 1. Above that but at least 5 below the next entry gives i + 99, a
+			// between-levels code. Col 20 gives 0 and col 22 gives 100. With no match the result
+			// is 0.
+			for (int i = 1; i < 17; i++) {
+				int lev = col - mono16_16[i];
+				if (lev > -5 && lev <= 5) {
+					pixel = i - 1;
+					break;
+				} else if (lev > 5 && col <= (mono16_16[i + 1] - 5)) {
+					pixel = i + 99;
+					break;
+				}
+			}
+			return pixel;
+		}
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static int Gray8_analog_set(int col) {
+			Span<short> mono16_8 = stackalloc short[]{
+				0, 15, 31, 47,
+				63, 79, 95, 111,
+				127, 143, 159, 175,
+				191, 207, 223, 239,
+				255, 271, 287
+			};
+			int pixel = 0;
+			// Every second entry is used with a ±10 window. Col 31 gives level 0. Between entries
+			// the result is (i >> 1) + 99.
+			for (int i = 2; i < 17; i += 2) {
+				int lev = col - mono16_8[i];
+				if (lev > -10 && lev <= 10) {
+					pixel = (i >> 1) - 1;
+					break;
+				} else if (lev > 10 && col <= (mono16_8[i + 2] - 10)) {
+					pixel = (i >> 1) + 99;
+					break;
+				}
+			}
+			return pixel;
+		}
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static int Gray4_analog_set(int col) {
+			Span<short> mono16_4 = stackalloc short[]{
+				0,
+				255 >> 2,
+				255 >> 1,
+				255,
+				255+255
+			};
+			// The tolerance widens with the level: 7, 15, 31, 63. Col 64 misses level 0 (64 is
+			// more than 7 away and above 48) and gives level 1. Between levels the result is i +
+			// 100.
+			Span<short> sa = stackalloc short[] { 63 >> 3, 127 >> 3, 255 >> 3, 255 >> 2, 255 };
+			int pixel = 0;
+			for (int i = 0; i < 4; i++) {
+				int lev = col - mono16_4[i];
+				if (lev > -sa[i] && lev <= sa[i]) {
+					pixel = i;
+					break;
+				} else if (lev > sa[i] && col <= (mono16_4[i + 1] - sa[i + 1])) {
+					pixel = i + 100;
+					break;
+				}
+			}
+			return pixel;
+		}
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static int Gray2_digital_set(int col) {
+			// Above 234 gives 1, 203 to 234 gives 100, 160 to 202 gives 99, and anything else
+			// gives 0.
+			if (col > 234) {
+				return 1;
+			} else if (col > 202) {
+				return 100;
+			} else if (col > 159) {
+				return 99;
+			}
+			return 0;
+		}
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		static string File_set() {
+			using (var openFileDialog1 = new OpenFileDialog()) {
+				openFileDialog1.FileName = "";//デフォルトで表示されているFileName
+				openFileDialog1.InitialDirectory = "";//デフォルトで表示されるフォルダ
+				openFileDialog1.Filter = "";
+				openFileDialog1.RestoreDirectory = true;
+				openFileDialog1.CheckFileExists = true;
+				openFileDialog1.CheckPathExists = true;
+				if (openFileDialog1.ShowDialog() == DialogResult.OK) {
+					return openFileDialog1.FileName;
+				}
+				// An empty string means the dialog was cancelled.
+				return "";
+			}
+		}
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static void Dic_set(int tmp, ref Dictionary<int, uint> sel) {
+			// Counts how many times each colour value occurs.
+			if (sel.ContainsKey(tmp)) {
+				sel[tmp] += 1;
+			} else {
+				sel.Add(tmp, 1);
+			}
+		}
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static Vector128<short>[] Palette_default_new(PC_Setting pc_sel) {
+			ReadOnlySpan<byte> bs1 = new byte[]{
+				0, 0, 255, 255, 0, 0, 255, 255, 0, 127, 127, 0, 0, 127, 127, 63,
+				0, 63, 63, 0, 0, 63, 31, 0, 31, 31, 0, 0, 31
+			};
+			ReadOnlySpan<byte> bs2 = new byte[]{
+				0, 0, 0, 0, 255, 255, 255, 255, 0, 0, 0, 127, 127, 127, 127, 63,
+				0, 0, 0, 63, 63, 63, 31, 0, 0, 0, 31, 31, 31
+			};
+			ReadOnlySpan<byte> bs3 = new byte[]{
+				0, 255, 0, 255, 0, 255, 0, 255, 127, 0, 127, 0, 127, 0, 127, 63,
+				63, 0, 63, 0, 63, 0, 31, 31, 0, 31, 0, 31, 0
+			};
+			if (pc_sel.Max_col == 16) {
+				// The 29 table entries are packed two per vector, giving (29 >> 1) + 1 = 15
+				// vectors. The loop fills entries 0 to 27, and entry 28 goes alone into the last
+				// vector with its upper half zero.
+				int max = (bs1.Length >> 1) + 1;
+				Vector128<short>[] ret = new Vector128<short>[max];
+				for (int i = 0; i < bs1.Length - 2; i += 2) {
+					int j = i + 1;
+					ret[i >> 1] = Vector128.Create((short)bs1[i], (short)bs2[i], (short)bs3[i], 0, (short)bs1[j], (short)bs2[j], (short)bs3[j], 0);
+				}
+				ret[ret.Length - 1] = Vector128.Create((short)bs1[bs1.Length - 1], (short)bs2[bs2.Length - 1], (short)bs3[bs3.Length - 1], 0, 0, 0, 0, 0);
+				return ret;
+			} else if (pc_sel.Max_col <= 8) {
+				// Up to 8 colours, only the first 22 entries are packed, as 11 pairs.
+				Vector128<short>[] ret = new Vector128<short>[11];
+				for (int i = 0; i < 22; i += 2) {
+					int j = i + 1;
+					ret[i >> 1] = Vector128.Create((short)bs1[i], (short)bs2[i], (short)bs3[i], 0, (short)bs1[j], (short)bs2[j], (short)bs3[j], 0);
+				}
+				return ret;
+			}
+			// Any colour count above 8 other than 16 gets no palette.
+			return null;
+		}
+		unsafe private static int Pal_sr98_one_16_org(Vector128<int> c_rgb0, PC_Setting pc_sel) {
+			var _16f = Vector128.Create(16.0f);
+			var _m1 = Vector128.Create(-1.0f);
+			int* v = stackalloc int[4];
+			// Each of the first three lanes becomes ((c + 9) / 16) * 16 - 1, and any result of 15
+			// or less is zeroed. For c = 0 this always gives 0 whatever the rounding, so black
+			// stays black. The fourth lane is stored but never read.
+			var p1 = Sse2.Add(c_rgb0, Vector128.Create(9));
+			var p1f = Sse.Divide(Sse2_Math.To_flo(p1), _16f);
+			var pi = Sse2_Math.To_int(p1f);
+			var pif = Sse2_Math.To_flo(pi);
+			var p2 = Sse2_Math.MultiplyAdd(pif, _16f, _m1);
+			var p2i = Sse2_Math.To_int(p2);
+			var p3 = Sse2.And(Sse2.CompareGreaterThan(p2i, Vector128.Create(15)), p2i);
+			Sse2.Store(v, p3);
+			return Col_conv_argb((byte)*v, (byte)v[1], (byte)v[2]);
+		}
+		unsafe private static int Pal_sr98_one_8_org(Vector128<int> c_rgb0, PC_Setting pc_sel) {
+			var _32f = Vector128.Create(32.0f);
+			var _m1 = Vector128.Create(-1.0f);
+			int* ret = stackalloc int[4];
+			// The same scheme on a 32 step: ((c + 17) / 32) * 32 - 1, and results of 31 or less
+			// become 0.
+			var p1 = Sse2.Add(c_rgb0, Vector128.Create(17));
+			var p1f = Sse.Divide(Sse2_Math.To_flo(p1), _32f);
+			var pi = Sse2_Math.To_int(p1f);
+			var pif = Sse2_Math.To_flo(pi);
+			var p2 = Sse2_Math.MultiplyAdd(pif, _32f, _m1);
+			var p2i = Sse2_Math.To_int(p2);
+			var p3 = Sse2.And(Sse2.CompareGreaterThan(p2i, Vector128.Create(31)), (p2i));
+			Sse2.Store(ret, p3);
+			return Col_conv_argb((byte)*ret, (byte)ret[1], (byte)ret[2]);
+		}
+		private static Span<int> Pallete_init_sse(int[][] col_pix, PC_Setting _pc_sel, ref Dictionary<int, int> ex_pal, ReadOnlySpan<int> min_pal, Vector128<long>[][][] org_pix) {
+			bool hi_over = false;
+			if (_pc_sel.is_analog && _pc_sel.Max_col == 8) {
+				hi_over = true;
+			}
+			col = Palette_default(_pc_sel);
+			#region アナログゼロ色高価値
+			//出力が2階調でない場合
+			if (_pc_sel.is_analog) {
+				all_ave1 = new Vector128<long>[29];
+				all_ave2 = new Vector128<long>[29];
+				pal = new Dictionary<int, uint>[col.Length];
+				for (int qq = 0; qq < pal.Length; qq++) {
+					pal[qq] = new Dictionary<int, uint>();
+				}
+				lok = new ReaderWriterLockSlim();
+				lok2 = new ReaderWriterLockSlim();
+				int max_para;
+				PTask.Tsk_init_ary(out max_para, out start, max_cpu_para.MaxDegreeOfParallelism, col_pix.Length, 1);
+				zpal = Palette_default_new(_pc_sel);
+				// The locks are used only inside this parallel pass and are disposed straight
+				// after it, so they must not be touched later.
+				Parallel.For(0, max_para, max_cpu_para, fx);
+				lok2.Dispose();
+				lok.Dispose();
+				srt = new List<int>[col.Length];
+				l_srt = new int[col.Length];
+				PTask.Tsk_init_ary(out max_para, out start, max_cpu_para.MaxDegreeOfParallelism, col.Length, 1);
+				if (_pc_sel.Max_col <= 8) {
+					Parallel.For(0, max_para, max_cpu_para, fy);
+				} else {
+					Parallel.For(0, max_para, max_cpu_para, fz);
+				}
+				for (int i = 1; i < col.Length; i++) {
+					// If any sorted pick appears again further on, two slots want the same colour,
+					// so the candidate lists are searched for a set with no clashes. Otherwise
+					// l_srt is used as it is.
+					if (Array.IndexOf(l_srt, l_srt[i - 1], i) != -1) {
+						col = Pal_sr98(srt, col, _pc_sel, min_pal, hi_over);
+						goto lop3;
+					}
+				}
+				col = l_srt;
+			}
+		lop3:
+			#endregion
+			foreach (var ss in ex_pal) {
+				// Only keys already in ex_pal are refreshed, each with the final colour at that
+				// index, so every key has to be a valid index into col.
+				ex_pal[ss.Key] = col[ss.Key];
+			}
+			// Digital 8 or fewer colours returns the first 8 entries. Analog 8-colour (hi_over)
+			// and 16-colour return 16.
+			if (_pc_sel.Max_col <= 8 && !hi_over) {
+				return new Span<int>(col, 0, 8);
+			} else {
+				return new Span<int>(col, 0, 16);
+			}
+		}
+		private static Span<int> Pallete_init_avx2(int[][] col_pix, PC_Setting _pc_sel, ref Dictionary<int, int> ex_pal, ReadOnlySpan<int> min_pal, Vector256<long>[][] org_pix) {
+			bool hi_over = false;
+			if (_pc_sel.is_analog && _pc_sel.Max_col == 8) {
+				hi_over = true;
+			}
+			col = Palette_default(_pc_sel);
+			#region アナログ ゼロ色高価値
+			//出力が2階調でない場合
+			if (_pc_sel.is_analog) {
+				all_ave2 = new Vector256<long>[29];
+				pal = new Dictionary<int, uint>[col.Length];
+				for (int ss = 0; ss < pal.Length; ss++) {
+					pal[ss] = new Dictionary<int, uint>();
+				}
+				lok = new ReaderWriterLockSlim();
+				lok2 = new ReaderWriterLockSlim();
+				int max_para;
+				PTask.Tsk_init_ary(out max_para, out start, max_cpu_para.MaxDegreeOfParallelism, col_pix.Length, 1);
+				zpal = Palette_default_new(_pc_sel);
+				Parallel.For(0, max_para, max_cpu_para, ga);
+				lok2.Dispose();
+				lok.Dispose();
+				srt = new List<int>[col.Length];
+				l_srt = new int[col.Length];
+				PTask.Tsk_init_ary(out max_para, out start, max_cpu_para.MaxDegreeOfParallelism, col.Length, 1);
+				if (_pc_sel.Max_col <= 8) {
+					Parallel.For(0, max_para, max_cpu_para, gb);
+				} else {
+					Parallel.For(0, max_para, max_cpu_para, gc);
+				}
+				for (int i = 1; i < col.Length; i++) {
+					if (Array.IndexOf(l_srt, l_srt[i - 1], i) != -1) {
+						col = Pal_sr98(srt, col, _pc_sel, min_pal, hi_over);
+						goto lop3;
+					}
+				}
+				col = l_srt;
+			}
+		lop3:
+			#endregion
+			foreach (var ss in ex_pal) {
+				ex_pal[ss.Key] = col[ss.Key];
+			}
+			if (_pc_sel.Max_col <= 8 && !hi_over) {
+				return new Span<int>(col, 0, 8);
+			} else {
+				return new Span<int>(col, 0, 16);
+			}
+		}
+		/// <summary>
+		/// Every slot starts on the first entry of its candidate list. Pal_ck_only returns the slot
+		/// that must move on, or int.MaxValue once the set is accepted. When a slot runs off the
+		/// end of its list, pp counts a restart from entry 0. Once the restarts reach the list
+		/// length, the slot takes its default colour from org and is parked at int.MaxValue.
+		/// </summary>
+		private static int[] Pal_sr98(IList<int>[] col, ReadOnlySpan<int> org, PC_Setting pc_sel, ReadOnlySpan<int> min_pal, bool hi_over) {
+			const int max_c = int.MaxValue;
+			int[] l_col = new int[col.Length];
+			int[] p = new int[col.Length];
+			Span<int> pp = stackalloc int[col.Length];
+			for (int i = 0; i < l_col.Length; i++) {
+				l_col[i] = col[i][0];
+				p[i] += 1;
+			}
+			while (true) {
+				int i = Pal_ck_only(l_col, p, pc_sel, min_pal, hi_over);
+				if (i == max_c) {
+					break;
+				}
+				// p holds the next index to read, not the current one, so it equals Count once the
+				// last entry is in use.
+				if (p[i] >= col[i].Count) {
+					pp[i]++;
+					if (pp[i] < col[i].Count) {
+						p[i] = 0;
+						l_col[i] = col[i][p[i]];
+						p[i]++;
+					} else {
+						l_col[i] = org[i];
+						p[i] = max_c;
+						continue;
+					}
+				}
+				l_col[i] = col[i][p[i]];
+				p[i]++;
+			}
+			return l_col;
+		}
+	}
+}

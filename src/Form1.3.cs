@@ -1,0 +1,1082 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Buffers;
+using System.Buffers.Text;
+using System.Collections.Immutable;
+
+using System.Linq;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
+using System.Runtime.Intrinsics.Arm;
+using System.Runtime.Intrinsics.X86;
+using System.Diagnostics.CodeAnalysis;
+
+using static System.Buffers.Binary.BinaryPrimitives;
+
+using System.Numerics;
+
+namespace N_88Grph;
+
+public unsafe partial class Form1 : System.Windows.Forms.Form
+{
+	private static int Pal_ck_only(int[] col, ReadOnlySpan<int> ck_s1, PC_Setting pc_sel, ReadOnlySpan<int> min_pal, bool hi_over)
+	{
+		// Eight-colour mode uses only the eight-entry order. Sixteen colours, or hi_over, switches
+		// to the longer order table.
+		if (pc_sel.Max_col != 16 && !hi_over)
+		{
+			ReadOnlySpan<int> order8 = stackalloc int[] { 0, 7, 3, 5, 6, 1, 2, 4 };
+			for (int i = 1; i < col.Length; i++)
+			{
+				// Looks for a later copy of the previous colour. The index of that copy picks the
+				// slot from the order table, so col must not be longer than that table.
+				int idx = Array.IndexOf(col, col[i - 1], i);
+				if (idx != -1 && ck_s1[order8[idx]] != int.MaxValue)
+				{
+					return order8[idx];
+				}
+			}
+			return int.MaxValue;
+		}
+		ReadOnlySpan<int> order16 = stackalloc int[] { 0, 7, 14, 3, 5, 6, 10, 12, 13, 1, 2, 4, 8, 9, 11, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28 };
+		for (int i = 1; i < col.Length; i++)
+		{
+			int idx = Array.IndexOf(col, col[i - 1], i);
+			if (idx != -1 && ck_s1[order16[idx]] != int.MaxValue)
+			{
+				return order16[idx];
+			}
+		}
+		return int.MaxValue;
+	}
+
+	/// <summary>
+	/// Keeps only keys in [min, max], both ends included. They are sorted by count, highest first,
+	/// and ties go by key, lowest first, so the output order is stable for equal counts.
+	/// </summary>
+	private static (List<int>, List<uint>) Sort_dic(IDictionary<int, uint> cou2, int min, int max)
+	{
+		List<int> keys = new();
+		List<uint> counts = new();
+		Dictionary<int, uint> range = new();
+		foreach (var kv in cou2)
+		{
+			if (kv.Key <= max && kv.Key >= min)
+			{
+				range.Add(kv.Key, kv.Value);
+			}
+		}
+		foreach (var kv in range.OrderByDescending(a => a.Value).ThenBy(a => a.Key))
+		{
+			counts.Add(kv.Value);
+			keys.Add(kv.Key);
+		}
+		return (keys, counts);
+	}
+
+	/// <summary>
+	/// Returns true when marge3 holds no entry at _z (-32768), or when a swap was applied. Returns
+	/// false when either candidate colour is in col3_stpl, or when the pair goes over limit.
+	/// </summary>
+	private static bool P88_marge3(ReadOnlySpan<short> marge3, Span<short> marge, int _z, int _a, bool n1, bool n2, ReadOnlySpan<short> cyu_e, ReadOnlySpan<short> cyu_e2, ref Span<short> grph, ReadOnlySpan<short> d, ReadOnlySpan<int> col3_stpl, int limit)
+	{
+		short m3 = marge3[_z];
+		if (m3 == -32768)
+		{
+			return true;
+		}
+		short c1 = cyu_e[m3];
+		if (col3_stpl.IndexOf(c1) == -1 && c1 <= limit)
+		{
+			short c2 = cyu_e2[m3];
+			if (col3_stpl.IndexOf(c2) != -1)
+			{
+				return false;
+			}
+			int[] cng = Cng_col(c1, c2, c1, cyu_e2[m3]);
+			if (cng[1] <= limit)
+			{
+				int g1 = d.IndexOf((short)cng[0]);
+				// n1 and n2 lock positions _z and _a, and locked positions are never written. A
+				// colour found in d goes to grph, and any other colour goes to marge.
+				if (!n1)
+				{
+					if (g1 != -1)
+					{
+						grph[_z] = (short)cng[0];
+					}
+					else
+					{
+						marge[_z] = (short)cng[0];
+					}
+				}
+				int g2 = d.IndexOf((short)cng[1]);
+				if (!n2)
+				{
+					if (g2 != -1)
+					{
+						grph[_a] = (short)cng[1];
+					}
+					else
+					{
+						marge[_a] = (short)cng[1];
+					}
+				}
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private static void P88_marge2(Span<short> marge2, int _z, bool n1, ref Span<short> grph)
+	{
+		short m2 = marge2[_z];
+		// -32768 marks an empty slot. The non-short-circuit '|' changes nothing here because both
+		// operands are plain reads.
+		if (m2 == -32768 | n1)
+		{
+			return;
+		}
+		grph[_z] = m2;
+	}
+
+	/// <summary>
+	/// Returns false when grph[_z] is not in d. Otherwise three positions are rewritten from the
+	/// _d/_d2 pair at that index.
+	/// </summary>
+	private static bool P88_marge4(Span<short> marge, ReadOnlySpan<short> grph, Span<int> col_cou, int _z, int _a, int _a2, bool n1, bool n2, bool n3, ReadOnlySpan<short> d, ReadOnlySpan<short> _d, ReadOnlySpan<short> _d2)
+	{
+		short gr = grph[_z];
+		int idx = d.IndexOf(gr);
+		if (idx == -1)
+		{
+			return false;
+		}
+		int[] cng = Cng_col3(_d2[idx], _d[idx], _d2[idx], _d2[idx], _d[idx], _d2[idx]);
+		if (!n1)
+		{
+			marge[_z] = (short)cng[0];
+		}
+		if (!n2)
+		{
+			marge[_a] = (short)cng[1];
+		}
+		if (!n3)
+		{
+			marge[_a2] = (short)cng[2];
+		}
+		// Only colours 8 to 14 are counted. An empty col_cou turns counting off.
+		if (col_cou.Length > 0 && gr > 7 && gr < 15)
+		{
+			col_cou[gr]++;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// xcg folds indices 15 to 21 back onto 14 and 8 to 13, so those indices compare as their base
+	/// colour. It is indexed by col_srt values and by grph values, so both must stay within 0 to
+	/// 21.
+	/// </summary>
+	private static void PC88_xcg_marge(Span<short> marge, ref Span<short> grph, int _z, ReadOnlySpan<short> col_srt)
+	{
+		ReadOnlySpan<short> xcg = stackalloc short[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 14, 8, 9, 10, 11, 12, 13 };
+		short gr = grph[_z];
+		short mg = marge[_z];
+		for (int i = 0; i < col_srt.Length; i++)
+		{
+			short cl = xcg[col_srt[i]];
+			if (mg == cl)
+			{
+				marge[_z] = cl;
+				break;
+			}
+		}
+		for (int i = 0; i < col_srt.Length; i++)
+		{
+			short cl = xcg[col_srt[i]];
+			if (gr != -32768 && xcg[gr] == cl)
+			{
+				// When a match is found, the colour is stored negated in grph. P88_marge_o2 treats
+				// a negative value above -32768 as this mark and restores it with -gr.
+				grph[_z] = (short)(-cl);
+				return;
+			}
+		}
+	}
+
+	private static bool P88_marge(Span<short> marge, Span<int> col_cou, int _z, int _a, bool n1, bool n2, ReadOnlySpan<short> c, ReadOnlySpan<short> _c, ReadOnlySpan<short> _c2)
+	{
+		short m1 = marge[_z];
+		short m2 = marge[_a];
+		int i1 = c.IndexOf(m1);
+		if (i1 == -1)
+		{
+			return false;
+		}
+		// When the second colour is not in c, the first one's index is used for both, so the pair
+		// still resolves.
+		int i2 = c.IndexOf(m2);
+		if (i2 == -1)
+		{
+			i2 = i1;
+		}
+		int[] cng = Cng_col(_c[i1], _c2[i2], _c[i1], _c2[i1]);
+		// Colours 8 to 14 are counted before the locks are checked. They are counted even when
+		// neither position can be written.
+		if (m1 > 7 && m1 < 15)
+		{
+			col_cou[m1]++;
+		}
+		if (!n1)
+		{
+			marge[_z] = (short)cng[0];
+		}
+		if (!n2)
+		{
+			marge[_a] = (short)cng[1];
+		}
+		return true;
+	}
+
+	private static bool P88_marge_o2(ReadOnlySpan<short> grph, Span<short> marge, int _z, int _a, bool n1, bool n2, ReadOnlySpan<short> c, ReadOnlySpan<short> _c, ReadOnlySpan<short> _c2, ReadOnlySpan<short> srt_ind, bool stp_swi)
+	{
+		short m1 = marge[_z];
+		short m2 = marge[_a];
+		short gr = grph[_z];
+		if (srt_ind.IndexOf(m1) != -1)
+		{
+			if (!n1)
+			{
+				marge[_z] = m1;
+			}
+			// With stp_swi set, an unmatched second colour aborts with false instead of being
+			// cleared to 0.
+			int s2 = srt_ind.IndexOf(m2);
+			if (!n2 && s2 != -1)
+			{
+				marge[_a] = m2;
+			}
+			else if (!n2)
+			{
+				if (stp_swi)
+				{
+					return false;
+				}
+				marge[_a] = 0;
+			}
+			return true;
+		}
+		if (gr < 0 && gr > -32768)
+		{
+			if (!n1)
+			{
+				marge[_z] = (short)(-gr);
+			}
+			if (!n2)
+			{
+				marge[_a] = 0;
+			}
+			return true;
+		}
+		int i1 = c.IndexOf(m1);
+		if (i1 == -1)
+		{
+			return false;
+		}
+		int i2 = c.IndexOf(m2);
+		if (i2 == -1)
+		{
+			i2 = i1;
+		}
+		int[] cng = Cng_col(_c[i1], _c2[i2], _c[i1], _c2[i1]);
+		if (!n1)
+		{
+			marge[_z] = (short)cng[0];
+		}
+		if (!n2)
+		{
+			marge[_a] = (short)cng[1];
+		}
+		return true;
+	}
+
+	private (int[][][], int[][][]) N80_dot(PC_Setting pc, short[][] marge, short[][] marge2, int x_siz, int y_siz, bool is_no_zero)
+	{
+		bm m=new();
+		m.pc = pc;
+		m.is_no_zero = is_no_zero;
+		m.y_siz = y_siz;
+		m.marge = marge;
+		m.x_siz = x_siz;
+		m.marge2 = marge2;
+		// Counts cell rows and columns, rounding up so a partial last cell still gets one.
+		// Example: 201 lines with y_siz 4 gives 50 + 1 = 51 cell rows.
+		int lens = m.marge.Length / m.y_siz + Math.Sign(m.marge.Length % m.y_siz);
+		m._mx1 = m.marge[0].Length / m.x_siz + Math.Sign(m.marge[0].Length % m.x_siz);
+
+		m.dot_map = new int[lens][][];
+		m.dot_map2 = new int[lens][][];
+
+		// The rows are split into cnt chunks. Worker io handles rows start[io] up to start[io+1].
+		PTask.Tsk_init_ary(out int cnt, out m.start, max_cpu_para.MaxDegreeOfParallelism,m.dot_map.Length, 1);
+
+		Parallel.For(0, cnt, max_cpu_para, m.gg);
+
+		return (m.dot_map,m.dot_map2);
+	}
+
+	/// <summary>
+	/// Paints each cell's attribute over the non-zero pixels of ret. Zero pixels get the second
+	/// attribute in ret2.
+	/// </summary>
+	private static (short[][],short[][])  Box_fill_ary(int[][] col, int[][] col2, int x_siz, int y_siz, short[][] marge, short[][] _1)
+	{
+		short[][] ret = new short[marge.Length][];
+		short[][] ret2 = new short[marge.Length][];
+
+		for (int i = 0; i < marge.Length; i++)
+		{
+			ret[i] = new short[marge[0].Length];
+			ret2[i] = new short[marge[0].Length];
+		}
+
+		PTask.Tsk_init_ary(out int cnt, out var start, max_cpu_para.MaxDegreeOfParallelism, col.Length, 1);
+		Parallel.For(0, cnt, max_cpu_para, (io) =>
+		{
+			for (int ix = start[io + 1], _2 = start[io]; _2 < ix; _2++)
+			{
+				int y_st = _2 * y_siz;
+				int y_ed = y_st + y_siz;
+				if (y_ed > marge.Length)
+				{
+					y_ed = marge.Length;
+				}
+				for (int i = 0; i < col[_2].Length; i++)
+				{
+					int x_st = i * x_siz;
+					int _10 = col[_2][i];
+					int _11 = col2[_2][i];
+					int len = x_siz;
+					// The last cell column is cut down to fit. Example: width 639 with x_siz 2
+					// gives 1 pixel for the final cell.
+					if (x_st + x_siz > marge[0].Length)
+					{
+						len = marge[0].Length - x_st;
+					}
+					for (int y = y_st; y < y_ed; y++)
+					{
+						ReadOnlySpan<short> src = marge[y].AsSpan(x_st, len);
+						Span<short> dst = ret[y].AsSpan(x_st, len);
+						Span<short> dst2 = ret2[y].AsSpan(x_st, len);
+						for (int x = 0; x < src.Length; x++)
+						{
+							if (src[x] != 0)
+							{
+								dst[x] = (short)_10;
+							}
+							else
+							{
+								// int.MaxValue means no second attribute was found. It is stored
+								// as the -32768 empty marker because it does not fit in a short.
+								if (_11 == int.MaxValue)
+								{
+									_11 = -32768;
+								}
+								dst2[x] = (short)_11;
+							}
+						}
+					}
+				}
+			}
+		});
+
+		return (ret, ret2);
+	}
+
+	/// <summary>
+	/// Builds one attribute run per cell row. Neighbouring cells with the same attribute are
+	/// merged, undefined (-1) runs are absorbed, and the row is cut to at most 20 runs.
+	/// </summary>
+	private static (int[][], int[][]) Attr_set(int[][][] col, int[][][] col2, bool is_no_zero)
+	{
+		int[][] ret = new int[col.Length][];
+		int[][] ret2 = new int[col.Length][];
+		PTask.Tsk_init_ary(out int cnt,out var start, max_cpu_para.MaxDegreeOfParallelism, col.Length, 1);
+		Parallel.For(0, cnt, max_cpu_para, (_0) =>
+		{
+			for (int ix = start[_0 + 1], _2 = start[_0]; _2 < ix; _2++)
+			{
+				int[][] format = col[_2];
+				int[][] format2 = col2[_2];
+				List<int> list_0 = new List<int>();
+				List<List<int>>[] list_1=new List<List<int>>[] { 
+					new (),	
+					new (),
+					new ()
+				};
+				List<int> list_2 = new List<int>();
+
+				int _13 = format[0][0];
+				int ip1 = 1;
+				// When zero is not allowed as an attribute, the next entry is used, so the three
+				// sub-values that follow start one slot later.
+				if (_13 == 0 & is_no_zero)
+				{
+					_13 = format[0][1];
+					ip1 = 2;
+				}
+				// -1 means there is no foreground attribute. The second map is used instead, and
+				// its value is offset by 100 to mark it as coming from there.
+				if (_13 == -1)
+				{
+					_13 = format2[0][0];
+					if(_13 == -32768)
+					{
+						_13 = -1;
+						if(format2[0].Length > 1)
+						{
+							_13 = format2[0][1];
+						}
+					}
+					if(_13 != -1){
+						_13 += 100;
+					}
+				}
+				list_0.Add(_13);
+				list_2.Add(1);
+				list_1[0].Add(new ()); 
+				list_1[1].Add(new ());
+				list_1[2].Add(new ());
+				list_1[0][0].Add(format[0][ip1++]);
+				list_1[1][0].Add(format[0][ip1++]);
+				list_1[2][0].Add(format[0][ip1  ]);
+				List<int> _71;
+				for (int x = 1; x < col[_2].Length; x++)
+				{
+					int _91 = format[x][0];
+					int ip2 = 1;
+					if (_91 == 0 && is_no_zero)
+					{
+						_91 = format[x][1];
+						ip2 = 2;
+					}
+					if (_91==-1)
+					{
+						_91 = format2[x][0];
+						if(_91==-32768)
+						{
+							_91 = -1;
+							if(format2[x].Length > 1)
+							{
+								_91 = format2[x][1];
+							}
+						}
+						if(_91!=-1){
+							_91 += 100;
+						}
+					}
+					if (list_0[list_0.Count - 1] == _91)
+					{ 
+						_71 = list_2; _71[^1] = _71[^1] + 1;
+					}
+					else
+					{
+						list_0.Add(_91);
+						list_1[0].Add(new ()); 
+						list_1[1].Add(new ());
+						list_1[2].Add(new ());
+						list_1[0][^1].Add(format[x][ip2++]); 
+						list_1[1][^1].Add(format[x][ip2++]);
+						list_1[2][^1].Add(format[x][ip2  ]);
+						list_2.Add(1);
+					}
+				}
+
+				while(true){
+					// A row that is entirely undefined defaults to attribute 7.
+					if(list_0.Count == 1 && list_0[0] == -1){
+						list_0[0] = 7; 
+						break;
+					}
+					int _3 = list_0.IndexOf(-1);
+					if (_3 == -1){ 
+						break;
+					}
+					// A -1 run is merged into its neighbour. This is tried from the front and then
+					// from the back in turn, so both ends shrink evenly.
+					if (_3 == 0)
+					{
+						list_2[0] = list_2[0] + list_2[1];
+						list_0.RemoveAt(0);
+						list_2.RemoveAt(1);
+						list_1[0].RemoveAt(0);
+						list_1[1].RemoveAt(0);
+						list_1[2].RemoveAt(0);
+					}
+					else
+					{
+						_71 = list_2;
+						int id = _3 - 1;
+						_71[id] = _71[id] + list_2[_3];
+						list_0.RemoveAt(_3);
+						list_2.RemoveAt(_3);
+						list_1[0].RemoveAt(_3);
+						list_1[1].RemoveAt(_3);
+						list_1[2].RemoveAt(_3);
+					}
+
+					if (list_0.Count == 1 && list_0[0] == -1)
+					{
+						list_0[0] = 7; 
+						break;
+					}
+					int _4 = list_0.LastIndexOf(-1);
+					if (_4 == -1){ 
+						break;
+					}
+					if(_4 == list_2.Count-1)
+					{
+						_71 = list_2;
+						int id = list_2.Count-2;
+						_71[id] = _71[id] + list_2[_71.Count - 1];
+						list_0.RemoveAt(_4);
+						list_2.RemoveAt(_4);
+						list_1[0].RemoveAt(_4);
+						list_1[1].RemoveAt(_4);
+						list_1[2].RemoveAt(_4);
+
+					}
+					else
+					{
+						_71 = list_2;
+						int id = _4 + 1;
+						_71[id] = _71[id] + list_2[_4];
+						list_0.RemoveAt(_4);
+						list_2.RemoveAt(_4);
+						list_1[0].RemoveAt(_4);
+						list_1[1].RemoveAt(_4);
+						list_1[2].RemoveAt(_4);
+					}
+				}
+				bool tra_f = false;
+
+				// Repeats until no neighbouring runs share an attribute. Each merge keeps the
+				// longer run's entry and collects both runs' sub-values.
+				while (true)
+				{
+					for (int _5 = list_2.Count - 2; _5 >= 0; _5--)
+					{
+						int _6 = _5 + 1;
+						if (list_0[_5] == list_0[_6])
+						{
+							int _7 = _5;
+							if(list_2[_5] < list_2[_6])
+							{
+								(_6, _7) = (_7, _6);
+							}
+							_71 = list_2;
+							int id = _7;
+							_71[id] = _71[id] + list_2[_6];
+							list_2.RemoveAt(_6);
+							list_0.RemoveAt(_6);
+							list_1[0][_7].AddRange(list_1[0][_6]);
+							list_1[1][_7].AddRange(list_1[1][_6]);
+							list_1[2][_7].AddRange(list_1[2][_6]);
+							list_1[0].RemoveAt(_6);
+							list_1[1].RemoveAt(_6);
+							list_1[2].RemoveAt(_6);
+							tra_f = true;
+						}
+					}
+					if (!tra_f)
+					{
+						break;
+					}
+					tra_f = false;
+				}
+				List<int>[] list_2_1 = new List<int>[3] { new(), new(),new() };
+				for (int _2_1 = 0; _2_1 < list_1.Length; _2_1++)
+				{
+					var _1_1 = list_1[_2_1];
+					for (int _3_1 = 0; _3_1 < _1_1.Count; _3_1++)
+					{
+						// The sub-values are in the range -1 to 63, shifted by one to fit 65 bins.
+						// If every value appears once, the first value wins; otherwise the most
+						// frequent value wins, with ties going to the lowest.
+						ushort[] _4_1 = new ushort[65];
+						for (int _5_1 = 0; _5_1 < _1_1[_3_1].Count; _5_1++)
+						{
+								_4_1[_1_1[_3_1][_5_1]+1]++;
+						}
+						int _2_3 = _4_1.Max();
+						if (_2_3==1)
+						{
+							list_2_1[_2_1].Add(_1_1[_3_1][0]);
+						}
+						else
+						{
+							int _7_1 = Array.IndexOf(_4_1, (ushort)_2_3);
+							list_2_1[_2_1].Add(_7_1-1);
+						}
+					}
+				}
+				bool[] check = new bool[list_1[0].Count];
+				// Only used above 20 runs. A run is merged into its left neighbour when that
+				// neighbour's attribute equals the run's dominant sub-value.
+				for (int _91 = 0; _91 < list_1.Length && list_0.Count > 20; _91++)
+				{
+					bool _92 = false;
+					while (true)
+					{
+						for (int _5 = list_2.Count - 2; _5 >= 0; _5--)
+						{
+							int _6 = _5 + 1;
+							if (list_2_1[_91][_6] > 0 && !check[_6])
+							{
+								if (list_0[_5] == list_2_1[_91][_6])
+								{
+									int _7 = _5;
+									if (list_2[_5] < list_2[_6])
+									{
+										(_6, _7) = (_7, _6);
+										_71 = list_2; int id = _7;
+										_71[id] = _71[id] + list_2[_6]; 
+										list_2.RemoveAt(_6);
+										list_0.RemoveAt(_6);
+										list_2_1[0].RemoveAt(_6);
+										list_2_1[1].RemoveAt(_6);
+										list_2_1[2].RemoveAt(_6);
+										if (list_0.Count <= 20)
+										{
+											goto BREAK_SMA;
+										}
+										_92 = true;
+									}
+									else
+									{
+									_71 = list_2; int id = _7;
+									_71[id] = _71[id] + list_2[_6]; 
+
+									list_2.RemoveAt(_6);
+									list_0.RemoveAt(_6);
+									list_2_1[0].RemoveAt(_6);
+									list_2_1[1].RemoveAt(_6);
+									list_2_1[2].RemoveAt(_6);
+
+									if (list_0.Count <= 20)
+									{
+										goto BREAK_SMA;
+									}
+											_92 = true;
+									}
+								}							
+							}
+							else
+							{
+								check[_6] = true;
+							}
+						}
+						if (!_92)
+						{
+							break;
+						}
+						_92 = false;
+					}
+				}
+				BREAK_SMA:
+
+				while (true)
+				{
+					if (list_0.Count <= 20)
+					{
+						break;
+					}
+					var _93 = list_2.IndexOf(list_2.Min());
+					if (_93==0)
+					{
+						list_2[0] += list_2[1];
+						list_0.RemoveAt(0);
+						list_2.RemoveAt(1);
+					}
+					else
+					{
+						_71 = list_2;
+						int id = _93 - 1;
+						_71[id] = _71[id] + list_2[_93];
+
+						list_0.RemoveAt(_93);
+						list_2.RemoveAt(_93);
+					}
+					if (list_0.Count <= 20)
+					{
+						break;
+					}
+					var _94 = list_2.LastIndexOf(list_2.Min());
+					if (_94 == list_2.Count-1)
+					{
+						_71 = list_2;
+						int id = list_2.Count - 2;
+						_71[id] = _71[id] + list_2[_94];
+						list_0.RemoveAt(_94);
+						list_2.RemoveAt(_94);
+					}
+					else
+					{
+						_71 = list_2;
+						int id = _94 + 1;
+						_71[id] = _71[id] + list_2[_94];
+						list_0.RemoveAt(_94);
+						list_2.RemoveAt(_94);
+					}
+				}
+				List<int> _51 = new();
+				List<int> _52 = new();
+				for (int _53 = 0; _53 < list_0.Count; _53++)
+				{
+					int _54 = list_0[_53];
+					// Values of 100 and above come from the second map. They go into ret2 with the
+					// offset removed, while ret gets 0.
+					if (_54 >= 100 && _54!=int.MaxValue) 
+					{
+						_52.AddRange(Util.Init_ary(_54 - 100, list_2[_53]));
+						_54 = 0; 
+					}
+					else
+					{
+						_52.AddRange(Util.Init_ary(int.MaxValue, list_2[_53]));
+					}
+					_51.AddRange(Util.Init_ary(_54, list_2[_53]));
+				}
+
+				ret[_2] = _51.ToArray();
+				ret2[_2] = _52.ToArray();
+
+			}
+				});
+		return (ret,ret2);
+	}
+
+	[MethodImpl(MethodImplOptions.AggressiveInlining)]
+	private static bool Hyb_pal_is_false(PC_Setting pc,int col_no_is_false)
+	{
+		// Returns false only when colour col_no_is_false is listed and enabled as a hybrid colour.
+		// It returns true when hybrid mode is off.
+		if (pc.is_hybrid)
+		{
+			for (int i = 0; i < pc.hyb_col.Length; i++)
+			{
+				if (pc.hyb_col[i] == col_no_is_false && pc.is_hyb_col[i])
+				{
+					return false;
+				}
+			}
+		}
+		return true;
+	}
+
+	[MethodImpl(MethodImplOptions.AggressiveInlining)]
+	private (short[][], short[][])  PC80_set(PC_Setting pc,short[][] marge,short[][] marge2)
+	{
+		// A missing second map is treated as all empty (-32768) so the later stages always have
+		// one.
+		if (marge2 == null)
+		{
+			marge2 = new short[marge.Length][];
+			for (int i = 0; i < marge2.Length; i++)
+			{
+				marge2[i] = Util.Init_ary((short)-32768, marge[i].Length);
+			}
+		}
+		// Cells are 2 pixels wide and 4 lines high.
+		const int _x = 2;
+		const int _y = 4;
+
+		var is_no_zero = Hyb_pal_is_false(pc, 0);
+
+		(int[][][] col7, int[][][] col8) = N80_dot(pc, marge,marge2,_x, _y, is_no_zero);
+		(int[][] _7, int[][] _8) = Attr_set(col7, col8, is_no_zero);
+
+		return Box_fill_ary(_7, _8, _x, _y, marge, marge2);
+	}
+
+	/// <summary>
+	/// Works through every unordered pair of the four palette colours. For each pair it finds a
+	/// colour that the two can imitate by mixing. A result is kept only if it is not already in the
+	/// palette. It returns the imitated colours together with their source pairs.
+	/// </summary>
+	private static (int[], int[][]) Color4_marge_pal(PC_Setting pc_sel)
+	{
+		sbyte _no_setting = pc_sel.P80mk2_pal;
+		ReadOnlySpan<int> col4 = new(pc_sel.color_4_dat);
+
+		List<int[]> _0 = new();
+		for(int io = 1; io < col4.Length; io++)
+		{
+			int _21 = col4[io - 1];
+			for(int ip = io;ip < col4.Length; ip++)
+			{
+				_0.Add(new int[]{_21, col4[ip]});
+			}
+		}
+
+		List<int> sima = new();
+		List<int[]> sima2 = new();
+
+		const int _x = -1;
+
+		for(int l = 0; l < _0.Count; l++)
+		{
+			int a = _0[l][0];
+			int a2 = _x;
+
+			switch (a)
+			{
+				case 0:
+					switch (_0[l][1])
+					{
+						case 2:
+							if (col4.IndexOf(7) == -1 && col4.IndexOf(1) == -1)
+							{
+								a2 = 3;
+							}
+							break;
+
+						case 3:
+							a2 = 2;
+							break;
+
+						case 4:
+							if (col4.IndexOf(6) == -1 && col4.IndexOf(7) == -1 && col4.IndexOf(1) == -1)
+							{
+								a2 = 5;
+							}
+							break;
+
+						case 5:
+							a2 = 1;
+							break;
+					}
+					break;
+				case 1:
+					switch (_0[l][1])
+					{
+						case 2:
+							a2 = 3;
+							break;
+
+						case 3:
+							if (col4.IndexOf(0) == -1)
+							{
+								a2 = 2;
+							}
+							break;
+
+						case 4:
+							a2 = 5;
+							break;
+
+						case 7:
+							a2 = 5;
+							break;
+					}
+					break;
+				case 2:
+					switch (_0[l][1])
+					{
+						case 0:
+							if (col4.IndexOf(7) == -1 && col4.IndexOf(1) == -1)
+							{
+								a2 = 3;
+							}
+							break;
+
+						case 1:
+							a2 = 3;
+							break;
+
+						case 4:
+							a2 = 6;
+							break;
+
+						case 5:
+							a2 = 7;
+							break;
+
+						case 7:
+							a2 = 3;
+							break;
+					}
+					break;
+				case 3:
+					switch (_0[l][1])
+					{
+						case 0:
+							a2 = 2;
+							break;
+
+						case 1:
+							if (col4.IndexOf(0) == -1)
+							{
+								a2 = 2;
+							}
+							break;
+
+						case 4:
+							a2 = 7;
+							break;
+
+						case 5:
+							if (col4.IndexOf(2) == -1 && col4.IndexOf(4) == -1 && col4.IndexOf(6) == -1)
+							{
+								a2 = 7;
+							}
+							break;
+					}
+					break;
+				case 4:
+					switch (_0[l][1])
+					{
+						case 0:
+							if (col4.IndexOf(6) == -1 && col4.IndexOf(7) == -1 && col4.IndexOf(1) == -1)
+							{
+								a2 = 5;
+							}
+							break;
+
+						case 1:
+							a2 = 5;
+							break;
+
+						case 2:
+							a2 = 6;
+							break;
+
+						case 3:
+							a2 = 7;
+							break;
+
+						case 6:
+							if(_no_setting != 0)
+							{
+								a2 = 5;
+							}
+							break;
+
+						case 7:
+							a2 = 5;
+							break;
+					}
+					break;
+
+				case 5:
+					switch (_0[l][1])
+					{
+						case 0:
+							a2 = 1;
+							break;
+
+						case 2:
+							a2 = 7;
+							break;
+
+						case 3:
+							if (col4.IndexOf(2) == -1 && col4.IndexOf(4) == -1 && col4.IndexOf(6) == -1)
+							{
+								a2 = 7;
+							}
+							break;
+					}
+					break;
+
+				case 6:
+					switch (_0[l][1])
+					{
+						case 2:
+
+							break;
+
+						case 4:
+							if (_no_setting != 0)
+							{
+								a2 = 5;
+							}
+							break;
+					}
+					break;
+
+				case 7:
+					switch (_0[l][1])
+					{
+						case 1:
+							a2 = 5;
+							break;
+
+						case 2:
+							a2 = 3;
+							break;
+						case 4:
+							a2 = 5;
+							break;
+					}
+					break;
+			}
+
+			// When the first colour of the pair is 0, the stored pair is reversed, so zero always
+			// goes second.
+			if(a2 != _x && col4.IndexOf(a2) == -1)
+			{
+				sima.Add(a2);
+				if(a != 0)
+				{
+					sima2.Add(new int[] { a,_0[l][1] });
+				}
+				else
+				{
+					sima2.Add(new int[] { _0[l][1],a });
+				}
+			}
+		}
+		// P80mk2_pal adds fixed mixes: 6+6 gives 7, and 6+2 gives 6. Mode 3 instead adds 1+5 for 4
+		// and 1+1 for 0 when those colours are missing.
+		if (_no_setting == 2)
+		{
+			bool no_setting_7 = Hyb_pal_is_false(pc_sel, 7);
+			if (col4.IndexOf(6) != -1 && !no_setting_7)
+			{
+				sima.Add(7);
+				sima2.Add(new int[] { 6, 6 });
+			}
+			else if (col4.IndexOf(6) != -1)
+			{
+				sima.Add(7);
+				sima2.Add(new int[] { 6,6 });
+				sima.Add(6);
+				sima2.Add(new int[] { 6, 2 });
+			}
+		}
+		else if(_no_setting == 0)
+		{
+			sima.Add(7);
+			sima2.Add(new int[] { 6, 6 });
+			sima.Add(6);
+			sima2.Add(new int[] { 6, 2 });
+		}
+		else if(_no_setting == 3)
+		{
+			if (col4.IndexOf(4) == -1)
+			{
+				sima.Add(4);
+				sima2.Add(new int[] { 1, 5});
+			}
+			if (col4.IndexOf(0) == -1)
+			{
+				sima.Add(0);
+				sima2.Add(new int[] { 1, 1 });
+			}
+		}
+
+		return (sima.ToArray(),sima2.ToArray()); 
+	}
+}

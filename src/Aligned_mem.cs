@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.Intrinsics;
 using System.Runtime.Intrinsics.Arm;
 using System.Runtime.Intrinsics.X86;
-using Perfect_ClassLibrary_console;
 using Control = System.Windows.Forms.Control;
 using Avx2 = System.Runtime.Intrinsics.X86.Avx2;
 using Avx = System.Runtime.Intrinsics.X86.Avx;

@@ -231,6 +231,41 @@ namespace N_88Grph
             }
         }
 
+        /// <summary>
+        /// Error diffusion of one plane to bunkatsu + 1 levels, evenly spaced from 0 to dot. The
+        /// input value top = min(max, 255 * max_per) prints as dot, so a max below 255 brightens
+        /// the picture; with the defaults the average follows the input. per is not used.
+        /// </summary>
+        public static byte[][] Kakusan1(byte[][] plane, double max, byte dot, int bunkatsu, double per, double max_per)
+        {
+            var top = Math.Min(max, 255d * max_per);
+            // Band i runs from edge[i - 1] to edge[i] and prints _pix[i], the level of its lower
+            // edge; below edge[1] prints 0. The last edge is doubled so that three levels still
+            // take the band search of Kaku_pass2, which treats 3 entries or fewer as two levels.
+            var edge = new double[bunkatsu + 2];
+            var _pix = new byte[bunkatsu + 2];
+            for (int i = 1; i <= bunkatsu; i++)
+            {
+                edge[i] = top * i / bunkatsu;
+                _pix[i + 1] = (byte)Math.Round(dot * (double)i / bunkatsu);
+            }
+            edge[bunkatsu + 1] = top;
+            int w = plane[0].Length;
+            var ret = new byte[plane.Length][];
+            var _tmp0 = new double[w + 2];
+            var _tmp1 = new double[w + 2];
+            for (int y = 0; y < plane.Length; y++)
+            {
+                // Kaku_pass2 leaves a pixel at or above top untouched, so each row starts at dot.
+                ret[y] = Util.Init_ary(dot, w);
+                if (y < plane.Length - 1) { Kaku_mainlop1(ret[y], plane[y], _tmp0, _tmp1, top, edge, _pix); }
+                else { Kaku_mainlop2(ret[y], plane[y], _tmp0, top, edge, _pix); }
+                (_tmp0, _tmp1) = (_tmp1, _tmp0);
+                Array.Clear(_tmp1, 0, _tmp1.Length);
+            }
+            return ret;
+        }
+
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static unsafe byte[] Kakusan1_yuv2(byte[] _ary, double max, byte dot)
         {
@@ -384,6 +419,25 @@ namespace N_88Grph
                 nbmp[i].Dispose();
             });
             return ret;
+        }
+
+        /// <summary>
+        /// A 32bpp picture from three planes in this class's order: [0] R, [1] G, [2] B.
+        /// </summary>
+        public static Bitmap Prev_bmp(byte[][][] planes)
+        {
+            var (y, x) = (planes[0].Length, planes[0][0].Length);
+            var bmp = new Bitmap(x, y, PixelFormat.Format32bppArgb);
+            var bitmp = new BitmapPlus(bmp);
+            var row = new int[x];
+            bitmp.BeginAccess();
+            for (int i = 0; i < y; i++)
+            {
+                for (int j = 0; j < x; j++) { row[j] = Col_conv_argb(planes[0][i][j], planes[1][i][j], planes[2][i][j]); }
+                bitmp.SetPixel_fast_stream(i, row);
+            }
+            bitmp.EndAccess();
+            return bmp;
         }
     }
 }

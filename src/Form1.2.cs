@@ -359,7 +359,13 @@ namespace N_88Grph {
 			Sse2.Store(ret, p3);
 			return Col_conv_argb((byte)*ret, (byte)ret[1], (byte)ret[2]);
 		}
-		private static Span<int> Pallete_init_sse(int[][] col_pix, PC_Setting _pc_sel, ref Dictionary<int, int> ex_pal, ReadOnlySpan<int> min_pal, Vector128<long>[][][] org_pix) {
+		/// <summary>
+		/// Pallete_init_sse with its state, one object a call, as folder mode runs two at once:
+		/// new Pal_sse().Pallete_init_sse(...). col keeps all the slots' picks afterwards.
+		/// </summary>
+		private sealed class Pal_sse : Pal_init {
+			Vector128<long>[] all_ave1, all_ave2;
+		public Span<int> Pallete_init_sse(int[][] col_pix, PC_Setting _pc_sel, ref Dictionary<int, int> ex_pal, ReadOnlySpan<int> min_pal, Vector128<long>[][][] org_pix) {
 			bool hi_over = false;
 			if (_pc_sel.is_analog && _pc_sel.Max_col == 8) {
 				hi_over = true;
@@ -417,8 +423,19 @@ namespace N_88Grph {
 			} else {
 				return new Span<int>(col, 0, 16);
 			}
+			// Each picture colour counts under the entry of zpal nearest to it; org_pix adds the
+			// pixel's (R, G) and (B, 1) to that slot's sums.
+			void fx(int ix) => Count(ix, col_pix, (y, x, s) => {
+				Add(ref all_ave1[s], org_pix[0][y][x]);
+				Add(ref all_ave2[s], org_pix[1][y][x]);
+			});
+			void fy(int ix) => Pick(ix, Pal_sr98_one_8_org, s => (all_ave1[s].GetElement(0), all_ave1[s].GetElement(1), all_ave2[s].GetElement(0), all_ave2[s].GetElement(1)));
+			void fz(int ix) => Pick(ix, Pal_sr98_one_16_org, s => (all_ave1[s].GetElement(0), all_ave1[s].GetElement(1), all_ave2[s].GetElement(0), all_ave2[s].GetElement(1)));
 		}
-		private static Span<int> Pallete_init_avx2(int[][] col_pix, PC_Setting _pc_sel, ref Dictionary<int, int> ex_pal, ReadOnlySpan<int> min_pal, Vector256<long>[][] org_pix) {
+		}
+		private sealed class Pal_avx2 : Pal_init {
+			Vector256<long>[] all_ave2;
+		public Span<int> Pallete_init_avx2(int[][] col_pix, PC_Setting _pc_sel, ref Dictionary<int, int> ex_pal, ReadOnlySpan<int> min_pal, Vector256<long>[][] org_pix) {
 			bool hi_over = false;
 			if (_pc_sel.is_analog && _pc_sel.Max_col == 8) {
 				hi_over = true;
@@ -466,6 +483,11 @@ namespace N_88Grph {
 			} else {
 				return new Span<int>(col, 0, 16);
 			}
+			// As fx, with the pixel's (R, G, B, 1) in one vector.
+			void ga(int ix) => Count(ix, col_pix, (y, x, s) => Add(ref all_ave2[s], org_pix[y][x]));
+			void gb(int ix) => Pick(ix, Pal_sr98_one_8_org, s => (all_ave2[s].GetElement(0), all_ave2[s].GetElement(1), all_ave2[s].GetElement(2), all_ave2[s].GetElement(3)));
+			void gc(int ix) => Pick(ix, Pal_sr98_one_16_org, s => (all_ave2[s].GetElement(0), all_ave2[s].GetElement(1), all_ave2[s].GetElement(2), all_ave2[s].GetElement(3)));
+		}
 		}
 		/// <summary>
 		/// Every slot starts on the first entry of its candidate list. Pal_ck_only returns the slot
@@ -505,6 +527,338 @@ namespace N_88Grph {
 				p[i]++;
 			}
 			return l_col;
+		}
+		/// <summary>
+		/// One row mapped to Palette_default_new entries: item1 the entry drawn, item2 the other
+		/// entry of the dither pair (item1 where nothing is dithered), item3 the Cyu.loc_cyu_e index
+		/// of the intermediate colour drawn in its place, or -32768 for none. 16 colours step half
+		/// as far as 8 because their table also holds the 31 level.
+		/// </summary>
+		private (short[], short[], short[]) Col_ary_16(Vector128<short>[] zpal, bool is_dis, int yoko, int tate, byte[] p0, byte[] p1, byte[] p2, PC_Setting pc_sel)
+			=> Col_ary_dis(zpal, is_dis, yoko, p0, p1, p2, 32, 16);
+		private (short[], short[], short[]) Col_ary_8(Vector128<short>[] zpal, bool is_dis, int yoko, int tate, byte[] p0, byte[] p1, byte[] p2, PC_Setting pc_sel)
+			=> Col_ary_dis(zpal, is_dis, yoko, p0, p1, p2, 64, 32);
+		private (short[], short[], short[]) Col_ary_dis(Vector128<short>[] zpal, bool is_dis, int yoko, byte[] p0, byte[] p1, byte[] p2, int plus, int h_plus) {
+			if (Cyu.loc_cyu_e == null) {
+				Cyu_init();
+			}
+			// Pairs two channels apart are allowed once lim_dist reaches 2 * 255 * 255, and so on.
+			int lim = Math.Min(Cyu.lim_dist / (255 * 255), 3) - 1;
+			Vector128<short>[] cyu_pal = Cyu.is_cyukan && lim >= 0 ? Cyu.col_cyu[lim] : null;
+			short[] ret = new short[p0.Length], ex = new short[p0.Length], cyu = new short[p0.Length];
+			// Rows repeat colours, above all after diffusion, so each colour is looked up once.
+			var near = new Dictionary<int, (int, int)>();
+			(int, int) Near(Vector128<short>[] pal, Vector128<int> c, int tag) {
+				int key = (tag << 24) | (c.GetElement(0) << 16) | (c.GetElement(1) << 8) | c.GetElement(2);
+				if (!near.TryGetValue(key, out var v)) {
+					near.Add(key, v = Cyu.Bunsan2_exe(pal, c));
+				}
+				return v;
+			}
+			for (int k = 0; k < p0.Length; k++) {
+				byte r = p2[k], g = p1[k], b = p0[k];
+				var org = Vector128.Create(r, g, b, 0);
+				var (t, dis) = Near(zpal, org, 0);
+				int a = t, e = t;
+				// A colour on or near an entry is not dithered, or flat areas would turn to tiles.
+				if (is_dis && dis > (plus * plus >> 2)) {
+					a = Near(zpal, Dit_stp_high(plus, h_plus, r, g, b).up, 0).Item1;
+					e = Near(zpal, Dit_stp_low(plus, h_plus, r, g, b).up, 0).Item1;
+					if (a == e) {
+						e = t;
+					}
+					// A checkerboard: the row phase yoko shifts it by one each row.
+					if (((k + yoko) & 1) != 0) {
+						(a, e) = (e, a);
+					}
+				}
+				ret[k] = (short)a;
+				ex[k] = (short)e;
+				cyu[k] = -32768;
+				if (cyu_pal != null) {
+					var (m, dm) = Near(cyu_pal, org, 1);
+					if (dm < dis) {
+						cyu[k] = (short)m;
+					}
+				}
+			}
+			return (ret, ex, cyu);
+		}
+		/// <summary>
+		/// The intermediate colours: every pair of the digital colours 0-7 (loc_cyu_e &lt;
+		/// loc_cyu_e2), ordered by how many channels differ, so the pairs within a distance are a
+		/// prefix. col_cyu[n] holds the averages of the pairs up to n + 1 channels apart, packed two
+		/// a vector as Palette_default_new is, so Bunsan2_exe returns the pair index.
+		/// </summary>
+		private static void Cyu_init() {
+			var e = new List<short>();
+			var e2 = new List<short>();
+			var mix = new List<short>();
+			var col_cyu = new Vector128<short>[3][];
+			for (int bits = 1; bits <= 3; bits++) {
+				for (int i = 0; i < 8; i++) {
+					for (int j = i + 1; j < 8; j++) {
+						int x = i ^ j;
+						if ((x & 1) + (x >> 1 & 1) + (x >> 2) == bits) {
+							e.Add((short)i);
+							e2.Add((short)j);
+							// Index bits B = 1, R = 2, G = 4; lanes R, G, B, 0.
+							mix.AddRange(new short[] { (short)(((i & 2) + (j & 2)) * 255 / 4), (short)(((i & 4) + (j & 4)) * 255 / 8),
+								(short)(((i & 1) + (j & 1)) * 255 / 2), 0 });
+						}
+					}
+				}
+				col_cyu[bits - 1] = new Vector128<short>[mix.Count / 8];
+				for (int m = 0; m < mix.Count; m += 8) {
+					col_cyu[bits - 1][m / 8] = Vector128.Create(mix[m], mix[m + 1], mix[m + 2], mix[m + 3], mix[m + 4], mix[m + 5], mix[m + 6], mix[m + 7]);
+				}
+			}
+			// loc_cyu_e goes last: it is the flag that the tables are ready.
+			Cyu.col_cyu = col_cyu;
+			Cyu.loc_cyu_e2 = e2.ToArray();
+			Cyu.loc_cyu_e = e.ToArray();
+		}
+		/// <summary>
+		/// Blends the diffused plane with the original in place: weight of the diffused value and
+		/// the rest of the original. Ana_Dot_add diffuses to levels 0 to 64 (its dot), so they are
+		/// first stretched back to 0 to 255.
+		/// </summary>
+		private static void Ana_Dot_add_tsk(ref byte[][] r_pix, byte[][] col, float weight) {
+			const float dot = 64;
+			for (int y = 0; y < r_pix.Length; y++) {
+				for (int x = 0; x < r_pix[y].Length; x++) {
+					r_pix[y][x] = (byte)Math.Min(255, weight * 255 / dot * r_pix[y][x] + (1 - weight) * col[y][x] + 0.5f);
+				}
+			}
+		}
+		/// <summary>
+		/// Palette_default_new as ARGB. Analog and 16 colours keep all 29 entries, as
+		/// Pal_ck_only's order16 reaches 28; the others take the 22 that their zpal holds.
+		/// </summary>
+		private static int[] Palette_default(PC_Setting pc_sel) {
+			bool all = pc_sel.is_analog || pc_sel.Max_col == 16;
+			var v = Palette_default_new(all ? new PC_Setting { Max_col = 16 } : new PC_Setting { Max_col = 8 });
+			int[] ret = new int[all ? 29 : 22];
+			for (int i = 0; i < ret.Length; i++) {
+				int o = (i & 1) * 4;
+				ret[i] = Col_conv_argb((byte)v[i >> 1].GetElement(o), (byte)v[i >> 1].GetElement(o + 1), (byte)v[i >> 1].GetElement(o + 2));
+			}
+			return ret;
+		}
+		/// <summary>
+		/// The state that Pallete_init_sse and Pallete_init_avx2 share, and the work of their
+		/// parallel bodies.
+		/// </summary>
+		private abstract class Pal_init {
+			public int[] col;
+			protected Dictionary<int, uint>[] pal;
+			protected ReaderWriterLockSlim lok, lok2;
+			protected int[] start;
+			protected Vector128<short>[] zpal;
+			protected List<int>[] srt;
+			protected int[] l_srt;
+			/// <summary>
+			/// Rows start[ix] to start[ix + 1]: each colour under the nearest zpal entry into pal
+			/// (under lok), then ave(y, x, slot) for the sums (under lok2).
+			/// </summary>
+			protected void Count(int ix, int[][] col_pix, Action<int, int, int> ave) {
+				var near = new Dictionary<int, int>();
+				for (int y = start[ix]; y < start[ix + 1]; y++) {
+					int[] row = col_pix[y], s = new int[row.Length];
+					for (int x = 0; x < row.Length; x++) {
+						int c = row[x];
+						if (!near.TryGetValue(c, out s[x])) {
+							near.Add(c, s[x] = Cyu.Bunsan2_exe(zpal, Vector128.Create(c >> 16 & 255, c >> 8 & 255, c & 255, 0)).Item1);
+						}
+					}
+					lok.EnterWriteLock();
+					for (int x = 0; x < row.Length; x++) {
+						Dic_set(row[x], ref pal[s[x]]);
+					}
+					lok.ExitWriteLock();
+					lok2.EnterWriteLock();
+					for (int x = 0; x < row.Length; x++) {
+						ave(y, x, s[x]);
+					}
+					lok2.ExitWriteLock();
+				}
+			}
+			/// <summary>
+			/// Slots start[ix] to start[ix + 1]: the candidates by count, led by the average of the
+			/// slot's pixels on the level grid of lev; a slot with no pixels has only its default
+			/// colour. Only the first 8 are kept, as Pal_sr98 may try each one as often as the
+			/// list is long.
+			/// </summary>
+			protected void Pick(int ix, Func<Vector128<int>, PC_Setting, int> lev, Func<int, (long r, long g, long b, long n)> ave) {
+				for (int s = start[ix]; s < start[ix + 1]; s++) {
+					var (keys, _) = Sort_dic(pal[s], int.MinValue, int.MaxValue);
+					var (r, g, b, n) = ave(s);
+					if (n > 0) {
+						int a = lev(Vector128.Create((int)(r / n), (int)(g / n), (int)(b / n), 0), null);
+						keys.Remove(a);
+						keys.Insert(0, a);
+					} else {
+						keys.Add(col[s]);
+					}
+					srt[s] = keys.Take(8).ToList();
+					l_srt[s] = keys[0];
+				}
+			}
+			protected static unsafe void Add(ref Vector128<long> sum, Vector128<long> v) {
+				fixed (Vector128<long>* p = &sum) {
+					((long*)p)[0] += v.GetElement(0);
+					((long*)p)[1] += v.GetElement(1);
+				}
+			}
+			protected static unsafe void Add(ref Vector256<long> sum, Vector256<long> v) {
+				fixed (Vector256<long>* p = &sum) {
+					for (int i = 0; i < 4; i++) {
+						((long*)p)[i] += v.GetElement(i);
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// The grey of each level of Gray16/8/4_analog_set and Gray2_digital_set: 16 and 8 levels
+		/// on the grids of Pal_sr98_one_16_org and _8_org, 4 as Gray4_analog_set's table.
+		/// </summary>
+		private static int[] Gray_pallete(PC_Setting pc_sel) {
+			int[] ret = new int[pc_sel.Max_col];
+			for (int i = 1; i < ret.Length; i++) {
+				ret[i] = pc_sel.Max_col switch { 16 => i * 16 + 15, 8 => i * 32 + 31, 4 => 255 >> (3 - i), _ => 255 };
+			}
+			return Array.ConvertAll(ret, c => Col_conv_byte_gray((byte)c));
+		}
+		/// <summary>
+		/// Each pixel's level code: a level, 0 for none (Gray takes the diffused 0 or 1, so Gray
+		/// calls Kakusan1 with the grey of level 1 as its top), int.MaxValue for black below plus,
+		/// and 100 + n between levels n and n + 1. Two levels have no level between to alternate
+		/// with, so Gray2_digital_set's light codes darken one pixel in three on the tate phase:
+		/// fully for 99, and half of them (code 100) for 100.
+		/// </summary>
+		private static int[] Mono_ary(byte[] row, PC_Setting pc_sel, int tate, int yoko, int plus) {
+			int[] ret = new int[row.Length];
+			for (int k = 0; k < row.Length; k++) {
+				int v = row[k];
+				if (v < plus) {
+					ret[k] = int.MaxValue;
+				} else if (pc_sel.Max_col == 16) {
+					ret[k] = Gray16_analog_set(v);
+				} else if (pc_sel.Max_col == 8) {
+					ret[k] = Gray8_analog_set(v);
+				} else if (pc_sel.Max_col == 4) {
+					ret[k] = Gray4_analog_set(v);
+				} else {
+					ret[k] = Gray2_digital_set(v);
+					if (ret[k] >= 99) {
+						ret[k] = (k - tate) % 3 != 0 ? 1 : ret[k] == 99 ? int.MaxValue : 100;
+					}
+				}
+			}
+			return ret;
+		}
+		/// <summary>
+		/// The palette index of each code: a level or the diffused 0/1 as it is, and 100 + n as n + 1
+		/// and n on a checkerboard that the row phase yoko shifts.
+		/// </summary>
+		private static short[] Ok_gray_dot(Span<int> mono, int yoko) {
+			short[] ret = new short[mono.Length];
+			for (int k = 0; k < mono.Length; k++) {
+				ret[k] = (short)(mono[k] < 99 ? mono[k] : mono[k] - 100 + ((k + yoko) & 1 ^ 1));
+			}
+			return ret;
+		}
+		/// <summary>
+		/// The colour of pal nearest to c.
+		/// </summary>
+		private static int Near_col(IEnumerable<int> pal, int c) {
+			return pal.OrderBy(p => Cyu.Calc_dis_squ(p >> 16 & 255, p >> 8 & 255, p & 255, c >> 16 & 255, c & 255, c >> 8 & 255)).First();
+		}
+		/// <summary>
+		/// Analog colour (PC88SR, PC98VM): rows of ARGB on the machine's level grid in at most
+		/// Max_col colours. A picture that already fits goes through Dot_add's first branch and is
+		/// drawn in its own colours; any other is drawn with the palette of Pallete_init_sse / _avx2,
+		/// entries past it and colours past Max_col going to the nearest colour kept.
+		/// </summary>
+		private int[][] Conv_analog(Bitmap bmp, PC_Setting pc) {
+			byte[][][] planes;
+			int[] a_col;
+			int[][] _col;
+			Vector128<long>[][][] o128 = null;
+			Vector256<long>[][] o256 = null;
+			if (pc.is_avx2) {
+				(planes, a_col, _col, o256) = Col_ary_y_avx(bmp, pc);
+			} else {
+				(planes, a_col, _col, o128) = Col_ary_y_sse(bmp, pc);
+			}
+			if (a_col.Length <= pc.Max_col) {
+				// Col_ary_y reads rows of twice the pixel count, each pixel at 2x, at the levels of
+				// a_col, and seeks the colours without alpha in descending order. Its 8-colour
+				// branch seeks only B (Col_get_argb) and would never find the others.
+				if (pc.Max_col == 16) {
+					var two = new byte[3][][];
+					for (int i = 0; i < 3; i++) {
+						two[i] = Array.ConvertAll(_col, row => row.SelectMany(c => new[] { (byte)(c >> 8 * i), (byte)(c >> 8 * i) }).ToArray());
+					}
+					Dot_add(pc.fake_max, pc, two, a_col.Select(c => c & 0xFFFFFF).OrderByDescending(c => c).ToArray());
+				}
+				return _col;
+			}
+			var d = Dot_add(pc.fake_max, pc, planes, a_col);
+			short[][] idx = pc.tiling && pc.fake_raw ? d.rgb2 : d.rgb;
+			var ex_pal = new Dictionary<int, int>();
+			Pal_init pi;
+			int[] pal;
+			if (pc.is_avx2) {
+				var p = new Pal_avx2();
+				pal = p.Pallete_init_avx2(_col, pc, ref ex_pal, default, o256).ToArray();
+				pi = p;
+			} else {
+				var p = new Pal_sse();
+				pal = p.Pallete_init_sse(_col, pc, ref ex_pal, default, o128).ToArray();
+				pi = p;
+			}
+			int[] full = pi.col.Select(c => Near_col(pal, c)).ToArray();
+			Array.Copy(pal, full, pal.Length);
+			int[][] ret = new int[idx.Length][];
+			var cnt = new Dictionary<int, int>();
+			for (int y = 0; y < idx.Length; y++) {
+				ret[y] = Array.ConvertAll(idx[y], i => full[i]);
+				foreach (int c in ret[y]) {
+					cnt[c] = cnt.TryGetValue(c, out int n) ? n + 1 : 1;
+				}
+			}
+			if (cnt.Count > pc.Max_col) {
+				// Analog 8 colours gets 16 slots back: the Max_col most used stay.
+				var keep = cnt.OrderByDescending(kv => kv.Value).Take(pc.Max_col).Select(kv => kv.Key).ToArray();
+				var to = cnt.Keys.ToDictionary(c => c, c => Near_col(keep, c));
+				foreach (int[] row in ret) {
+					for (int x = 0; x < row.Length; x++) {
+						row[x] = to[row[x]];
+					}
+				}
+			}
+			return ret;
+		}
+		/// <summary>
+		/// Mono and grey (PC8801_mono, PC88SR_gray, PC98VM_gray, PC80Mk2_mono): rows of ARGB in at
+		/// most Max_col greys.
+		/// </summary>
+		private int[][] Conv_gray(Bitmap bmp, PC_Setting pc) {
+			byte[][][] rgb = Cyu.Col_ary_y(bmp);
+			if (pc.is_normalize) {
+				rgb = Normalize_pix(rgb);
+			}
+			var lum = new byte[rgb[0].Length][];
+			for (int y = 0; y < lum.Length; y++) {
+				lum[y] = new byte[rgb[0][y].Length];
+				for (int x = 0; x < lum[y].Length; x++) {
+					lum[y][x] = (byte)((rgb[0][y][x] * 299 + rgb[1][y][x] * 587 + rgb[2][y][x] * 114 + 500) / 1000);
+				}
+			}
+			// Kakusan1 prints 1 from the grey of level 1 up.
+			var (c_col, pal) = Gray(lum, pc, Gray_pallete(pc)[1] & 255);
+			return Array.ConvertAll(c_col, row => Array.ConvertAll(row, i => pal[i]));
 		}
 	}
 }

@@ -302,6 +302,33 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 		return true;
 	}
 
+	/// <summary>
+	/// The two colours a mix is drawn with at _z and _a. z, a is the pair wanted there (P88_marge
+	/// passes the cross pair: _z's first colour and the second colour of _a's own mix, so each dot
+	/// keeps its own mix's share); z_own, a_own is the mix's own pair. When the wanted pair would be
+	/// one flat colour and the own pair is not, the own pair is drawn, so the mix does not vanish.
+	/// </summary>
+	private static int[] Cng_col(int z, int a, int z_own, int a_own)
+	{
+		if (z == a && z_own != a_own)
+		{
+			return new int[] { z_own, a_own };
+		}
+		return new int[] { z, a };
+	}
+
+	/// <summary>
+	/// Cng_col for three dots: _z, _a and _a2.
+	/// </summary>
+	private static int[] Cng_col3(int z, int a, int a2, int z_own, int a_own, int a2_own)
+	{
+		if (z == a && a == a2 && (z_own != a_own || a_own != a2_own))
+		{
+			return new int[] { z_own, a_own, a2_own };
+		}
+		return new int[] { z, a, a2 };
+	}
+
 	private (int[][][], int[][][]) N80_dot(PC_Setting pc, short[][] marge, short[][] marge2, int x_siz, int y_siz, bool is_no_zero)
 	{
 		bm m=new();
@@ -325,6 +352,109 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 		Parallel.For(0, cnt, max_cpu_para, m.gg);
 
 		return (m.dot_map,m.dot_map2);
+	}
+
+	/// <summary>
+	/// N80_dot's state, one object a call, so two conversions can run at once.
+	/// </summary>
+	private sealed class bm
+	{
+		public PC_Setting pc;
+		public bool is_no_zero;
+		public int y_siz, x_siz, _mx1;
+		public short[][] marge, marge2;
+		public int[][][] dot_map, dot_map2;
+		public int[] start;
+
+		/// <summary>
+		/// Fills the cells of cell rows start[i] up to start[i + 1] for Attr_set. dot_map: the cell's
+		/// most frequent colour, zero included (-1 when no dot is set); after a 0 that may not be an
+		/// attribute, the most frequent set colour; then the next three set colours by count (-1
+		/// for none). dot_map2: the second map's most frequent colour under the cell's zero dots,
+		/// or -32768 with -1 as the fallback.
+		/// </summary>
+		public void gg(int i)
+		{
+			Span<int> cou = stackalloc int[64];
+			Span<int> cou2 = stackalloc int[64];
+			for (int r = start[i]; r < start[i + 1]; r++)
+			{
+				int y_st = r * y_siz;
+				int y_ed = Math.Min(y_st + y_siz, marge.Length);
+				dot_map[r] = new int[_mx1][];
+				dot_map2[r] = new int[_mx1][];
+				for (int c = 0; c < _mx1; c++)
+				{
+					int x_st = c * x_siz;
+					int x_ed = Math.Min(x_st + x_siz, marge[0].Length);
+					cou.Clear();
+					cou2.Clear();
+					int set = 0;
+					for (int y = y_st; y < y_ed; y++)
+					{
+						for (int x = x_st; x < x_ed; x++)
+						{
+							int v = marge[y][x];
+							int v2 = marge2[y][x];
+							if ((uint)v < 64)
+							{
+								cou[v]++;
+							}
+							if (v != 0)
+							{
+								set++;
+							}
+							else if ((uint)v2 < 64)
+							{
+								cou2[v2]++;
+							}
+						}
+					}
+					List<int> f = new(5);
+					if (set == 0)
+					{
+						f.Add(-1);
+					}
+					else
+					{
+						int top = Pick(cou);
+						f.Add(top);
+						if (top == 0 && is_no_zero)
+						{
+							f.Add(Pick(cou));
+						}
+					}
+					cou[0] = 0;
+					f.Add(Pick(cou));
+					f.Add(Pick(cou));
+					f.Add(Pick(cou));
+					dot_map[r][c] = f.ToArray();
+					int m2 = Pick(cou2);
+					dot_map2[r][c] = m2 == -1 ? new int[] { -32768, -1 } : new int[] { m2 };
+				}
+			}
+		}
+
+		/// <summary>
+		/// The colour with the highest count (the lowest colour on ties), taken out of cou; -1 when
+		/// no count is left.
+		/// </summary>
+		private static int Pick(Span<int> cou)
+		{
+			int k = -1;
+			for (int j = 0; j < cou.Length; j++)
+			{
+				if (cou[j] > 0 && (k == -1 || cou[j] > cou[k]))
+				{
+					k = j;
+				}
+			}
+			if (k != -1)
+			{
+				cou[k] = 0;
+			}
+			return k;
+		}
 	}
 
 	/// <summary>
@@ -1078,5 +1208,230 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 		}
 
 		return (sima.ToArray(),sima2.ToArray()); 
+	}
+
+	// The half levels 8-14 of Palette_default_new, the hue each is drawn with and black; the
+	// digital colours; the quarter levels 15-21.
+	private static readonly short[] half_lev = { 8, 9, 10, 11, 12, 13, 14 };
+	private static readonly short[] half_hue = { 1, 2, 3, 4, 5, 6, 7 };
+	private static readonly short[] half_blk = { 0, 0, 0, 0, 0, 0, 0 };
+	private static readonly short[] dig_col = { 0, 1, 2, 3, 4, 5, 6, 7 };
+	private static readonly short[] quarter_lev = { 15, 16, 17, 18, 19, 20, 21 };
+
+	/// <summary>
+	/// A digital colour (B = 1, R = 2, G = 4) as ARGB.
+	/// </summary>
+	private static int Dig_argb(int k)
+	{
+		return Col_conv_argb((byte)((k & 2) != 0 ? 255 : 0), (byte)((k & 4) != 0 ? 255 : 0), (byte)((k & 1) != 0 ? 255 : 0));
+	}
+
+	/// <summary>
+	/// The picture in digital colours, one row a line. col3_stpl lists the colours that an
+	/// intermediate may not be drawn with.
+	/// </summary>
+	private short[][] Digital_map(Bitmap bmp, PC_Setting pc, int[] col3_stpl)
+	{
+		// The planes are B, G, R, and so are the gains.
+		var (planes, a_col, _) = Col_ary_y(bmp, new float[] { pc.b_mul, pc.g_mul, pc.r_mul }, pc);
+		// Table indices by tiling paint or error diffusion; tiling paint may draw its raw half.
+		var dot = Dot_add(pc.fake_max, pc, planes, a_col);
+		short[][] idx = dot.rgb;
+		short[][] cyu = dot.cyu;
+		if (pc.tiling && pc.fake_raw)
+		{
+			idx = dot.rgb2;
+			cyu = dot.cyu2;
+		}
+		short[][] ret = new short[idx.Length][];
+		PTask.Tsk_init_ary(out int cnt, out int[] start, max_cpu_para.MaxDegreeOfParallelism, idx.Length, 1);
+		Parallel.For(0, cnt, max_cpu_para, (i) =>
+		{
+			for (int y = start[i]; y < start[i + 1]; y++)
+			{
+				ret[y] = Marge_row(idx[y], cyu[y], y, col3_stpl);
+			}
+		});
+		return ret;
+	}
+
+	/// <summary>
+	/// One row of table indices as digital colours. The dots pair up along the row, and the first
+	/// dot of each pair alternates with the row, so a half level becomes a checker of its hue and
+	/// black. A quarter level is halved twice: its hue is left on one first dot in two.
+	/// </summary>
+	private static short[] Marge_row(short[] src, short[] cyu, int y, int[] col3_stpl)
+	{
+		int w = src.Length;
+		int p = y & 1;
+		short[] ret = (short[])src.Clone();
+		Span<short> marge = ret;
+		Span<short> marge2 = new short[w];
+		Span<short> grph = new short[w];
+		int[] cou = new int[15];
+		// 1: the quarter levels (and the 31 levels that sixteen-colour tables add, taken as their
+		// quarter level) go through the second map to grph, where PC88_xcg_marge marks each with
+		// its half level.
+		for (int x = 0; x < w; x++)
+		{
+			if (marge[x] > 21)
+			{
+				marge[x] -= 7;
+			}
+			marge2[x] = marge[x] >= 15 ? marge[x] : (short)-32768;
+			grph[x] = -32768;
+			P88_marge2(marge2, x, false, ref grph);
+			PC88_xcg_marge(marge, ref grph, x, quarter_lev);
+		}
+		// 2: each pair (z, a). A digital dot keeps its colour.
+		for (int x = 0; x < w; x += 2)
+		{
+			int z = Math.Min(x + p, w - 1);
+			int a = Math.Min(x + 1 - p, w - 1);
+			// An intermediate at z is drawn as its two digital colours.
+			P88_marge3(cyu, marge, z, a, false, a == z || (cyu[a] == -32768 && marge[a] <= 7), Cyu.loc_cyu_e, Cyu.loc_cyu_e2, ref grph, half_lev, col3_stpl, 7);
+			bool n2 = a == z || marge[a] <= 7;
+			// A half level at z: its hue, and black, the second colour of a's mix, at a.
+			if (!P88_marge(marge, cou, z, a, false, n2, half_lev, half_hue, half_blk))
+			{
+				// Otherwise z is digital and stays, or a marked quarter level that turns into its
+				// half level; a, not being digital, is black.
+				P88_marge_o2(grph, marge, z, a, false, n2, half_lev, half_hue, half_blk, dig_col, false);
+			}
+		}
+		// 3: the half levels left are quarter levels on first dots. Each spot, one first dot in
+		// two, takes the hue, with black on the first dots either side (a plan in grph at one of
+		// them for P88_marge4); the spots move every second row.
+		grph.Fill(-32768);
+		for (int sp = p + 2 - 2 * ((y >> 1) & 1); sp < w; sp += 4)
+		{
+			int z = sp >= 2 ? sp - 2 : sp + 2;
+			int a2 = sp >= 2 ? sp + 2 : sp - 2;
+			if (z >= w || half_lev.AsSpan().IndexOf(marge[sp]) == -1)
+			{
+				continue;
+			}
+			grph[z] = marge[sp];
+			bool n3 = a2 < 0 || a2 >= w || marge[a2] <= 7;
+			P88_marge4(marge, grph, cou, z, sp, a2, marge[z] <= 7, false, n3, half_lev, half_hue, half_blk);
+		}
+		// 4: a quarter level left between the spots is black.
+		for (int x = 0; x < w; x++)
+		{
+			if (marge[x] > 7)
+			{
+				marge[x] = 0;
+			}
+		}
+		return ret;
+	}
+
+	/// <summary>
+	/// Digital eight colours (PC8801, PC9801, PC80SR, and PC8001 without attributes): rows of ARGB
+	/// of bmp's size.
+	/// </summary>
+	private int[][] Conv_digital(Bitmap bmp, PC_Setting pc)
+	{
+		return Array.ConvertAll(Digital_map(bmp, pc, Array.Empty<int>()), row => Array.ConvertAll(row, k => Dig_argb(k)));
+	}
+
+	/// <summary>
+	/// PC8001 attribute mode: the digital colours through PC80_set. A set (non-zero) dot takes
+	/// its cell run's attribute, a zero dot the second map's colour, black when there is none.
+	/// </summary>
+	private int[][] Conv_attr(Bitmap bmp, PC_Setting pc)
+	{
+		short[][] map = Digital_map(bmp, pc, Array.Empty<int>());
+		var (fg, bg) = PC80_set(pc, map, null);
+		int[][] ret = new int[map.Length][];
+		for (int y = 0; y < map.Length; y++)
+		{
+			ret[y] = new int[map[y].Length];
+			for (int x = 0; x < ret[y].Length; x++)
+			{
+				int k = map[y][x] != 0 ? fg[y][x] : bg[y][x];
+				ret[y][x] = Dig_argb(k == -32768 ? 0 : k);
+			}
+		}
+		return ret;
+	}
+
+	/// <summary>
+	/// Four colours (PC80Mk2, PC80Mk2_Hybrid, PC6001): the digital colours drawn with the four of
+	/// color_4_dat; a colour that two of them imitate (Color4_marge_pal) as a checker of the pair;
+	/// any other as the nearest of the four. In hybrid mode the enabled hybrid colours of the
+	/// half-size copy hyb come from the attribute layer (PC80_set), over the graphics.
+	/// </summary>
+	private int[][] Conv_4col(Bitmap bmp, Bitmap hyb, PC_Setting pc)
+	{
+		int[] col4 = pc.color_4_dat;
+		var (sima, sima2) = Color4_marge_pal(pc);
+		// Intermediates may only be drawn with the four.
+		int[] stpl = Array.FindAll(Util.Renban(0, 8), k => Array.IndexOf(col4, k) == -1);
+		short[][] map = Digital_map(bmp, pc, stpl);
+		short[][] att = null, fg = null, bg = null;
+		if (pc.is_hybrid && hyb != null)
+		{
+			// A dot is set for an enabled hybrid colour. Black, which a set dot cannot show, goes
+			// to the second map when it is enabled.
+			short[][] h = Digital_map(hyb, pc, Array.Empty<int>());
+			bool blk = !Hyb_pal_is_false(pc, 0);
+			att = new short[h.Length][];
+			short[][] att2 = blk ? new short[h.Length][] : null;
+			for (int y = 0; y < h.Length; y++)
+			{
+				att[y] = Array.ConvertAll(h[y], k => k != 0 && !Hyb_pal_is_false(pc, k) ? k : (short)0);
+				if (blk)
+				{
+					att2[y] = Array.ConvertAll(h[y], k => k == 0 ? (short)0 : (short)-32768);
+				}
+			}
+			(fg, bg) = PC80_set(pc, att, att2);
+		}
+		int[][] ret = new int[map.Length][];
+		for (int y = 0; y < map.Length; y++)
+		{
+			ret[y] = new int[map[y].Length];
+			for (int x = 0; x < ret[y].Length; x++)
+			{
+				int k = map[y][x];
+				int i = Array.IndexOf(sima, k);
+				if (Array.IndexOf(col4, k) == -1)
+				{
+					k = i != -1 ? sima2[i][(x + y) & 1] : Near_4col(col4, k);
+				}
+				if (att != null)
+				{
+					int hy = Math.Min(y >> 1, att.Length - 1);
+					int hx = Math.Min(x >> 1, att[hy].Length - 1);
+					int t = att[hy][hx] != 0 ? fg[hy][hx] : bg[hy][hx];
+					if (t != -32768)
+					{
+						k = t;
+					}
+				}
+				ret[y][x] = Dig_argb(k);
+			}
+		}
+		return ret;
+	}
+
+	/// <summary>
+	/// The colour of col4 nearest to digital colour k: the fewest channels apart, the first on ties.
+	/// </summary>
+	private static int Near_4col(int[] col4, int k)
+	{
+		int ret = col4[0], best = 4;
+		foreach (int c in col4)
+		{
+			int x = (k ^ c) & 7;
+			int d = (x & 1) + (x >> 1 & 1) + (x >> 2);
+			if (c >= 0 && d < best)
+			{
+				best = d;
+				ret = c;
+			}
+		}
+		return ret;
 	}
 }

@@ -92,14 +92,12 @@ namespace N_88Grph
             public bool [] is_hyb_col = new bool [4];
             public Int32 [] hyb_col = new Int32 [4];
             public float gamma = 1f;
+            public bool is_avx2;     // Col_ary_y_avx / Pallete_init_avx2 in place of the _sse pair
+            public int fake_max;     // Dot_add's max for tiling paint, 0 = the table's value
+            public bool fake_raw;    // tiling paint draws the raw-colour half of Dot_add's pair
             };
 
 
 
-        /// <summary>
-        /// A new ParallelOptions places no limit on the degree of parallelism, so parallel loops
-        /// that use it may run on every available core.
-        /// </summary>
-        public static readonly ParallelOptions max_cpu_para = new ();
         }
     }

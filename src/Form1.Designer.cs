@@ -2,6 +2,11 @@ namespace N_88Grph
 {
     public partial class Form1 : System.Windows.Forms.Form
     {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
         private void InitializeComponent()
         {
             this.But_exec = new System.Windows.Forms.Button();
@@ -791,5 +796,67 @@ namespace N_88Grph
             this.PerformLayout();
 
         }
+
+        private System.Windows.Forms.Button But_exec;
+        private System.Windows.Forms.CheckBox Cb_color_ck;
+        private System.Windows.Forms.ComboBox Cmb_PC_sel;
+        private System.Windows.Forms.TextBox Tb_width;
+        private System.Windows.Forms.TextBox Tb_height;
+        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Label label4;
+        private System.Windows.Forms.ComboBox Cmb_max_col;
+        private System.Windows.Forms.Label label6;
+        private System.Windows.Forms.GroupBox Gb_p80mk2;
+        private System.Windows.Forms.CheckBox Cb_hyb0;
+        private System.Windows.Forms.Label label5;
+        private System.Windows.Forms.CheckBox Cb_hyb3;
+        private System.Windows.Forms.CheckBox Cb_hyb2;
+        private System.Windows.Forms.CheckBox Cb_hyb1;
+        private System.Windows.Forms.RadioButton Rb_pc60_col;
+        private System.Windows.Forms.ComboBox Cmb_P80mk2_c;
+        private System.Windows.Forms.RadioButton Rb_p80mk2_s3;
+        private System.Windows.Forms.RadioButton Rb_p80mk2_s2;
+        private System.Windows.Forms.CheckBox Cb_attr;
+        private System.Windows.Forms.Label label9;
+        private System.Windows.Forms.CheckBox Cb_normalize;
+        private System.Windows.Forms.Label label10;
+        private System.Windows.Forms.TextBox Tb_saido;
+        private System.Windows.Forms.GroupBox groupBox1;
+        private System.Windows.Forms.Label label8;
+        private System.Windows.Forms.TextBox Tb_cyu;
+        private System.Windows.Forms.Label label7;
+        private System.Windows.Forms.TextBox Tb_gamma;
+        private System.Windows.Forms.GroupBox groupBox3;
+        private System.Windows.Forms.RadioButton Rb_gosa;
+        private System.Windows.Forms.RadioButton Rb_tiling;
+        private System.Windows.Forms.CheckBox Cb_Avx2;
+        private System.Windows.Forms.CheckBox cb_dizer;
+        private System.Windows.Forms.ComboBox Cmb_fake_lev;
+        private System.Windows.Forms.Label label17;
+        private System.Windows.Forms.ComboBox Cmb_fake_mode;
+        private System.Windows.Forms.Label label16;
+        private System.Windows.Forms.ComboBox Cmb_fake;
+        private System.Windows.Forms.Label label15;
+        private System.Windows.Forms.CheckBox Cb_adjust_y;
+        private System.Windows.Forms.CheckBox Cb_adjust_x;
+        private System.Windows.Forms.NumericUpDown Num_mul_x;
+        private System.Windows.Forms.NumericUpDown Num_mul_y;
+        private System.Windows.Forms.Label label3;
+        private System.Windows.Forms.Label label11;
+        private System.Windows.Forms.ComboBox Cmb_mode;
+        private System.Windows.Forms.Label label12;
+        private System.Windows.Forms.Label label13;
+        private System.Windows.Forms.NumericUpDown Nud_multi;
+        private System.Windows.Forms.GroupBox groupBox2;
+        private System.Windows.Forms.Button But_exec_fold;
+        private System.Windows.Forms.Button But_stop;
+        private System.Windows.Forms.Label Lab_count;
+        private System.Windows.Forms.NumericUpDown Nud_mulx;
+        private System.Windows.Forms.NumericUpDown Nud_muly;
+        private System.Windows.Forms.Label label18;
+        private System.Windows.Forms.Label label19;
+        private System.Windows.Forms.Button but_bench;
+        private System.Windows.Forms.Button But_test1;
     }
 }

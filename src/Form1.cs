@@ -234,18 +234,17 @@ namespace N_88Grph
 		/// <summary>
 		/// Builds, for each row, the indices in `a_col` of the distinct colours that appear in that
 		/// row. The binary search moves the upper bound down when the key is larger, so `a_col`
-		/// must be sorted in descending order. It must also be long enough for the fixed starting
-		/// bounds. The loop stops only on a match, so every colour looked up is expected to be in
-		/// the table.
+		/// must be sorted in descending order, and the search starts over the whole of it. The loop
+		/// stops only on a match, so every colour looked up is expected to be in the table.
 		/// </summary>
 		private short[][] Col_ary_y(byte[][][] ret, int[] a_col, PC_Setting pc_sel)
 		{
 			int[] start;
 			PTask.Tsk_init_ary(out var divide_num, out start, max_cpu_para.MaxDegreeOfParallelism, ret[0].Length, 1);
 			short[][] map = new short[ret[0].Length][];
-			// Rows hold twice the pixel count of one plane row. The 16-colour path steps by 2, and
-			// the other path reads every entry.
-			int _le = ret[0][0].Length * 2;
+			// Rows hold each pixel twice. The 16-colour path steps by 2, and the other path reads
+			// every entry.
+			int _le = ret[0][0].Length;
 			if (pc_sel.Max_col == 16)
 			{
 				Parallel.For(0, divide_num, max_cpu_para, delegate(int i)
@@ -265,7 +264,7 @@ namespace N_88Grph
 						{
 							int num4 = (item2.Item1 << 16) + (item2.Item2 << 8) + item2.Item3;
 							int num5 = 0;
-							int num6 = 0x3FFFF;
+							int num6 = a_col.Length - 1;
 							while (-1 < num5)
 							{
 								int num7 = (num6 + num5) / 2;
@@ -307,7 +306,7 @@ namespace N_88Grph
 						{
 							int key = Col_get_argb(item) & 0xFFFFFF;
 							int num12 = 0;
-							int num13 = 0x1FFFF;
+							int num13 = a_col.Length - 1;
 							while (-1 < num12)
 							{
 								int num14 = (num13 + num12) / 2;
@@ -332,6 +331,17 @@ namespace N_88Grph
 				});
 			}
 			return map;
+		}
+
+		/// <summary>
+		/// The colour that Col_ary_y's 8-level search looks up for a key byte. The key is only the
+		/// low byte of (R << 16) + (G << 8) + B, that is B, so this is B at 8 levels with R and G 0,
+		/// as Pal_sr98_one_ary_8 would give it.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static int Col_get_argb(byte b)
+		{
+			return Pal_sr98_one_8_org(Vector128.Create(0, 0, b, 0), null);
 		}
 
 		/// <summary>
@@ -373,7 +383,7 @@ namespace N_88Grph
 				for (int j = start[i]; j < num; j++)
 				{
 					byte[] array4 = bitmapPlus2.GetPixel_fast_bgr_mixed(j);
-					int num2 = array4.Length / 4;
+					int num2 = array4.Length / 3;
 					if (_mul != null)
 					{
 						array[0][j] = new byte[num2];
@@ -593,6 +603,102 @@ namespace N_88Grph
 				}
 			}
 			return (ret: ret, a_col: list.ToArray(), _col: _col, o128: o128);
+		}
+
+		/// <summary>
+		/// Makes each plane row exactly `width` long before the row is mapped to the palette.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static void Col_ary_y_stp(byte[][][] planes, int width, int row)
+		{
+			for (int i = 0; i < 3; i++)
+			{
+				if (planes[i][row].Length != width)
+				{
+					Array.Resize(ref planes[i][row], width);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Splits row `row` of vec (all B, then all G, then all R) into ret's B, G and R planes and
+		/// keeps each pixel's colour in long lanes for Pallete_init_sse's org_pix:
+		/// o128[0][row][x] = (R, G) and o128[1][row][x] = (B, 1), the 1 counting the pixel when
+		/// lanes are summed.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static void Col_ary_y_stp(Vector128<byte>[][] vec, int width, int row, byte[][][] ret, Vector128<long>[][][] o128)
+		{
+			byte[] pix = Row_split(Vec_row(vec[row]), width, row, ret);
+			long[] rg = new long[width << 1];
+			long[] b1 = new long[width << 1];
+			for (int x = 0; x < width; x++)
+			{
+				rg[x << 1] = pix[x + width * 2];
+				rg[(x << 1) + 1] = pix[x + width];
+				b1[x << 1] = pix[x];
+				b1[(x << 1) + 1] = 1;
+			}
+			o128[0][row] = Sse2_Math.Ary_to_vec(ref rg).Item1;
+			o128[1][row] = Sse2_Math.Ary_to_vec(ref b1).Item1;
+		}
+
+		/// <summary>
+		/// AVX counterpart: the planes as above, and o256[row][x] = (R, G, B, 1) for
+		/// Pallete_init_avx2's org_pix.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static void Col_ary_y_stp(Vector256<byte>[][] vec, int width, int row, byte[][][] ret, Vector256<long>[][] o256)
+		{
+			byte[] pix = Row_split(Vec_row(vec[row]), width, row, ret);
+			long[] rgb = new long[width << 2];
+			for (int x = 0; x < width; x++)
+			{
+				rgb[x << 2] = pix[x + width * 2];
+				rgb[(x << 2) + 1] = pix[x + width];
+				rgb[(x << 2) + 2] = pix[x];
+				rgb[(x << 2) + 3] = 1;
+			}
+			o256[row] = Avx_Math.Ary_to_vec(ref rgb).Item1;
+		}
+
+		/// <summary>
+		/// Copies the B, G and R runs of a mixed row into ret[0], ret[1] and ret[2] at `row`.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static byte[] Row_split(byte[] pix, int width, int row, byte[][][] ret)
+		{
+			for (int i = 0; i < 3; i++)
+			{
+				ret[i][row] = new byte[width];
+				Buffer.BlockCopy(pix, width * i, ret[i][row], 0, width);
+			}
+			return pix;
+		}
+
+		/// <summary>
+		/// The bytes of a row of vectors, padding included.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static unsafe byte[] Vec_row(ReadOnlySpan<Vector128<byte>> vec)
+		{
+			byte[] pix = new byte[vec.Length << 4];
+			fixed (byte* p = pix)
+			{
+				Sse2_Math.Vec_to_ary(p, vec);
+			}
+			return pix;
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static unsafe byte[] Vec_row(ReadOnlySpan<Vector256<byte>> vec)
+		{
+			byte[] pix = new byte[vec.Length << 5];
+			fixed (byte* p = pix)
+			{
+				Avx_Math.Vec_to_ary(p, vec);
+			}
+			return pix;
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -882,6 +988,170 @@ namespace N_88Grph
 			graphics.Dispose();
 			bitmap2.Dispose();
 			return result2;
+		}
+
+		/// <summary>
+		/// Each pixel of a row as its colour at 16 levels a channel; p0 is B, p1 G and p2 R.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static int[] Pal_sr98_one_ary_16(int row, int width, byte[] p0, byte[] p1, byte[] p2)
+		{
+			return Pal_sr98_one_ary(width, p0, p1, p2, is_16: true);
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static int[] Pal_sr98_one_ary_16(int row, int width, Vector128<byte>[] vec)
+		{
+			return Pal_sr98_one_ary(width, Vec_row(vec), is_16: true);
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static int[] Pal_sr98_one_ary_8(int row, int width, Vector128<byte>[] vec)
+		{
+			return Pal_sr98_one_ary(width, Vec_row(vec), is_16: false);
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static int[] Pal_sr98_one_ary_16(int row, int width, Vector256<byte>[] vec)
+		{
+			return Pal_sr98_one_ary(width, Vec_row(vec), is_16: true);
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static int[] Pal_sr98_one_ary_8(int row, int width, Vector256<byte>[] vec)
+		{
+			return Pal_sr98_one_ary(width, Vec_row(vec), is_16: false);
+		}
+
+		/// <summary>
+		/// A mixed row holds all B, then all G, then all R, `width` bytes each.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static int[] Pal_sr98_one_ary(int width, byte[] pix, bool is_16)
+		{
+			return Pal_sr98_one_ary(width, pix.AsSpan(0, width), pix.AsSpan(width, width), pix.AsSpan(width * 2, width), is_16);
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static int[] Pal_sr98_one_ary(int width, ReadOnlySpan<byte> p0, ReadOnlySpan<byte> p1, ReadOnlySpan<byte> p2, bool is_16)
+		{
+			int[] ret = new int[width];
+			for (int i = 0; i < width; i++)
+			{
+				// The level helpers take the lanes (R, G, B, 0).
+				Vector128<int> c = Vector128.Create(p2[i], p1[i], p0[i], 0);
+				ret[i] = is_16 ? Pal_sr98_one_16_org(c, null) : Pal_sr98_one_8_org(c, null);
+			}
+			return ret;
+		}
+
+		/// <summary>
+		/// 光度拡張: one linear stretch of the whole picture, all channels together, so that its
+		/// darkest value becomes 0 and its brightest 255. A flat picture is returned unchanged.
+		/// </summary>
+		public static byte[][][] Normalize_pix(byte[][][] pix)
+		{
+			byte[] lut = Stretch_lut(pix.SelectMany((byte[][] p) => p), 1);
+			if (lut != null)
+			{
+				Parallel.ForEach(pix.SelectMany((byte[][] p) => p), max_cpu_para, (byte[] row) => Lut_apply(row, lut));
+			}
+			return pix;
+		}
+
+		public static Vector128<byte>[][] Normalize_pix(Vector128<byte>[][] vec)
+		{
+			byte[][] rows = vec.Select((Vector128<byte>[] v) => Vec_row(v)).ToArray();
+			byte[] lut = Stretch_lut(rows, 16);
+			if (lut != null)
+			{
+				Parallel.For(0, rows.Length, max_cpu_para, (int i) => vec[i] = Func.Ary_to_vec_exec(Lut_apply(rows[i], lut)).Item1);
+			}
+			return vec;
+		}
+
+		public static Vector256<byte>[][] Normalize_pix(Vector256<byte>[][] vec)
+		{
+			byte[][] rows = vec.Select((Vector256<byte>[] v) => Vec_row(v)).ToArray();
+			byte[] lut = Stretch_lut(rows, 32);
+			if (lut != null)
+			{
+				Parallel.For(0, rows.Length, max_cpu_para, (int i) =>
+				{
+					byte[] row = Lut_apply(rows[i], lut);
+					vec[i] = Avx_Math.Ary_to_vec(ref row).Item1;
+				});
+			}
+			return vec;
+		}
+
+		/// <summary>
+		/// The stretch table for the smallest and largest value of all rows, or null when there is
+		/// nothing to stretch. A row of vectors ends in up to pad - 1 zero bytes that are not
+		/// pixels, and its width is not known here, so trailing zeros of the last vector are left
+		/// out of the minimum (a real zero there is the R of the last pixels).
+		/// </summary>
+		private static byte[] Stretch_lut(IEnumerable<byte[]> rows, int pad)
+		{
+			int min = 255, max = 0;
+			foreach (byte[] row in rows)
+			{
+				int len = row.Length;
+				while (len > row.Length - pad + 1 && row[len - 1] == 0)
+				{
+					len--;
+				}
+				int[] wide = Array.ConvertAll(row.AsSpan(0, len).ToArray(), (byte b) => (int)b);
+				var (v, amari) = Sse2_Math.Ary_to_vec(ref wide);
+				min = Math.Min(min, Func.Min_one(v, amari));
+				max = Math.Max(max, Func.Max_one(v, amari));
+			}
+			if (max <= min || (min == 0 && max == 255))
+			{
+				return null;
+			}
+			byte[] lut = new byte[256];
+			for (int i = min; i < 256; i++)
+			{
+				lut[i] = (byte)Math.Min(255, ((i - min) * 255 + (max - min) / 2) / (max - min));
+			}
+			return lut;
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static byte[] Lut_apply(byte[] row, byte[] lut)
+		{
+			for (int i = 0; i < row.Length; i++)
+			{
+				row[i] = lut[row[i]];
+			}
+			return row;
+		}
+
+		/// <summary>
+		/// Shows a picture in a window of its own and returns at once. The window takes `bmp` and
+		/// disposes it when closed. A call from a worker thread is passed to the open Form1's UI
+		/// thread with BeginInvoke, which does not wait, so a UI thread that is waiting for the
+		/// worker cannot deadlock.
+		/// </summary>
+		public static void Prev_frm(Bitmap bmp, string title)
+		{
+			Action show = delegate
+			{
+				Form frm = new Form { Text = title, ClientSize = bmp.Size };
+				frm.Controls.Add(new PictureBox { Image = bmp, Dock = DockStyle.Fill });
+				frm.FormClosed += delegate { bmp.Dispose(); };
+				frm.Show();
+			};
+			Form1 main = Application.OpenForms.OfType<Form1>().FirstOrDefault();
+			if (main != null && main.InvokeRequired)
+			{
+				main.BeginInvoke(show);
+			}
+			else
+			{
+				show();
+			}
 		}
 	}
 }

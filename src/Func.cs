@@ -5,6 +5,10 @@ using System.Runtime.Intrinsics;
 
 namespace N_88Grph {
 	partial class Func {
+		/// <summary> A row as 16-byte vectors, the last one padded with zeros; Item2 is Align_calc's remainder. </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static (Vector128<byte>[], int) Ary_to_vec_exec(byte[] ary) => Sse2_Math.Ary_to_vec(ref ary);
+
 		/// <summary> 32bitを1つだけMaxを取り出す </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static float Max_one(ReadOnlySpan<Vector256<float>> vec, int amari) {

@@ -23,7 +23,7 @@ namespace N_88Grph {
 		/// Timing routine: each pass times 1000 calls of each way of reading, and the message shows
 		/// the average ticks per pass.
 		/// </summary>
-		static void Debug(int loop) {
+		internal static void Debug(int loop) {
 			var size = 1000;
 			long fast = 0;
 			long slow = 0;
@@ -69,5 +69,16 @@ namespace N_88Grph {
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		static double Pointer_to_double(IntPtr ptr)
 			=> (double)Marshal.PtrToStructure(ptr, typeof(double));
+
+		/// <summary>
+		/// The slow way of reading the same buffer: every double is marshalled on its own.
+		/// </summary>
+		static unsafe double Pointer_to_double(double* ptr, int count) {
+			double sum = 0;
+			for(int i = 0; i < count; i++) {
+				sum += Pointer_to_double((IntPtr)(ptr + i));
+			}
+			return sum;
+		}
 	}
 }

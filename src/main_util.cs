@@ -245,6 +245,18 @@ namespace N_88Grph
     /// </summary>
     public static class PTask
     {
+        /// <summary>
+        /// Splits length rows into at most para chunks of whole steps. start has count + 1 entries,
+        /// from 0 to length, and chunk i is rows start[i] up to start[i + 1].
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Tsk_init_ary(out int count, out int[] start, int para, int length, int step)
+        {
+            int steps = (length + step - 1) / step;
+            count = Math.Max(1, Math.Min(para, steps));
+            start = new int[count + 1];
+            for (int i = 1; i <= count; i++) { start[i] = Math.Min(length, (int)((long)steps * i / count) * step); }
+        }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static void Tsk_end_ary( ref Task[] tsk)
         {
@@ -339,6 +351,28 @@ namespace N_88Grph
         {
             return (Pixel_read(y, 0, height), Pixel_read(y, 1, height), Pixel_read(y, 2, height));
         }
+        /// <summary>
+        /// One channel (0 B, 1 G, 2 R, 3 A) of `height` rows from row y, row after row, Width bytes
+        /// each. Rows past the bottom of the bitmap are left out.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        unsafe byte[] Pixel_read(int y, int channel, int height)
+        {
+            int w = _img.Width, i = 0;
+            height = Math.Min(height, _img.Height - y);
+            byte[] ret = new byte[w * height];
+            for (int j = 0; j < height; j++)
+            {
+                // Pixels are 4 bytes stored B, G, R, A, so the channel is every fourth byte.
+                byte* p = (byte*)_img.Scan0 + (long)_img.Stride * (y + j) + channel;
+                for (int x = 0; x < w; x++, p += 4) { ret[i++] = *p; }
+            }
+            return ret;
+        }
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        (byte[] b, byte[] g, byte[] r) Pixel_read_bgr(int y) => (Pixel_read(y, 0, 1), Pixel_read(y, 1, 1), Pixel_read(y, 2, 1));
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        (byte[] b, byte[] g, byte[] r, byte[] a) Pixel_read_bgra(int y) => (Pixel_read(y, 0, 1), Pixel_read(y, 1, 1), Pixel_read(y, 2, 1), Pixel_read(y, 3, 1));
         /// <summary>
         /// Valid only after BeginAccess_gray: one byte per pixel, with the byte value used for R, G
         /// and B.

@@ -433,6 +433,9 @@ namespace N_88Grph {
 			void fz(int ix) => Pick(ix, Pal_sr98_one_16_org, s => (all_ave1[s].GetElement(0), all_ave1[s].GetElement(1), all_ave2[s].GetElement(0), all_ave2[s].GetElement(1)));
 		}
 		}
+		/// <summary>
+		/// Pallete_init_avx2 with its state, as Pal_sse.
+		/// </summary>
 		private sealed class Pal_avx2 : Pal_init {
 			Vector256<long>[] all_ave2;
 		public Span<int> Pallete_init_avx2(int[][] col_pix, PC_Setting _pc_sel, ref Dictionary<int, int> ex_pal, ReadOnlySpan<int> min_pal, Vector256<long>[][] org_pix) {
@@ -792,16 +795,14 @@ namespace N_88Grph {
 				(planes, a_col, _col, o128) = Col_ary_y_sse(bmp, pc);
 			}
 			if (a_col.Length <= pc.Max_col) {
-				// Col_ary_y reads rows of twice the pixel count, each pixel at 2x, at the levels of
-				// a_col, and seeks the colours without alpha in descending order. Its 8-colour
-				// branch seeks only B (Col_get_argb) and would never find the others.
-				if (pc.Max_col == 16) {
-					var two = new byte[3][][];
-					for (int i = 0; i < 3; i++) {
-						two[i] = Array.ConvertAll(_col, row => row.SelectMany(c => new[] { (byte)(c >> 8 * i), (byte)(c >> 8 * i) }).ToArray());
-					}
-					Dot_add(pc.fake_max, pc, two, a_col.Select(c => c & 0xFFFFFF).OrderByDescending(c => c).ToArray());
+				// Dot_add's first branch: the picture's own colours are already on the machine's
+				// grid. Col_ary_y seeks them in planes of those colours, without alpha, in
+				// descending order.
+				var grid = new byte[3][][];
+				for (int i = 0; i < 3; i++) {
+					grid[i] = Array.ConvertAll(_col, row => Array.ConvertAll(row, c => (byte)(c >> 8 * i)));
 				}
+				Dot_add(pc.fake_max, pc, grid, a_col.Select(c => c & 0xFFFFFF).OrderByDescending(c => c).ToArray());
 				return _col;
 			}
 			var d = Dot_add(pc.fake_max, pc, planes, a_col);

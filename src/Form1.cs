@@ -242,8 +242,7 @@ namespace N_88Grph
 			int[] start;
 			PTask.Tsk_init_ary(out var divide_num, out start, max_cpu_para.MaxDegreeOfParallelism, ret[0].Length, 1);
 			short[][] map = new short[ret[0].Length][];
-			// Rows hold each pixel twice. The 16-colour path steps by 2, and the other path reads
-			// every entry.
+			// Both paths read every pixel of the row.
 			int _le = ret[0][0].Length;
 			if (pc_sel.Max_col == 16)
 			{
@@ -253,7 +252,7 @@ namespace N_88Grph
 					for (int num2 = start[i]; num2 < num; num2++)
 					{
 						HashSet<(byte, byte, byte)> hashSet = new HashSet<(byte, byte, byte)>();
-						for (int num3 = 0; num3 < _le; num3 += 2)
+						for (int num3 = 0; num3 < _le; num3++)
 						{
 							// The key puts plane 2 in the high byte and plane 0 in the low byte,
 							// matching the packing at the search.
@@ -295,14 +294,14 @@ namespace N_88Grph
 					int num9 = start[i + 1];
 					for (int num10 = start[i]; num10 < num9; num10++)
 					{
-						HashSet<byte> hashSet = new HashSet<byte>();
+						HashSet<int> hashSet = new HashSet<int>();
 						for (int num11 = 0; num11 < _le; num11++)
 						{
-							// The byte cast keeps only the low 8 bits of the sum.
-							hashSet.Add((byte)((uint)(ret[2][num10][num11] << 16) + (uint)(ret[1][num10][num11] << 8) + ret[0][num10][num11]));
+							// The key packs plane 2, 1 and 0 as the 16-colour path does.
+							hashSet.Add((int)((uint)(ret[2][num10][num11] << 16) + (uint)(ret[1][num10][num11] << 8) + ret[0][num10][num11]));
 						}
 						List<short> list2 = new List<short>();
-						foreach (byte item in hashSet)
+						foreach (int item in hashSet)
 						{
 							int key = Col_get_argb(item) & 0xFFFFFF;
 							int num12 = 0;
@@ -334,15 +333,10 @@ namespace N_88Grph
 		}
 
 		/// <summary>
-		/// The colour that Col_ary_y's 8-level search looks up for a key byte. The key is only the
-		/// low byte of (R << 16) + (G << 8) + B, that is B, so this is B at 8 levels with R and G 0,
-		/// as Pal_sr98_one_ary_8 would give it.
+		/// The opaque ARGB colour of a packed (R << 16) + (G << 8) + B key.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private static int Col_get_argb(byte b)
-		{
-			return Pal_sr98_one_8_org(Vector128.Create(0, 0, b, 0), null);
-		}
+		private static int Col_get_argb(int rgb) => unchecked((int)0xFF000000) | rgb;
 
 		/// <summary>
 		/// Splits each row into three colour planes, with optional per-channel gain and optional

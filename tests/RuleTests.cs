@@ -82,8 +82,7 @@ public class RuleTests
 		for (int p = 0; p < 3; p++)
 			planes[p] = new[] { new byte[4], new byte[4] };
 		void Put(int y, int x, int rgb) { planes[2][y][x] = (byte)(rgb >> 16); planes[1][y][x] = (byte)(rgb >> 8); planes[0][y][x] = (byte)rgb; }
-		Put(0, 0, 0x00FF00); Put(0, 2, 0x00FF00);
-		Put(1, 0, 0x0000FF); Put(1, 2, 0xFF0000);
+		for (int x = 0; x < 4; x++) { Put(0, x, 0x00FF00); Put(1, x, x < 3 ? 0x0000FF : 0xFF0000); }
 		var pc = Pc(PC98VM);
 		using var form = new Form1();
 		var map = (short[][])Call(form, "Col_ary_y", planes, a_col, pc);

@@ -2,6 +2,9 @@ using System.Drawing.Imaging;
 using System.Reflection;
 using N_88Grph;
 
+// Windows Forms and libgdiplus under Mono are not safe for forms made on several threads at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace N_88Grph.Tests;
 
 /// <summary>Pictures the tests make themselves, and reflection onto Form1's private parts.</summary>

@@ -779,9 +779,10 @@ namespace N_88Grph {
 		}
 		/// <summary>
 		/// Analog colour (PC88SR, PC98VM): rows of ARGB on the machine's level grid in at most
-		/// Max_col colours. A picture that already fits goes through Dot_add's first branch and is
-		/// drawn in its own colours; any other is drawn with the palette of Pallete_init_sse / _avx2,
-		/// entries past it and colours past Max_col going to the nearest colour kept.
+		/// Max_col colours. A picture that already fits goes, when pc.color_ck, through Dot_add's
+		/// first branch and is drawn in its own colours; any other is drawn with the palette of
+		/// Pallete_init_sse / _avx2, entries past it and colours past Max_col going to the nearest
+		/// colour kept.
 		/// </summary>
 		private int[][] Conv_analog(Bitmap bmp, PC_Setting pc) {
 			byte[][][] planes;
@@ -794,7 +795,8 @@ namespace N_88Grph {
 			} else {
 				(planes, a_col, _col, o128) = Col_ary_y_sse(bmp, pc);
 			}
-			if (a_col.Length <= pc.Max_col) {
+			bool few = a_col.Length <= pc.Max_col;
+			if (few && pc.color_ck) {
 				// Dot_add's first branch: the picture's own colours are already on the machine's
 				// grid. Col_ary_y seeks them in planes of those colours, without alpha, in
 				// descending order.
@@ -805,7 +807,9 @@ namespace N_88Grph {
 				Dot_add(pc.fake_max, pc, grid, a_col.Select(c => c & 0xFFFFFF).OrderByDescending(c => c).ToArray());
 				return _col;
 			}
-			var d = Dot_add(pc.fake_max, pc, planes, a_col);
+			// Unchecked, such a picture is drawn with a chosen palette too: Dot_add gets a colour
+			// list too long for its first branch.
+			var d = Dot_add(pc.fake_max, pc, planes, few ? new int[pc.Max_col + 1] : a_col);
 			short[][] idx = pc.tiling && pc.fake_raw ? d.rgb2 : d.rgb;
 			var ex_pal = new Dictionary<int, int>();
 			Pal_init pi;

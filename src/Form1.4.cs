@@ -22,7 +22,7 @@ namespace N_88Grph {
             Tb_saido.Text = "1.0";
             Tb_gamma.Text = "1.0";
             Tb_cyu.Text = "0.0";
-            Cb_adjust_x.Checked = Cb_adjust_y.Checked = true;
+            Cb_adjust_x.Checked = Cb_adjust_y.Checked = Cb_color_ck.Checked = true;
             Cb_normalize.Checked = true;
             cb_dizer.Checked = true;
             Rb_gosa.Checked = true;
@@ -116,6 +116,7 @@ namespace N_88Grph {
             pc.is_diter = cb_dizer.Checked;
             pc.tiling = Rb_tiling.Checked;
             pc.is_avx2 = Cb_Avx2.Checked;
+            pc.color_ck = Cb_color_ck.Checked;
             (pc.r_mul, pc.g_mul, pc.b_mul) = (mode_mul[Cmb_mode.SelectedIndex][0], mode_mul[Cmb_mode.SelectedIndex][1], mode_mul[Cmb_mode.SelectedIndex][2]);
             // Tiling paint draws the raw-colour half; the fake frame may pick the diffused one.
             pc.fake_raw = true;

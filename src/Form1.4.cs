@@ -26,9 +26,9 @@ namespace N_88Grph {
             Cb_normalize.Checked = true;
             cb_dizer.Checked = true;
             Rb_gosa.Checked = true;
+            Cmb_P80mk2_c.SelectedIndex = 7;
             Rb_p80mk2_s2.Checked = true;
             Rb_pc60_col.CheckedChanged += Rb_p80mk2_s2_CheckedChanged;
-            Cmb_P80mk2_c.SelectedIndex = 7;
             Cmb_mode.SelectedIndex = 0;
             Cmb_fake_mode.SelectedIndex = 0;
             Cmb_fake_lev.SelectedIndex = 0;
@@ -69,7 +69,7 @@ namespace N_88Grph {
             var (col, _) = Color_4_set();
             CheckBox[] hyb = { Cb_hyb0, Cb_hyb1, Cb_hyb2, Cb_hyb3 };
             for (int i = 0; i < hyb.Length; i++) {
-                hyb[i].Text = col[i] < 0 ? "-" : col_name[col[i]];
+                hyb[i].Text = col_name[col[i]];
             }
         }
 
@@ -210,7 +210,7 @@ namespace N_88Grph {
 
         private void Form1_FormClosed(object? sender, FormClosedEventArgs e) => is_stop = true;
 
-        private void But_bench_Click(object? sender, EventArgs e) => Program.Debug(10);
+        private void But_bench_Click(object? sender, EventArgs e) => Program.Debug(3);
 
         /// <summary>
         /// Saturation (彩度) and gamma, applied to the scaled picture before it is converted.

@@ -804,13 +804,13 @@ namespace N_88Grph {
 				for (int i = 0; i < 3; i++) {
 					grid[i] = Array.ConvertAll(_col, row => Array.ConvertAll(row, c => (byte)(c >> 8 * i)));
 				}
-				Dot_add(pc.fake_max, pc, grid, a_col.Select(c => c & 0xFFFFFF).OrderByDescending(c => c).ToArray());
+				Dot_add(0, pc, grid, a_col.Select(c => c & 0xFFFFFF).OrderByDescending(c => c).ToArray());
 				return _col;
 			}
 			// Unchecked, such a picture is drawn with a chosen palette too: Dot_add gets a colour
 			// list too long for its first branch.
-			var d = Dot_add(pc.fake_max, pc, planes, few ? new int[pc.Max_col + 1] : a_col);
-			short[][] idx = pc.tiling && pc.fake_raw ? d.rgb2 : d.rgb;
+			var d = Dot_add(0, pc, planes, few ? new int[pc.Max_col + 1] : a_col);
+			short[][] idx = pc.tiling ? d.rgb2 : d.rgb;
 			var ex_pal = new Dictionary<int, int>();
 			Pal_init pi;
 			int[] pal;

@@ -1234,11 +1234,12 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 	{
 		// The planes are B, G, R, and so are the gains.
 		var (planes, a_col, _) = Col_ary_y(bmp, new float[] { pc.b_mul, pc.g_mul, pc.r_mul }, pc);
-		// Table indices by tiling paint or error diffusion; tiling paint may draw its raw half.
-		var dot = Dot_add(pc.fake_max, pc, planes, a_col);
+		// Table indices by tiling paint or error diffusion. Tiling paint draws its raw half: the
+		// diffused half is the picture at a half or a quarter of its strength.
+		var dot = Dot_add(0, pc, planes, a_col);
 		short[][] idx = dot.rgb;
 		short[][] cyu = dot.cyu;
-		if (pc.tiling && pc.fake_raw)
+		if (pc.tiling)
 		{
 			idx = dot.rgb2;
 			cyu = dot.cyu2;

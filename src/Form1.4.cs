@@ -2,9 +2,8 @@ namespace N_88Grph {
     public partial class Form1 : Form {
         // The digital colours in index order (B = 1, R = 2, G = 4).
         static readonly string[] col_name = { "黒", "青", "赤", "マゼンタ", "緑", "シアン", "黄", "白" };
-        // Cmb_mode: the r/g/b gains of Col_ary_y; Cmb_fake_lev: Dot_add's max for tiling paint.
+        // Cmb_mode: the r/g/b gains of Col_ary_y.
         static readonly float[][] mode_mul = { new[] { 1f, 1f, 1f }, new[] { 1.2f, 1f, 1f }, new[] { 1f, 1.2f, 1f }, new[] { 1f, 1f, 1.2f } };
-        static readonly int[] fake_lev = { 0, 255, 213, 201, 170, 128 };
         // Load_bmp's lock, shared by the files that a folder job converts at once.
         ReaderWriterLockSlim RWLS = new ReaderWriterLockSlim();
         volatile bool is_stop;
@@ -16,9 +15,6 @@ namespace N_88Grph {
             Cmb_max_col.Items.AddRange(new object[] { "2", "4", "8", "16" });
             Cmb_P80mk2_c.Items.AddRange(col_name);
             Cmb_mode.Items.AddRange(new object[] { "RGB 1:1:1", "R x1.2", "G x1.2", "B x1.2" });
-            Cmb_fake.Items.AddRange(new object[] { "なし", "あり" });
-            Cmb_fake_mode.Items.AddRange(new object[] { "誤差拡散", "元色" });
-            Cmb_fake_lev.Items.AddRange(new object[] { "自動", "255", "213", "201", "170", "128" });
             Tb_saido.Text = "1.0";
             Tb_gamma.Text = "1.0";
             Tb_cyu.Text = "0.0";
@@ -28,11 +24,7 @@ namespace N_88Grph {
             Rb_gosa.Checked = true;
             Cmb_P80mk2_c.SelectedIndex = 7;
             Rb_p80mk2_s2.Checked = true;
-            Rb_pc60_col.CheckedChanged += Rb_p80mk2_s2_CheckedChanged;
             Cmb_mode.SelectedIndex = 0;
-            Cmb_fake_mode.SelectedIndex = 0;
-            Cmb_fake_lev.SelectedIndex = 0;
-            Cmb_fake.SelectedIndex = 0;
             Cmb_PC_sel.SelectedIndex = 0;
         }
 
@@ -77,9 +69,8 @@ namespace N_88Grph {
 
         private void Cmb_P80mk2_c_SelectedIndexChanged(object? sender, EventArgs e) => Rb_p80mk2_s2_CheckedChanged(sender, e);
 
-        // The fake frame's mode and level only apply while it is on.
+        // The fake frame offers no choice: tiling paint draws Dot_add's raw half (see Digital_map).
         private void Cmb_fake_SelectedIndexChanged(object? sender, EventArgs e) {
-            Cmb_fake_mode.Enabled = Cmb_fake_lev.Enabled = Cmb_fake.SelectedIndex == 1;
         }
 
         /// <summary>
@@ -118,12 +109,6 @@ namespace N_88Grph {
             pc.is_avx2 = Cb_Avx2.Checked;
             pc.color_ck = Cb_color_ck.Checked;
             (pc.r_mul, pc.g_mul, pc.b_mul) = (mode_mul[Cmb_mode.SelectedIndex][0], mode_mul[Cmb_mode.SelectedIndex][1], mode_mul[Cmb_mode.SelectedIndex][2]);
-            // Tiling paint draws the raw-colour half; the fake frame may pick the diffused one.
-            pc.fake_raw = true;
-            if (Cmb_fake.SelectedIndex == 1) {
-                pc.fake_max = fake_lev[Cmb_fake_lev.SelectedIndex];
-                pc.fake_raw = Cmb_fake_mode.SelectedIndex == 1;
-            }
             Cyu.is_cyukan = val[2] > 0;
             Cyu.lim_dist = (int)(val[2] * 255 * 255 * 3);
             return pc;
@@ -145,8 +130,11 @@ namespace N_88Grph {
         }
 
         private void But_exec_fold_Click(object? sender, EventArgs e) {
+            if (!fold_task.IsCompleted) {
+                return;
+            }
             PC_Setting pc = Read_setting();
-            if (pc == null || !fold_task.IsCompleted) {
+            if (pc == null) {
                 return;
             }
             using (var dlg = new FolderBrowserDialog()) {

@@ -93,8 +93,6 @@ namespace N_88Grph
             public Int32 [] hyb_col = new Int32 [4];
             public float gamma = 1f;
             public bool is_avx2;     // Col_ary_y_avx / Pallete_init_avx2 in place of the _sse pair
-            public int fake_max;     // Dot_add's max for tiling paint, 0 = the table's value
-            public bool fake_raw;    // tiling paint draws the raw-colour half of Dot_add's pair
             public bool color_ck;    // 画像チェック: a picture that already fits takes Dot_add's direct path
             };
 

@@ -1124,28 +1124,14 @@ namespace N_88Grph
 
 		/// <summary>
 		/// Shows a picture in a window of its own and returns at once. The window takes `bmp` and
-		/// disposes it when closed. A call from a worker thread is passed to the open Form1's UI
-		/// thread with BeginInvoke, which does not wait, so a UI thread that is waiting for the
-		/// worker cannot deadlock.
+		/// disposes it when closed.
 		/// </summary>
 		public static void Prev_frm(Bitmap bmp, string title)
 		{
-			Action show = delegate
-			{
-				Form frm = new Form { Text = title, ClientSize = bmp.Size };
-				frm.Controls.Add(new PictureBox { Image = bmp, Dock = DockStyle.Fill });
-				frm.FormClosed += delegate { bmp.Dispose(); };
-				frm.Show();
-			};
-			Form1 main = Application.OpenForms.OfType<Form1>().FirstOrDefault();
-			if (main != null && main.InvokeRequired)
-			{
-				main.BeginInvoke(show);
-			}
-			else
-			{
-				show();
-			}
+			Form frm = new Form { Text = title, ClientSize = bmp.Size };
+			frm.Controls.Add(new PictureBox { Image = bmp, Dock = DockStyle.Fill });
+			frm.FormClosed += delegate { bmp.Dispose(); };
+			frm.Show();
 		}
 	}
 }

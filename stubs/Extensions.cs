@@ -2,8 +2,8 @@
 // extension members, so the first commit's calls stay as they are; see README.md (stubs).
 namespace System.Windows.Forms
 {
-    /// <summary>The DPI modes of Application.SetHighDpiMode; Windows Forms on Mono has none, so the value is not used.</summary>
-    public enum HighDpiMode { DpiUnaware, SystemAware, PerMonitor, PerMonitorV2, DpiUnawareGdiScaled }
+    /// <summary>The DPI mode that the code passes to Application.SetHighDpiMode; Windows Forms on Mono has none, so it is not used.</summary>
+    public enum HighDpiMode { SystemAware }
 
     public static class ApplicationHighDpiExtensions
     {

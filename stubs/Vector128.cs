@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 namespace System.Runtime.Intrinsics
 {
     [StructLayout(LayoutKind.Sequential, Size = 16)]
-    public struct Vector128<T> : IEquatable<Vector128<T>> where T : struct
+    public struct Vector128<T> where T : struct
     {
         private ulong _lo, _hi;
 
@@ -20,20 +20,16 @@ namespace System.Runtime.Intrinsics
             set => Unsafe.Add(ref Unsafe.As<Vector128<T>, T>(ref this), i) = value;
         }
 
-        public readonly bool Equals(Vector128<T> other) => _lo == other._lo && _hi == other._hi;
-        public override readonly bool Equals(object obj) => obj is Vector128<T> v && Equals(v);
-        public override readonly int GetHashCode() => (_lo ^ _hi).GetHashCode();
-        public static bool operator ==(Vector128<T> a, Vector128<T> b) => a.Equals(b);
-        public static bool operator !=(Vector128<T> a, Vector128<T> b) => !a.Equals(b);
+        public static bool operator ==(Vector128<T> a, Vector128<T> b) => a._lo == b._lo && a._hi == b._hi;
+        public static bool operator !=(Vector128<T> a, Vector128<T> b) => !(a == b);
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 32)]
-    public struct Vector256<T> : IEquatable<Vector256<T>> where T : struct
+    public struct Vector256<T> where T : struct
     {
         private Vector128<T> _lo, _hi;
 
         public static int Count => 32 / Unsafe.SizeOf<T>();
-        public static Vector256<T> Zero => default;
 
         internal T this[int i]
         {
@@ -43,12 +39,6 @@ namespace System.Runtime.Intrinsics
 
         internal Vector128<T> Lower { readonly get => _lo; set => _lo = value; }
         internal Vector128<T> Upper { readonly get => _hi; set => _hi = value; }
-
-        public readonly bool Equals(Vector256<T> other) => _lo == other._lo && _hi == other._hi;
-        public override readonly bool Equals(object obj) => obj is Vector256<T> v && Equals(v);
-        public override readonly int GetHashCode() => _lo.GetHashCode() ^ _hi.GetHashCode();
-        public static bool operator ==(Vector256<T> a, Vector256<T> b) => a.Equals(b);
-        public static bool operator !=(Vector256<T> a, Vector256<T> b) => !a.Equals(b);
     }
 
     /// <summary>The Vector128 helpers that the code calls: Create, the As* reinterpretations and lane access.</summary>

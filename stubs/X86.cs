@@ -135,8 +135,6 @@ namespace System.Runtime.Intrinsics.X86
 
     public abstract class Sse2 : Sse
     {
-        public static new bool IsSupported => true;
-
         public static Vector128<short> Add(Vector128<short> left, Vector128<short> right)
         {
             for (var i = 0; i < 8; i++) left[i] = unchecked((short)(left[i] + right[i]));
@@ -449,8 +447,6 @@ namespace System.Runtime.Intrinsics.X86
 
     public abstract class Sse3 : Sse2
     {
-        public static new bool IsSupported => true;
-
         /// <summary>haddps: left0+left1, left2+left3, right0+right1, right2+right3.</summary>
         public static Vector128<float> HorizontalAdd(Vector128<float> left, Vector128<float> right)
         {
@@ -493,8 +489,6 @@ namespace System.Runtime.Intrinsics.X86
 
     public abstract class Ssse3 : Sse3
     {
-        public static new bool IsSupported => true;
-
         /// <summary>pabsw: |v| as unsigned, so -32768 gives 32768.</summary>
         public static Vector128<ushort> Abs(Vector128<short> value)
         {
@@ -572,8 +566,6 @@ namespace System.Runtime.Intrinsics.X86
 
     public abstract class Sse41 : Ssse3
     {
-        public static new bool IsSupported => true;
-
         /// <summary>pmovzxbw: the lower eight bytes, zero-extended.</summary>
         public static Vector128<short> ConvertToVector128Int16(Vector128<byte> value)
         {
@@ -621,13 +613,11 @@ namespace System.Runtime.Intrinsics.X86
         }
     }
 
-    public abstract class Sse42 : Sse41 { public static new bool IsSupported => true; }
+    public abstract class Sse42 : Sse41 { }
 
     /// <summary>The 256-bit float forms work on each 128-bit half with the Sse/Sse2 forms, except where the instruction crosses halves.</summary>
     public abstract class Avx : Sse42
     {
-        public static new bool IsSupported => true;
-
         public static Vector256<float> Add(Vector256<float> left, Vector256<float> right)
             => SoftLanes.Join(Sse.Add(left.Lower, right.Lower), Sse.Add(left.Upper, right.Upper));
         public static Vector256<double> Add(Vector256<double> left, Vector256<double> right)
@@ -726,8 +716,6 @@ namespace System.Runtime.Intrinsics.X86
     /// shuffle, byte shift and alignr), except the permutes, the widening conversion and the gathers.</summary>
     public abstract class Avx2 : Avx
     {
-        public static new bool IsSupported => true;
-
         public static Vector256<int> Add(Vector256<int> left, Vector256<int> right)
             => SoftLanes.Join(Sse2.Add(left.Lower, right.Lower), Sse2.Add(left.Upper, right.Upper));
         public static Vector256<int> Subtract(Vector256<int> left, Vector256<int> right)
@@ -876,8 +864,6 @@ namespace System.Runtime.Intrinsics.X86
     /// double is a*b+c in double.</summary>
     public abstract class Fma : Avx
     {
-        public static new bool IsSupported => true;
-
         public static Vector128<float> MultiplyAdd(Vector128<float> a, Vector128<float> b, Vector128<float> c)
         {
             for (var i = 0; i < 4; i++) a[i] = (float)((double)a[i] * b[i] + c[i]);

@@ -20,7 +20,7 @@ public class JobTests
 	public void Window_starts_with_every_list_filled()
 	{
 		using var form = new Form1();
-		foreach (var name in new[] { "Cmb_PC_sel", "Cmb_max_col", "Cmb_P80mk2_c", "Cmb_mode", "Cmb_fake", "Cmb_fake_mode", "Cmb_fake_lev" })
+		foreach (var name in new[] { "Cmb_PC_sel", "Cmb_max_col", "Cmb_P80mk2_c", "Cmb_mode" })
 		{
 			var cmb = Field<ComboBox>(form, name);
 			Assert.True(cmb.Items.Count > 1, name);
@@ -59,18 +59,30 @@ public class JobTests
 		new object[] { PC88SR_gray, 640, 400 },  // grey
 	};
 
+	// Red, green, blue and white bands over the top half of the photo.
+	static readonly int[] band = { 0xFF0000, 0x00FF00, 0x0000FF, 0xFFFFFF };
+
+	static int Near(int[] pal, int c) => pal.OrderBy(p => Enumerable.Range(0, 3).Sum(k => Math.Pow((p >> 8 * k & 255) - (c >> 8 * k & 255), 2))).First();
+
 	[Theory]
 	[MemberData(nameof(Kinds))]
 	public void One_file_gives_the_machine_size_in_its_palette(Form1.PC_Setting.PC_sel machine, int w, int h)
 	{
-		string dir = TempDir();
-		string src = SavePhoto(dir, "photo.png", 400, 300);
+		string dir = TempDir(), src = Path.Combine(dir, "photo.png");
+		using (var bmp = Photo(400, 250))
+		{
+			using (var g = Graphics.FromImage(bmp))
+				for (int i = 0; i < 4; i++)
+					g.FillRectangle(new SolidBrush(Color.FromArgb(255, Color.FromArgb(band[i]))), i * 100, 0, 100, 125);
+			bmp.Save(src);
+		}
 		using var form = Open(machine);
 		var pc = form.Read_setting();
 		string out_name = form.Conv_file(src, pc, false);
 
 		Assert.Equal(Path.Combine(dir, machine.ToString(), "photo.png"), out_name);
-		var (ow, oh, cols) = Read(out_name);
+		var (ow, oh, px) = Read(out_name);
+		var cols = new HashSet<int>(px);
 		Assert.Equal((w, h), (ow, oh));
 		Assert.True(cols.Count <= pc.Max_col, $"{cols.Count} colours");
 		Assert.True(cols.Count > 1);
@@ -83,6 +95,41 @@ public class JobTests
 			_ => digital,
 		};
 		Assert.Subset(new HashSet<int>(allowed), cols);
+
+		// The middle of each band shows its own colour most (for four colours, the nearest of the
+		// four); grey bands go by brightness.
+		int[] most = Enumerable.Range(0, 4).Select(i => Read(out_name, 4 * i + 1, 2, 4 * i + 3, 6).px.GroupBy(c => c).OrderByDescending(c => c.Count()).First().Key).ToArray();
+		if (machine == PC88SR_gray)
+		{
+			Assert.Equal(new[] { 2, 0, 1, 3 }, Enumerable.Range(0, 4).OrderBy(i => most[i]));
+			Assert.Equal(4, most.Distinct().Count());
+			return;
+		}
+		int[] refs = machine == PC80Mk2 ? pc.color_4_dat.Select(i => digital[i]).ToArray() : band;
+		for (int i = 0; i < 4; i++)
+			Assert.True(Near(refs, band[i]) == Near(refs, most[i]), $"band {i}: {most[i]:X6}");
+	}
+
+	static double Mean(string path) => Read(path).px.Average(c => (c >> 16 & 255) + (c >> 8 & 255) + (c & 255)) / 3;
+
+	static IEnumerable<int> Choices(ComboBox cmb) => cmb.Items.Count == 0 ? new[] { -1 } : Enumerable.Range(0, cmb.Items.Count);
+
+	[Theory]
+	[InlineData(PC8801)]
+	[InlineData(PC98VM)]
+	public void Tiling_paint_keeps_the_picture_s_strength_whatever_the_fake_frame(Form1.PC_Setting.PC_sel machine)
+	{
+		string src = SavePhoto(TempDir(), "photo.png", 400, 250);
+		double want = Mean(src);
+		using var form = Open(machine);
+		Field<RadioButton>(form, "Rb_tiling").Checked = true;
+		var fake = new[] { "Cmb_fake", "Cmb_fake_mode", "Cmb_fake_lev" }.Select(n => Field<ComboBox>(form, n)).ToArray();
+		foreach (int f in Choices(fake[0])) foreach (int m in Choices(fake[1])) foreach (int l in Choices(fake[2]))
+		{
+			(fake[0].SelectedIndex, fake[1].SelectedIndex, fake[2].SelectedIndex) = (f, m, l);
+			double got = Mean(form.Conv_file(src, form.Read_setting(), false));
+			Assert.True(Math.Abs(got - want) < want / 5, $"fake {f} {m} {l}: mean {got:F0}, source {want:F0}");
+		}
 	}
 
 	static int[] Levels(int[] lev) => (from r in lev from g in lev from b in lev select (r << 16) | (g << 8) | b).ToArray();
@@ -134,6 +181,10 @@ public class JobTests
 			SavePhoto(dir, $"p{i}.png", 320, 200, i);
 		using var form = Open(PC98VM);
 		form.fold_task = form.Conv_folder(dir, form.Read_setting(), 1);
+		// A second click while it runs leaves the settings of the files to come as they are.
+		Field<TextBox>(form, "Tb_cyu").Text = "0.5";
+		Call(form, "But_exec_fold_Click", form, EventArgs.Empty);
+		Assert.False(Cyu.is_cyukan);
 		Call(form, "But_stop_Click", form, EventArgs.Empty);
 		Wait(form);
 

@@ -48,15 +48,14 @@ static class TestKit
 		return path;
 	}
 
-	/// <summary>The distinct colours of a picture file.</summary>
-	public static (int w, int h, HashSet<int> cols) Read(string path)
+	/// <summary>A picture file's size and the colours of its box (x0, y0)-(x1, y1), in sixteenths of the size.</summary>
+	public static (int w, int h, int[] px) Read(string path, int x0 = 0, int y0 = 0, int x1 = 16, int y1 = 16)
 	{
 		using var bmp = new Bitmap(path);
-		var cols = new HashSet<int>();
-		for (int y = 0; y < bmp.Height; y++)
-			for (int x = 0; x < bmp.Width; x++)
-				cols.Add(bmp.GetPixel(x, y).ToArgb() & 0xFFFFFF);
-		return (bmp.Width, bmp.Height, cols);
+		var px = from y in Enumerable.Range(bmp.Height * y0 / 16, bmp.Height * (y1 - y0) / 16)
+				 from x in Enumerable.Range(bmp.Width * x0 / 16, bmp.Width * (x1 - x0) / 16)
+				 select bmp.GetPixel(x, y).ToArgb() & 0xFFFFFF;
+		return (bmp.Width, bmp.Height, px.ToArray());
 	}
 
 	public static T Field<T>(object obj, string name) => (T)obj.GetType().GetField(name, All).GetValue(obj);

@@ -779,10 +779,9 @@ namespace N_88Grph {
 		}
 		/// <summary>
 		/// Analog colour (PC88SR, PC98VM): rows of ARGB on the machine's level grid in at most
-		/// Max_col colours. A picture that already fits goes, when pc.color_ck, through Dot_add's
-		/// first branch and is drawn in its own colours; any other is drawn with the palette of
-		/// Pallete_init_sse / _avx2, entries past it and colours past Max_col going to the nearest
-		/// colour kept.
+		/// Max_col colours. A picture that already fits is drawn, when pc.color_ck, in its own
+		/// colours; any other is drawn with the palette of Pallete_init_sse / _avx2, entries past
+		/// it and colours past Max_col going to the nearest colour kept.
 		/// </summary>
 		private int[][] Conv_analog(Bitmap bmp, PC_Setting pc) {
 			byte[][][] planes;
@@ -797,14 +796,8 @@ namespace N_88Grph {
 			}
 			bool few = a_col.Length <= pc.Max_col;
 			if (few && pc.color_ck) {
-				// Dot_add's first branch: the picture's own colours are already on the machine's
-				// grid. Col_ary_y seeks them in planes of those colours, without alpha, in
-				// descending order.
-				var grid = new byte[3][][];
-				for (int i = 0; i < 3; i++) {
-					grid[i] = Array.ConvertAll(_col, row => Array.ConvertAll(row, c => (byte)(c >> 8 * i)));
-				}
-				Dot_add(0, pc, grid, a_col.Select(c => c & 0xFFFFFF).OrderByDescending(c => c).ToArray());
+				// The picture's own colours are already on the machine's grid. (Dot_add's first
+				// branch gives only each row's list of colours, which draws nothing.)
 				return _col;
 			}
 			// Unchecked, such a picture is drawn with a chosen palette too: Dot_add gets a colour

@@ -429,8 +429,9 @@ namespace N_88Grph {
 				Add(ref all_ave1[s], org_pix[0][y][x]);
 				Add(ref all_ave2[s], org_pix[1][y][x]);
 			});
-			void fy(int ix) => Pick(ix, Pal_sr98_one_8_org, s => (all_ave1[s].GetElement(0), all_ave1[s].GetElement(1), all_ave2[s].GetElement(0), all_ave2[s].GetElement(1)));
-			void fz(int ix) => Pick(ix, Pal_sr98_one_16_org, s => (all_ave1[s].GetElement(0), all_ave1[s].GetElement(1), all_ave2[s].GetElement(0), all_ave2[s].GetElement(1)));
+			void fy(int ix) => Pick(ix, Pal_sr98_one_8_org, Sums);
+			void fz(int ix) => Pick(ix, Pal_sr98_one_16_org, Sums);
+			(long, long, long, long) Sums(int s) => (all_ave1[s].GetElement(0), all_ave1[s].GetElement(1), all_ave2[s].GetElement(0), all_ave2[s].GetElement(1));
 		}
 		}
 		/// <summary>
@@ -488,8 +489,9 @@ namespace N_88Grph {
 			}
 			// As fx, with the pixel's (R, G, B, 1) in one vector.
 			void ga(int ix) => Count(ix, col_pix, (y, x, s) => Add(ref all_ave2[s], org_pix[y][x]));
-			void gb(int ix) => Pick(ix, Pal_sr98_one_8_org, s => (all_ave2[s].GetElement(0), all_ave2[s].GetElement(1), all_ave2[s].GetElement(2), all_ave2[s].GetElement(3)));
-			void gc(int ix) => Pick(ix, Pal_sr98_one_16_org, s => (all_ave2[s].GetElement(0), all_ave2[s].GetElement(1), all_ave2[s].GetElement(2), all_ave2[s].GetElement(3)));
+			void gb(int ix) => Pick(ix, Pal_sr98_one_8_org, Sums);
+			void gc(int ix) => Pick(ix, Pal_sr98_one_16_org, Sums);
+			(long, long, long, long) Sums(int s) => (all_ave2[s].GetElement(0), all_ave2[s].GetElement(1), all_ave2[s].GetElement(2), all_ave2[s].GetElement(3));
 		}
 		}
 		/// <summary>

@@ -86,11 +86,12 @@ public class JobTests
 		Assert.Equal((w, h), (ow, oh));
 		Assert.True(cols.Count <= pc.Max_col, $"{cols.Count} colours");
 		Assert.True(cols.Count > 1);
+		int[] four = pc.color_4_dat.Select(i => digital[i]).ToArray();
 		int[] allowed = machine switch
 		{
 			PC88SR => Levels(new[] { 0, 63, 95, 127, 159, 191, 223, 255 }),
 			PC98VM => Levels(new[] { 0, 31, 47, 63, 79, 95, 111, 127, 143, 159, 175, 191, 207, 223, 239, 255 }),
-			PC80Mk2 => pc.color_4_dat.Select(i => digital[i]).ToArray(),
+			PC80Mk2 => four,
 			PC88SR_gray => Enumerable.Range(0, 256).Select(v => v * 0x010101).ToArray(),
 			_ => digital,
 		};
@@ -105,7 +106,7 @@ public class JobTests
 			Assert.Equal(4, most.Distinct().Count());
 			return;
 		}
-		int[] refs = machine == PC80Mk2 ? pc.color_4_dat.Select(i => digital[i]).ToArray() : band;
+		int[] refs = machine == PC80Mk2 ? four : band;
 		for (int i = 0; i < 4; i++)
 			Assert.True(Near(refs, band[i]) == Near(refs, most[i]), $"band {i}: {most[i]:X6}");
 	}

@@ -523,11 +523,11 @@ internal class Avx_Math
     public static Vector256<short> To_short(Vector128<short> low, Vector128<short> hi)
         => low.ToVector256().WithUpper(hi);
 
-    // high bit is removed
+    // Saturated shorts of the eight ints fill the lower half; the upper half is zero.
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static Vector256<short> To_short(Vector256<int> val)
     {
-        var and = Vector128.Create((short)0xFF, 0xFF, 0xFF, 0xFF, 0, 0, 0, 0);
+        var and = Vector128.Create((short)-1, -1, -1, -1, 0, 0, 0, 0);
         var lo = val.GetLower();
         var hi = val.GetUpper();
         return To_short(
@@ -1086,76 +1086,75 @@ internal class Avx_Math
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static unsafe Vector256<float>[] Ary_to_vec(float* ary, int count)
     {
-        // Allocates count vectors of 32 bytes each on the stack before copying them into a heap
-        // array. A large count uses that much stack.
-        Span<Vector256<float>> vec = stackalloc Vector256<float>[count];
+        // Loads count vectors of 32 bytes each straight into a heap array.
+        var vec = new Vector256<float>[count];
         for (int i = 0; i < vec.Length; i++)
         {
             // Reads count * 8 floats starting at ary with no bounds check.
             vec[i] = Avx.LoadVector256(ary + (i << 3));
         }
 
-        return vec.ToArray();
+        return vec;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static unsafe Vector256<int>[] Ary_to_vec(int* ary, int count)
     {
-        Span<Vector256<int>> vec = stackalloc Vector256<int>[count];
+        var vec = new Vector256<int>[count];
         for (int i = 0; i < vec.Length; ++i)
         {
             vec[i] = Avx.LoadVector256(ary + (i << 3));
         }
 
-        return vec.ToArray();
+        return vec;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static unsafe Vector256<short>[] Ary_to_vec(short* ary, int count)
     {
-        Span<Vector256<short>> vec = stackalloc Vector256<short>[count];
+        var vec = new Vector256<short>[count];
         for (int i = 0; i < vec.Length; i++)
         {
             vec[i] = Avx.LoadVector256(ary + (i << 4));
         }
 
-        return vec.ToArray();
+        return vec;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static unsafe Vector256<byte>[] Ary_to_vec(byte* ary, int count)
     {
-        Span<Vector256<byte>> vec = stackalloc Vector256<byte>[count];
+        var vec = new Vector256<byte>[count];
         for (int i = 0; i < vec.Length; i++)
         {
             vec[i] = Avx.LoadVector256(ary + (i << 5));
         }
 
-        return vec.ToArray();
+        return vec;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static unsafe Vector256<double>[] Ary_to_vec(double* ary, int count)
     {
-        Span<Vector256<double>> vec = stackalloc Vector256<double>[count];
+        var vec = new Vector256<double>[count];
         for (int i = 0; i < vec.Length; i++)
         {
             vec[i] = Avx.LoadVector256(ary + (i << 2));
         }
 
-        return vec.ToArray();
+        return vec;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static unsafe Vector256<long>[] Ary_to_vec(long* ary, int count)
     {
-        Span<Vector256<long>> vec = stackalloc Vector256<long>[count];
+        var vec = new Vector256<long>[count];
         for (int i = 0; i < vec.Length; i++)
         {
             vec[i] = Avx.LoadVector256(ary + (i << 2));
         }
 
-        return vec.ToArray();
+        return vec;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -287,8 +287,7 @@ namespace N_88Grph
                                 ret[i] = (byte)ckf;
                                 _tmp1[i] += ckf * 0.25;
                                 _tmp1[i + 1] += ckf * 0.25;
-                                i += 2;
-                                _tmp0[i] += ckf * 0.5;
+                                _tmp0[i + 1] += ckf * 0.5;
                             }
                             else
                             {
@@ -296,8 +295,7 @@ namespace N_88Grph
                                 ret[i] = (byte)ckf;
                                 _tmp1[i] += ckf * 0.25;
                                 _tmp1[i + 1] += ckf * 0.25;
-                                i += 2;
-                                _tmp0[i] += ckf * 0.5;
+                                _tmp0[i + 1] += ckf * 0.5;
                             }
                         }
                         else
@@ -306,8 +304,7 @@ namespace N_88Grph
                             var ckf = _tmp0[i]+_ary[i];
                             _tmp1[i] += ckf * 0.25;
                             _tmp1[i + 1] += ckf * 0.25;
-                            i += 2;
-                            _tmp0[i] += ckf * 0.5;
+                            _tmp0[i + 1] += ckf * 0.5;
                         }
                     }
                     break;

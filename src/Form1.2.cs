@@ -522,6 +522,7 @@ namespace N_88Grph {
 						p[i] = 0;
 						l_col[i] = col[i][p[i]];
 						p[i]++;
+						continue;
 					} else {
 						l_col[i] = org[i];
 						p[i] = max_c;

@@ -778,6 +778,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 										list_2_1[0].RemoveAt(_6);
 										list_2_1[1].RemoveAt(_6);
 										list_2_1[2].RemoveAt(_6);
+										Array.Copy(check, _6 + 1, check, _6, check.Length - _6 - 1);
 										if (list_0.Count <= 20)
 										{
 											goto BREAK_SMA;
@@ -794,6 +795,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 									list_2_1[0].RemoveAt(_6);
 									list_2_1[1].RemoveAt(_6);
 									list_2_1[2].RemoveAt(_6);
+									Array.Copy(check, _6 + 1, check, _6, check.Length - _6 - 1);
 
 									if (list_0.Count <= 20)
 									{

@@ -263,11 +263,12 @@ namespace N_88Grph {
             ReaderWriterLockSlim RWLS = new ReaderWriterLockSlim();
             Bitmap b;b=Load_bmp(file_name,null,ref RWLS, out _);
             byte[][][] ary= Cyu.Col_ary_y(b);
+            b.Dispose();
             int kaku_n = 8;
             byte kaku_col_perc = 255;
                 double kaku_limit = 1.0;
             // Settings are fixed for this test: eight steps, full colour strength (255) and a
-            // limit of 1.0; the preview bitmap replaces the loaded one in b.
+            // limit of 1.0; the preview bitmap replaces the loaded one, disposed above, in b.
             b= Cyu.Prev_bmp(Cyu.Kakusan_proc(ary,kaku_n, kaku_col_perc, kaku_limit, 0.0, 0.0));
             Prev_frm(b,"test1");
         }

@@ -46,15 +46,15 @@ internal class Sse2_Math {
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static (Vector128<short>[] ary, int tail) Int_to_short_ary(ReadOnlySpan<Vector128<int>> val) {
 		var (mod, tail) = (val.Length >> 1, val.Length & 1);
-		// The work buffer lives on the stack, so its size grows with half the input length.
-		Span<Vector128<short>> wk = stackalloc Vector128<short>[mod + tail];
+		// The work buffer is the returned array, so its size grows with half the input length.
+		var wk = new Vector128<short>[mod + tail];
 
 		for (var i = 0; i < mod; i++)
 			wk[i] = To_short(val.Slice(i << 1, 2));
 		if (tail != 0)
 			wk[^1] = To_short(val[^1], Vector128<int>.Zero);
 
-		return (wk.ToArray(), tail);
+		return (wk, tail);
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -941,95 +941,95 @@ internal class Sse2_Math {
 
 	/// <summary>
 	/// Both ary and count*16 bytes from it must be 16-byte aligned and readable. The vectors are
-	/// staged on the stack before copying, and a negative count throws.
+	/// loaded into a heap array, and a negative count throws.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static unsafe Vector128<float>[] Ary_to_vec_align(float* ary, int count) {
-		Span<Vector128<float>> vec = stackalloc Vector128<float>[count];
+		var vec = new Vector128<float>[count];
 		for (var i = 0; i < vec.Length; i++)
 			vec[i] = Sse.LoadAlignedVector128(ary + (i << 2));
-		return vec.ToArray();
+		return vec;
 	}
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static unsafe Vector128<int>[] Ary_to_vec_align(int* ary, int count) {
-		Span<Vector128<int>> vec = stackalloc Vector128<int>[count];
+		var vec = new Vector128<int>[count];
 		for (var i = 0; i < vec.Length; i++)
 			vec[i] = Sse2.LoadAlignedVector128(ary + (i << 2));
-		return vec.ToArray();
+		return vec;
 	}
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static unsafe Vector128<double>[] Ary_to_vec_align(double* ary, int count) {
-		Span<Vector128<double>> vec = stackalloc Vector128<double>[count];
+		var vec = new Vector128<double>[count];
 		for (var i = 0; i < vec.Length; i++)
 			vec[i] = Sse2.LoadAlignedVector128(ary + (i << 1));
-		return vec.ToArray();
+		return vec;
 	}
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static unsafe Vector128<long>[] Ary_to_vec_align(long* ary, int count) {
-		Span<Vector128<long>> vec = stackalloc Vector128<long>[count];
+		var vec = new Vector128<long>[count];
 		for (var i = 0; i < vec.Length; i++)
 			vec[i] = Sse2.LoadAlignedVector128(ary + (i << 1));
-		return vec.ToArray();
+		return vec;
 	}
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static unsafe Vector128<short>[] Ary_to_vec_align(short* ary, int count) {
-		Span<Vector128<short>> vec = stackalloc Vector128<short>[count];
+		var vec = new Vector128<short>[count];
 		for (var i = 0; i < vec.Length; i++)
 			vec[i] = Sse2.LoadAlignedVector128(ary + (i << 3));
-		return vec.ToArray();
+		return vec;
 	}
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static unsafe Vector128<byte>[] Ary_to_vec_align(byte* ary, int count) {
-		Span<Vector128<byte>> vec = stackalloc Vector128<byte>[count];
+		var vec = new Vector128<byte>[count];
 		for (var i = 0; i < vec.Length; i++)
 			vec[i] = Sse2.LoadAlignedVector128(ary + (i << 4));
-		return vec.ToArray();
+		return vec;
 	}
 
 	/// <summary>
-	/// Unaligned loads with the same stride. Count vectors are staged on the stack.
+	/// Unaligned loads with the same stride into a heap array of count vectors.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static unsafe Vector128<float>[] Ary_to_vec(float* ary, int count) {
-		Span<Vector128<float>> vec = stackalloc Vector128<float>[count];
+		var vec = new Vector128<float>[count];
 		for (var i = 0; i < vec.Length; i++)
 			vec[i] = Sse.LoadVector128(ary + (i << 2));
-		return vec.ToArray();
+		return vec;
 	}
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static unsafe Vector128<int>[] Ary_to_vec(int* ary, int count) {	
-		Span<Vector128<int>> vec = stackalloc Vector128<int>[count];
+		var vec = new Vector128<int>[count];
 		for (var i = 0; i < vec.Length; i++)
 			vec[i] = Sse2.LoadVector128(ary + (i << 2));
-		return vec.ToArray();
+		return vec;
 	}
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static unsafe Vector128<double>[] Ary_to_vec(double* ary, int count) {
-		Span<Vector128<double>> vec = stackalloc Vector128<double>[count];
+		var vec = new Vector128<double>[count];
 		for (var i = 0; i < vec.Length; i++)
 			vec[i] = Sse2.LoadVector128(ary + (i << 1));
-		return vec.ToArray();
+		return vec;
 	}
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static unsafe Vector128<long>[] Ary_to_vec(long* ary, int count) {
-		Span<Vector128<long>> vec = stackalloc Vector128<long>[count];
+		var vec = new Vector128<long>[count];
 		for (var i = 0; i < vec.Length; i++)
 			vec[i] = Sse2.LoadVector128(ary + (i << 1));
-		return vec.ToArray();
+		return vec;
 	}
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static unsafe Vector128<short>[] Ary_to_vec(short* ary, int count) {
-		Span<Vector128<short>> vec = stackalloc Vector128<short>[count];
+		var vec = new Vector128<short>[count];
 		for (var i = 0; i < vec.Length; i++)
 			vec[i] = Sse2.LoadVector128(ary + (i << 3));
-		return vec.ToArray();
+		return vec;
 	}
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static unsafe Vector128<byte>[] Ary_to_vec(byte* ary, int count) {
-		Span<Vector128<byte>> vec = stackalloc Vector128<byte>[count];
+		var vec = new Vector128<byte>[count];
 		for (var i = 0; i < vec.Length; i++)
 			vec[i] = Sse2.LoadVector128(ary + (i << 4));
-		return vec.ToArray();
+		return vec;
 	}
 
 	/// <summary>

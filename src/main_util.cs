@@ -219,6 +219,7 @@ namespace N_88Grph
             {
                 using (StreamWriter wr = new StreamWriter(filen, false, System.Text.Encoding.UTF8))
                     for (int i = 0; i < str.Length; i++){wr.WriteLine(str[i]);}
+                if (decrypt) { EncryptFile(filen, filen); }
             }
             catch (Exception) {return false; }
             return true;
@@ -458,6 +459,7 @@ namespace N_88Grph
             while(ytmp < ymul)
             {
                 int jcnt = 0;
+                pos = _img.Stride * (y + ytmp);
                 while (jcnt < warr){
                     int icnt = 0;
                     while (icnt < xmul) { Marshal.WriteInt32(ptr, pos, col[jcnt]); icnt++; pos += 4; }

@@ -95,18 +95,18 @@ namespace N_88Grph
         private static extern int timeEndPeriod(int uPeriod);
 
         /// <summary>
-        /// Raises and then restores the 1 ms system timer resolution. Calls to timeBeginPeriod and
-        /// timeEndPeriod must pass matching values.
+        /// Raises the system timer resolution to 1 ms; End_Timer restores it. Calls to
+        /// timeBeginPeriod and timeEndPeriod must pass matching values.
         /// </summary>
         public static void Init_Timer()
         {
             _ = timeBeginPeriod(1);
-            _ = timeEndPeriod(1);
         }
         public static void End_Timer()
         {
             _ = timeBeginPeriod(10);
             _ = timeEndPeriod(10);
+            _ = timeEndPeriod(1);
         }
         /// <summary>
         /// Starts a winmm timer with both delay and resolution set to time in milliseconds. Returns

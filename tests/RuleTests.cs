@@ -59,6 +59,55 @@ public class RuleTests
 		Assert.True(r[0].SelectMany(x => x).Distinct().Count() <= 2);
 	}
 
+	[Fact]
+	public void Kakusan1_yuv2_quantises_every_pixel_of_a_row()
+	{
+		byte[] row = Cyu.Kakusan1_yuv2(Enumerable.Repeat((byte)200, 9).ToArray(), 128, 0);
+		Assert.All(row, v => Assert.NotEqual(0, v));                 // 200 is over the limit, with or without error
+		Assert.Equal(new byte[] { 72, 108, 126 }, row.Take(3));        // half of each error goes to the next pixel
+	}
+
+	[Fact]
+	public void Vector_conversions_keep_every_value_and_take_a_picture_sized_array()
+	{
+		var s = Avx_Math.To_short(Vector256.Create(-1, 300, 2, 40000, 4, -5, 6, 7));
+		Assert.Equal(new short[] { -1, 300, 2, 32767, 4, -5, 6, 7, 0, 0, 0, 0, 0, 0, 0, 0 }, Enumerable.Range(0, 16).Select(i => s[i]));
+
+		// 32 MB, far more than a thread's stack.
+		byte[] bytes = new byte[1 << 25];
+		bytes[^1] = 9;
+		Assert.Equal(9, Sse2_Math.Ary_to_vec(ref bytes).Item1[^1][15]);
+		Assert.Equal(9, Avx_Math.Ary_to_vec(ref bytes).Item1[^1][31]);
+		float[] floats = new float[1 << 23];
+		Assert.Equal(1 << 21, Sse2_Math.Ary_to_vec(ref floats).Item1.Length);
+		var ints = new Vector128<int>[1 << 22];
+		ints[^1] = Vector128.Create(5);
+		Assert.Equal(5, Sse2_Math.Int_to_short_ary(ints).ary[^1][7]);
+	}
+
+	[Fact]
+	public void File_write_with_decrypt_reads_back_through_File_Read()
+	{
+		string path = Path.Combine(TempDir(), "set.txt");
+		string[] lines = { "PC8801", "中間色 0.5" };
+		Assert.True(Util.File_write(path, lines, true));
+		Assert.Equal(lines, Util.File_Read(path, true));
+		Assert.NotEqual(lines, Util.File_Read(path, false));        // stored reversed
+	}
+
+	[Fact]
+	public void SetPixel_fast_block_starts_each_repeated_line_at_the_left_edge()
+	{
+		using var bmp = new Bitmap(5, 3);
+		var bp = new BitmapPlus(bmp);
+		bp.BeginAccess();
+		bp.SetPixel_fast_block(1, 2, 2, new[] { unchecked((int)0xFFFF0000), unchecked((int)0xFF00FF00) });
+		bp.EndAccess();
+		foreach (int y in new[] { 1, 2 })
+			Assert.Equal(new[] { 0xFF0000, 0xFF0000, 0x00FF00, 0x00FF00, 0 }, Enumerable.Range(0, 5).Select(x => bmp.GetPixel(x, y).ToArgb() & 0xFFFFFF));
+		Assert.Equal(0, bmp.GetPixel(0, 0).ToArgb());
+	}
+
 	delegate int Level_fn(Vector128<int> c, Form1.PC_Setting pc);
 
 	[Fact]
@@ -88,6 +137,12 @@ public class RuleTests
 		var map = (short[][])Call(form, "Col_ary_y", planes, a_col, pc);
 		Assert.Equal(new short[] { 1 }, map[0]);
 		Assert.Equal(new short[] { 0, 2 }, map[1].OrderBy(x => x));
+
+		// Eight colours: magenta and blue, red and black share plane 0 but are four colours.
+		for (int x = 0; x < 4; x++) { Put(0, x, x < 2 ? 0xFF00FF : 0x0000FF); Put(1, x, x < 2 ? 0xFF0000 : 0); }
+		map = (short[][])Call(form, "Col_ary_y", planes, new[] { 0xFF00FF, 0xFF0000, 0x0000FF, 0 }, Pc(PC88SR));
+		Assert.Equal(new short[] { 0, 2 }, map[0].OrderBy(x => x));
+		Assert.Equal(new short[] { 1, 3 }, map[1].OrderBy(x => x));
 	}
 
 	delegate int[] Pal_sr98_fn(IList<int>[] col, ReadOnlySpan<int> org, Form1.PC_Setting pc, ReadOnlySpan<int> min_pal, bool hi_over);

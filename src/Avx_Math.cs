@@ -696,8 +696,7 @@ internal class Avx_Math
         else
         {
             var vec_tmp = stackalloc Vector128<int>[2];
-            var v1 = vec_tmp + 1;
-            Sse2_Math.To_int_2(val.GetLower(), vec_tmp, v1);
+            Sse2_Math.To_int_2(val.GetLower(), vec_tmp, vec_tmp + 1);
             return To_int(*vec_tmp, vec_tmp[1]);
         }
     }
@@ -841,10 +840,10 @@ internal class Avx_Math
         if (Avx2.IsSupported)
         {
             // Same half swap and two shuffles as Max_one, with Min in place of Max.
-            var perMax = Avx2.Min(vec, Avx2.PermuteVar8x32(vec, Vector256.Create(0b_100, 0b_101, 0b_110, 0b_111, 0b_000, 0b_001, 0b_010, 0b_011))).GetLower();
-            var max1 = Sse2_Math.Min(perMax, Sse2.Shuffle(perMax, 0b_01_00_11_10));
-            var max2 = Sse2_Math.Min(max1, Sse2.Shuffle(max1, 0b_00_01_10_11));
-            return max2.ToScalar();
+            var preMin = Avx2.Min(vec, Avx2.PermuteVar8x32(vec, Vector256.Create(0b_100, 0b_101, 0b_110, 0b_111, 0b_000, 0b_001, 0b_010, 0b_011))).GetLower();
+            var min1 = Sse2_Math.Min(preMin, Sse2.Shuffle(preMin, 0b_01_00_11_10));
+            var min2 = Sse2_Math.Min(min1, Sse2.Shuffle(min1, 0b_00_01_10_11));
+            return min2.ToScalar();
         }
         else
         {
@@ -856,10 +855,10 @@ internal class Avx_Math
     {
         if (Avx2.IsSupported)
         {
-            var preMax = Avx.Min(vec, Avx2.PermuteVar8x32(vec, Vector256.Create(0b_100, 0b_101, 0b_110, 0b_111, 0b_000, 0b_001, 0b_010, 0b_011))).GetLower();
-            var max1 = Sse.Min(preMax, Sse.Shuffle(preMax, preMax, 0b_01_00_11_10));
-            var max2 = Sse.Min(max1, Sse.Shuffle(max1, max1, 0b_00_01_10_11));
-            return max2.ToScalar();
+            var preMin = Avx.Min(vec, Avx2.PermuteVar8x32(vec, Vector256.Create(0b_100, 0b_101, 0b_110, 0b_111, 0b_000, 0b_001, 0b_010, 0b_011))).GetLower();
+            var min1 = Sse.Min(preMin, Sse.Shuffle(preMin, preMin, 0b_01_00_11_10));
+            var min2 = Sse.Min(min1, Sse.Shuffle(min1, min1, 0b_00_01_10_11));
+            return min2.ToScalar();
         }
         else
         {

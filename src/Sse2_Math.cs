@@ -119,8 +119,8 @@ internal class Sse2_Math {
 	public static Vector128<int> Shift_right_loop_byte(Vector128<int> val, byte shift) {
 		if (Ssse3.IsSupported) return Ssse3.AlignRight(val, val, shift);
 		// unchecked keeps 16 - shift from failing on the byte cast when shift is above 16.
-		var left = Shift_log_left_byte(val, unchecked((byte)((16 - shift))));
-		var right = Shift_log_right_byte(val, (byte)shift);
+		var left = Shift_log_left_byte(val, unchecked((byte)(16 - shift)));
+		var right = Shift_log_right_byte(val, shift);
 		return Sse2.Or(left, right);
 	}
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -134,7 +134,7 @@ internal class Sse2_Math {
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static Vector128<byte> Shift_right_loop_byte(Vector128<byte> val, byte shift) {
 		if (Ssse3.IsSupported) return Ssse3.AlignRight(val, val, shift);
-		var left = Shift_log_left_byte(val, unchecked((byte)((16 - shift))));
+		var left = Shift_log_left_byte(val, unchecked((byte)(16 - shift)));
 		var right = Shift_log_right_byte(val, shift);
 		return Sse2.Or(left, right);
 	}
@@ -351,10 +351,10 @@ internal class Sse2_Math {
 	/// </summary>
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	static Vector128<float> HorizontalAdd_Twice(Vector128<float> val)
-		=> Sse.Add(Sse.Shuffle(val, val, 0b1011_0001), val);
+		=> Sse.Add(Sse.Shuffle(val, val, h_add2), val);
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	static Vector128<int> HorizontalAdd_Twice(Vector128<int> val)
-		=> Sse2.Add(Sse2.Shuffle(val, 0b1011_0001), val);
+		=> Sse2.Add(Sse2.Shuffle(val, h_add2), val);
 	/// <summary>
 	/// Gives [v2-v0, v3-v1, v0-v2, v1-v3].
 	/// </summary>
@@ -373,7 +373,7 @@ internal class Sse2_Math {
 		=> Sse2.Subtract(Sse2.Shuffle(val, h_add1), val);
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	static Vector128<int> HorizontalSub_Twice(Vector128<int> val)
-		=> Sse2.Subtract(Sse2.Shuffle(val, 0b1011_0001), val);
+		=> Sse2.Subtract(Sse2.Shuffle(val, h_add2), val);
 
 	/// <summary>
 	/// The sum of all four lanes. For example, [1,2,3,4] gives [4,6,4,6] after the first step, then
@@ -443,18 +443,17 @@ internal class Sse2_Math {
 			val, Vector128.Create(0, 0x80, 1, 0x80, 2, 0x80, 3, 0x80, 4, 0x80, 5, 0x80, 6, 0x80, 7, 0x80)));
 
 		// 0~255の画素はshortで正しく扱われないので (short)256を足しておく
-		var loookup_256 = Vector128.Create((short)256);
+		var lookup_256 = Vector128.Create((short)256);
 		var sgn_byte = Vector128.AsSByte(val);
 		// Fallback for bytes above 127: each byte is read as sbyte and sign-extended, so 200
 		// becomes -56 in a short lane. Adding 256 restores it, since -56 + 256 = 200.
 		var sh_sgn_low = Vector128.AsInt16(Sse2.UnpackLow(sgn_byte, Sse2.CompareGreaterThan(Vector128<sbyte>.Zero, sgn_byte)));
-		var sh_low = Sse2.Add(sh_sgn_low, loookup_256);
+		var sh_low = Sse2.Add(sh_sgn_low, lookup_256);
 		// The mask is set only where the +256 result is below 256, which happens only for lanes
 		// that were negative as sbyte. A byte of 5 gives 261, so its mask is clear and the
 		// unadjusted 5 is kept.
-		var mask_low = Sse2.CompareGreaterThan(loookup_256, sh_low);
-		var best_low = Sse2.Or(Sse2.And(mask_low, sh_low), Sse2.AndNot(mask_low, sh_sgn_low));
-		return best_low;
+		var mask_low = Sse2.CompareGreaterThan(lookup_256, sh_low);
+		return Sse2.Or(Sse2.And(mask_low, sh_low), Sse2.AndNot(mask_low, sh_sgn_low));
 	}
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static unsafe void To_short_2(Vector128<byte> val, Vector128<short>* low, Vector128<short>* hi) {
@@ -546,8 +545,7 @@ internal class Sse2_Math {
 
 		// bit unpack
 		var sign = Sse2.CompareGreaterThan(Vector128<short>.Zero, val);
-		var low = Vector128.AsInt32(Sse2.UnpackLow(val, sign));
-		return low;
+		return Vector128.AsInt32(Sse2.UnpackLow(val, sign));
 	}
 	/// <summary>
 	/// low receives lanes 0 to 3 and hi receives lanes 4 to 7, each sign-extended.
@@ -592,16 +590,16 @@ internal class Sse2_Math {
 		}
 		// Without Ssse3 this widens byte to short, then splits each short vector into two int
 		// vectors.
-		var low2 = stackalloc Vector128<short>[2];
-		To_short_2(val, low2, low2 + 1);
-		var low1 = stackalloc Vector128<int>[2];
-		var hi1 = low1 + 1;
-		To_int_2(*low2, low1, hi1);
-		vec[0] = *low1;
-		vec[1] = low1[1];
-		To_int_2(low2[1], low1, hi1);
-		vec[2] = *low1;
-		vec[3] = low1[1];
+		var conv16 = stackalloc Vector128<short>[2];
+		To_short_2(val, conv16, conv16 + 1);
+		var conv32 = stackalloc Vector128<int>[2];
+		var conv32_hi = conv32 + 1;
+		To_int_2(*conv16, conv32, conv32_hi);
+		vec[0] = *conv32;
+		vec[1] = conv32[1];
+		To_int_2(conv16[1], conv32, conv32_hi);
+		vec[2] = *conv32;
+		vec[3] = conv32[1];
 	}
 	/// <summary>
 	/// Writes four vectors starting at vec, in the same order as the span overload.
@@ -630,16 +628,16 @@ internal class Sse2_Math {
 				12, 0x80, 0x80, 0x80,13, 0x80, 0x80, 0x80, 14, 0x80, 0x80, 0x80, 15, 0x80, 0x80, 0x80)));
 			return;
 		}
-		var low2 = stackalloc Vector128<short>[2];
-		To_short_2(val, low2, low2 + 1);
-		var low1 = stackalloc Vector128<int>[2];
-		var hi1 = low1 + 1;
-		To_int_2(*low2, low1, hi1);
-		*vec = *low1;
-		vec[1] = low1[1];
-		To_int_2(low2[1], low1, hi1);
-		vec[2] = *low1;
-		vec[3] = low1[1];
+		var conv16 = stackalloc Vector128<short>[2];
+		To_short_2(val, conv16, conv16 + 1);
+		var conv32 = stackalloc Vector128<int>[2];
+		var conv32_hi = conv32 + 1;
+		To_int_2(*conv16, conv32, conv32_hi);
+		*vec = *conv32;
+		vec[1] = conv32[1];
+		To_int_2(conv16[1], conv32, conv32_hi);
+		vec[2] = *conv32;
+		vec[3] = conv32[1];
 	}
 	/// <summary>
 	/// low2, low1, hi1 and hi2 receive bytes 0-3, 4-7, 8-11 and 12-15 in that order.

@@ -57,88 +57,87 @@ namespace N_88Grph
 		private unsafe (Vector128<int> up, Vector128<int> low) Dit_stp_high(int plus, int h_plus, byte r, byte g, byte b)
 		{
 			// The fourth lane is zeroed so the vector load reads no stack garbage.
-			byte* ptr = stackalloc byte[16];
-			*(int*)ptr = r;
-			*(int*)(ptr + 4) = g;
-			((int*)ptr)[2] = b;
-			((int*)ptr)[3] = 0;
-			int* ptr2 = (int*)ptr;
-			Vector128<int> result = Sse2_Math.Ary_to_vec(ptr2);
+			int* rgb = stackalloc int[4];
+			rgb[0] = r;
+			rgb[1] = g;
+			rgb[2] = b;
+			rgb[3] = 0;
+			Vector128<int> result = Sse2_Math.Ary_to_vec(rgb);
 			// When all three channels are equal, all of them move by `plus`, so grey stays grey.
-			if (*ptr2 == ptr2[1] && *ptr2 == ptr2[2])
+			if (rgb[0] == rgb[1] && rgb[0] == rgb[2])
 			{
-				*ptr2 += plus;
-				ptr2[1] += plus;
-				ptr2[2] += plus;
+				rgb[0] += plus;
+				rgb[1] += plus;
+				rgb[2] += plus;
 			}
-			else if (*ptr2 == ptr2[1] && ptr2[1] > ptr2[2])
+			else if (rgb[0] == rgb[1] && rgb[1] > rgb[2])
 			{
-				*ptr2 += plus;
-				ptr2[1] += plus;
+				rgb[0] += plus;
+				rgb[1] += plus;
 			}
-			else if (*ptr2 == ptr2[2] && ptr2[2] > ptr2[1])
+			else if (rgb[0] == rgb[2] && rgb[2] > rgb[1])
 			{
-				*ptr2 += plus;
-				ptr2[2] += plus;
+				rgb[0] += plus;
+				rgb[2] += plus;
 			}
-			else if (ptr2[1] == ptr2[2] && ptr2[2] > *ptr2)
+			else if (rgb[1] == rgb[2] && rgb[2] > rgb[0])
 			{
-				ptr2[1] += plus;
-				ptr2[2] += plus;
+				rgb[1] += plus;
+				rgb[2] += plus;
 			}
-			else if (*ptr2 > ptr2[1] && *ptr2 > ptr2[2])
+			else if (rgb[0] > rgb[1] && rgb[0] > rgb[2])
 			{
-				*ptr2 += plus;
-				if (ptr2[1] == ptr2[2])
+				rgb[0] += plus;
+				if (rgb[1] == rgb[2])
 				{
-					ptr2[1] += h_plus;
-					ptr2[2] += h_plus;
+					rgb[1] += h_plus;
+					rgb[2] += h_plus;
 				}
-				else if (ptr2[1] > ptr2[2])
+				else if (rgb[1] > rgb[2])
 				{
-					ptr2[1] += h_plus;
+					rgb[1] += h_plus;
 				}
 				else
 				{
-					ptr2[2] += h_plus;
+					rgb[2] += h_plus;
 				}
 			}
-			else if (ptr2[1] > *ptr2 && ptr2[1] > ptr2[2])
+			else if (rgb[1] > rgb[0] && rgb[1] > rgb[2])
 			{
-				ptr2[1] += plus;
-				if (*ptr2 == ptr2[2])
+				rgb[1] += plus;
+				if (rgb[0] == rgb[2])
 				{
-					*ptr2 += h_plus;
-					ptr2[2] += h_plus;
+					rgb[0] += h_plus;
+					rgb[2] += h_plus;
 				}
-				else if (*ptr2 > ptr2[2])
+				else if (rgb[0] > rgb[2])
 				{
-					*ptr2 += h_plus;
+					rgb[0] += h_plus;
 				}
 				else
 				{
-					ptr2[2] += h_plus;
+					rgb[2] += h_plus;
 				}
 			}
-			else if (ptr2[2] > ptr2[1] && ptr2[2] > *ptr2)
+			else if (rgb[2] > rgb[1] && rgb[2] > rgb[0])
 			{
-				ptr2[2] += plus;
-				if (ptr2[1] == *ptr2)
+				rgb[2] += plus;
+				if (rgb[1] == rgb[0])
 				{
-					ptr2[1] += h_plus;
-					*ptr2 += h_plus;
+					rgb[1] += h_plus;
+					rgb[0] += h_plus;
 				}
-				else if (ptr2[1] > *ptr2)
+				else if (rgb[1] > rgb[0])
 				{
-					ptr2[1] += h_plus;
+					rgb[1] += h_plus;
 				}
 				else
 				{
-					*ptr2 += h_plus;
+					rgb[0] += h_plus;
 				}
 			}
 			// The addition can pass 255, so `up` is clamped back into byte range.
-			return (up: Sse2_Math.Min(Sse2_Math.Ary_to_vec(ptr2), Vector128.Create(255)), low: result);
+			return (up: Sse2_Math.Min(Sse2_Math.Ary_to_vec(rgb), Vector128.Create(255)), low: result);
 		}
 
 		/// <summary>
@@ -148,87 +147,86 @@ namespace N_88Grph
 		/// </summary>
 		private unsafe (Vector128<int> up, Vector128<int> low) Dit_stp_low(int plus, int h_plus, byte r, byte g, byte b)
 		{
-			byte* ptr = stackalloc byte[16];
-			*(int*)ptr = r;
-			*(int*)(ptr + 4) = g;
-			((int*)ptr)[2] = b;
-			((int*)ptr)[3] = 0;
-			int* ptr2 = (int*)ptr;
-			Vector128<int> result = Sse2_Math.Ary_to_vec(ptr2);
-			if (*ptr2 == ptr2[1] && *ptr2 == ptr2[2])
+			int* rgb = stackalloc int[4];
+			rgb[0] = r;
+			rgb[1] = g;
+			rgb[2] = b;
+			rgb[3] = 0;
+			Vector128<int> result = Sse2_Math.Ary_to_vec(rgb);
+			if (rgb[0] == rgb[1] && rgb[0] == rgb[2])
 			{
-				*ptr2 -= plus;
-				ptr2[1] -= plus;
-				ptr2[2] -= plus;
+				rgb[0] -= plus;
+				rgb[1] -= plus;
+				rgb[2] -= plus;
 			}
-			else if (*ptr2 == ptr2[1] && ptr2[1] < ptr2[2])
+			else if (rgb[0] == rgb[1] && rgb[1] < rgb[2])
 			{
-				*ptr2 -= plus;
-				ptr2[1] -= plus;
+				rgb[0] -= plus;
+				rgb[1] -= plus;
 			}
-			else if (*ptr2 == ptr2[2] && ptr2[2] < ptr2[1])
+			else if (rgb[0] == rgb[2] && rgb[2] < rgb[1])
 			{
-				*ptr2 -= plus;
-				ptr2[2] -= plus;
+				rgb[0] -= plus;
+				rgb[2] -= plus;
 			}
-			else if (ptr2[1] == ptr2[2] && ptr2[2] < *ptr2)
+			else if (rgb[1] == rgb[2] && rgb[2] < rgb[0])
 			{
-				ptr2[1] -= plus;
-				ptr2[2] -= plus;
+				rgb[1] -= plus;
+				rgb[2] -= plus;
 			}
-			else if (*ptr2 < ptr2[1] && *ptr2 < ptr2[2])
+			else if (rgb[0] < rgb[1] && rgb[0] < rgb[2])
 			{
-				*ptr2 -= plus;
-				if (ptr2[1] == ptr2[2])
+				rgb[0] -= plus;
+				if (rgb[1] == rgb[2])
 				{
-					ptr2[1] -= h_plus;
-					ptr2[2] -= h_plus;
+					rgb[1] -= h_plus;
+					rgb[2] -= h_plus;
 				}
-				else if (ptr2[1] < ptr2[2])
+				else if (rgb[1] < rgb[2])
 				{
-					ptr2[1] -= h_plus;
+					rgb[1] -= h_plus;
 				}
 				else
 				{
-					ptr2[2] -= h_plus;
+					rgb[2] -= h_plus;
 				}
 			}
-			else if (ptr2[1] < *ptr2 && ptr2[1] < ptr2[2])
+			else if (rgb[1] < rgb[0] && rgb[1] < rgb[2])
 			{
-				ptr2[1] -= plus;
-				if (*ptr2 == ptr2[2])
+				rgb[1] -= plus;
+				if (rgb[0] == rgb[2])
 				{
-					*ptr2 -= h_plus;
-					ptr2[2] -= h_plus;
+					rgb[0] -= h_plus;
+					rgb[2] -= h_plus;
 				}
-				else if (*ptr2 < ptr2[2])
+				else if (rgb[0] < rgb[2])
 				{
-					*ptr2 -= h_plus;
+					rgb[0] -= h_plus;
 				}
 				else
 				{
-					ptr2[2] -= h_plus;
+					rgb[2] -= h_plus;
 				}
 			}
-			else if (ptr2[2] < ptr2[1] && ptr2[2] < *ptr2)
+			else if (rgb[2] < rgb[1] && rgb[2] < rgb[0])
 			{
-				ptr2[2] -= plus;
-				if (ptr2[1] == *ptr2)
+				rgb[2] -= plus;
+				if (rgb[1] == rgb[0])
 				{
-					ptr2[1] -= h_plus;
-					*ptr2 -= h_plus;
+					rgb[1] -= h_plus;
+					rgb[0] -= h_plus;
 				}
-				else if (ptr2[1] < *ptr2)
+				else if (rgb[1] < rgb[0])
 				{
-					ptr2[1] -= h_plus;
+					rgb[1] -= h_plus;
 				}
 				else
 				{
-					*ptr2 -= h_plus;
+					rgb[0] -= h_plus;
 				}
 			}
 			// The subtraction can go below 0, so `up` is clamped to zero.
-			return (up: Sse2_Math.Max(Sse2_Math.Ary_to_vec(ptr2), Vector128<int>.Zero), low: result);
+			return (up: Sse2_Math.Max(Sse2_Math.Ary_to_vec(rgb), Vector128<int>.Zero), low: result);
 		}
 
 		/// <summary>
@@ -248,42 +246,42 @@ namespace N_88Grph
 			{
 				Parallel.For(0, divide_num, max_cpu_para, delegate(int i)
 				{
-					int num = start[i + 1];
-					for (int num2 = start[i]; num2 < num; num2++)
+					int end = start[i + 1];
+					for (int y = start[i]; y < end; y++)
 					{
 						HashSet<(byte, byte, byte)> hashSet = new HashSet<(byte, byte, byte)>();
-						for (int num3 = 0; num3 < _le; num3++)
+						for (int x = 0; x < _le; x++)
 						{
 							// The key puts plane 2 in the high byte and plane 0 in the low byte,
 							// matching the packing at the search.
-							hashSet.Add((ret[2][num2][num3], ret[1][num2][num3], ret[0][num2][num3]));
+							hashSet.Add((ret[2][y][x], ret[1][y][x], ret[0][y][x]));
 						}
 						List<short> list = new List<short>();
-						foreach (var item2 in hashSet)
+						foreach (var item in hashSet)
 						{
-							int num4 = (item2.Item1 << 16) + (item2.Item2 << 8) + item2.Item3;
-							int num5 = 0;
-							int num6 = a_col.Length - 1;
-							while (-1 < num5)
+							int key = (item.Item1 << 16) + (item.Item2 << 8) + item.Item3;
+							int lo = 0;
+							int hi = a_col.Length - 1;
+							while (-1 < lo)
 							{
-								int num7 = (num6 + num5) / 2;
-								int num8 = a_col[num7];
-								if (num4 > num8)
+								int mid = (hi + lo) / 2;
+								int c = a_col[mid];
+								if (key > c)
 								{
-									num6 = num7 - 1;
+									hi = mid - 1;
 									continue;
 								}
-								if (num4 < num8)
+								if (key < c)
 								{
-									num5 = num7 + 1;
+									lo = mid + 1;
 									continue;
 								}
-								num5 = -1;
-								list.Add((short)num7);
+								lo = -1;
+								list.Add((short)mid);
 								break;
 							}
 						}
-						map[num2] = list.ToArray();
+						map[y] = list.ToArray();
 					}
 				});
 			}
@@ -291,41 +289,41 @@ namespace N_88Grph
 			{
 				Parallel.For(0, divide_num, max_cpu_para, delegate(int i)
 				{
-					int num9 = start[i + 1];
-					for (int num10 = start[i]; num10 < num9; num10++)
+					int end = start[i + 1];
+					for (int y = start[i]; y < end; y++)
 					{
 						HashSet<int> hashSet = new HashSet<int>();
-						for (int num11 = 0; num11 < _le; num11++)
+						for (int x = 0; x < _le; x++)
 						{
 							// The key packs plane 2, 1 and 0 as the 16-colour path does.
-							hashSet.Add((int)((uint)(ret[2][num10][num11] << 16) + (uint)(ret[1][num10][num11] << 8) + ret[0][num10][num11]));
+							hashSet.Add((ret[2][y][x] << 16) + (ret[1][y][x] << 8) + ret[0][y][x]);
 						}
-						List<short> list2 = new List<short>();
+						List<short> list = new List<short>();
 						foreach (int item in hashSet)
 						{
 							int key = Col_get_argb(item) & 0xFFFFFF;
-							int num12 = 0;
-							int num13 = a_col.Length - 1;
-							while (-1 < num12)
+							int lo = 0;
+							int hi = a_col.Length - 1;
+							while (-1 < lo)
 							{
-								int num14 = (num13 + num12) / 2;
-								int num15 = a_col[num14];
-								if (key > num15)
+								int mid = (hi + lo) / 2;
+								int c = a_col[mid];
+								if (key > c)
 								{
-									num13 = num14 - 1;
+									hi = mid - 1;
 									continue;
 								}
-								if (key < num15)
+								if (key < c)
 								{
-									num12 = num14 + 1;
+									lo = mid + 1;
 									continue;
 								}
-								num12 = -1;
-								list2.Add((short)num14);
+								lo = -1;
+								list.Add((short)mid);
 								break;
 							}
 						}
-						map[num10] = list2.ToArray();
+						map[y] = list.ToArray();
 					}
 				});
 			}
@@ -348,8 +346,7 @@ namespace N_88Grph
 		{
 			int height = bmp.Height;
 			int width = bmp.Width;
-			byte[][][] array;
-			array = new byte[3][][]
+			byte[][][] ret = new byte[3][][]
 			{
 				new byte[height][],
 				new byte[height][],
@@ -371,61 +368,56 @@ namespace N_88Grph
 			}
 			Parallel.For(0, divide_num, parallelOptions, delegate(int i)
 			{
-				int num = start[i + 1];
-				BitmapPlus bitmapPlus2 = new BitmapPlus(nbmp[i]);
-				bitmapPlus2.BeginAccess();
-				for (int j = start[i]; j < num; j++)
+				int end = start[i + 1];
+				BitmapPlus reader = new BitmapPlus(nbmp[i]);
+				reader.BeginAccess();
+				for (int j = start[i]; j < end; j++)
 				{
-					byte[] array4 = bitmapPlus2.GetPixel_fast_bgr_mixed(j);
-					int num2 = array4.Length / 3;
+					byte[] pix = reader.GetPixel_fast_bgr_mixed(j);
+					int len = pix.Length / 3;
 					if (_mul != null)
 					{
-						array[0][j] = new byte[num2];
-						array[1][j] = new byte[num2];
-						array[2][j] = new byte[num2];
-						for (int k = 0; k < num2; k++)
+						ret[0][j] = new byte[len];
+						ret[1][j] = new byte[len];
+						ret[2][j] = new byte[len];
+						for (int k = 0; k < len; k++)
 						{
-							byte[] array5 = array[0][j];
 							// The gain can push a value past 255, so it is clamped before the byte
 							// cast.
-							int num3 = (int)(_mul[0] * (float)(int)array4[k]);
-							if (num3 > 255)
+							int b = (int)(_mul[0] * pix[k]);
+							if (b > 255)
 							{
-								num3 = 255;
+								b = 255;
 							}
-							array5[k] = (byte)num3;
-							byte[] array6 = array[1][j];
-							int num4 = k + num2;
-							int num5 = (int)(_mul[1] * (float)(int)array4[num4]);
-							if (num5 > 255)
+							ret[0][j][k] = (byte)b;
+							int g = (int)(_mul[1] * pix[k + len]);
+							if (g > 255)
 							{
-								num5 = 255;
+								g = 255;
 							}
-							array6[k] = (byte)num5;
-							byte[] array7 = array[2][j];
-							int num6 = k + num2 * 2;
-							int num7 = (int)(_mul[2] * (float)(int)array4[num6]);
-							if (num7 > 255)
+							ret[1][j][k] = (byte)g;
+							int r = (int)(_mul[2] * pix[k + len * 2]);
+							if (r > 255)
 							{
-								num7 = 255;
+								r = 255;
 							}
-							array7[k] = (byte)num7;
+							ret[2][j][k] = (byte)r;
 						}
 					}
 					else
 					{
-						array[0][j] = array4.Take(num2).ToArray();
-						array[1][j] = array4.Skip(num2).Take(num2).ToArray();
-						array[2][j] = array4.Skip(num2 * 2).ToArray();
+						ret[0][j] = pix.Take(len).ToArray();
+						ret[1][j] = pix.Skip(len).Take(len).ToArray();
+						ret[2][j] = pix.Skip(len * 2).ToArray();
 					}
 				}
-				bitmapPlus2.EndAccess();
+				reader.EndAccess();
 				nbmp[i].Dispose();
 			});
 			if (pc_sel.is_normalize)
 			{
 				// Normalisation needs all rows, so it runs only after every reader has finished.
-				array = Normalize_pix(array);
+				ret = Normalize_pix(ret);
 			}
 			int divide_num2;
 			int[][] _col = new int[height][];
@@ -433,27 +425,27 @@ namespace N_88Grph
 			int[][] a_col = new int[divide_num2][];
 			Parallel.For(0, divide_num2, max_cpu_para, delegate(int i)
 			{
-				int num17 = start[i + 1];
-				List<int> list2 = new List<int>();
-				for (int j = start[i]; j < num17; j++)
+				int end = start[i + 1];
+				List<int> found = new List<int>();
+				for (int j = start[i]; j < end; j++)
 				{
 					// The row must be prepared by Col_ary_y_stp before it is mapped to the
 					// palette.
-					Col_ary_y_stp(array, width, j);
-					_col[j] = Pal_sr98_one_ary_16(j, width, array[0][j], array[1][j], array[2][j]);
+					Col_ary_y_stp(ret, width, j);
+					_col[j] = Pal_sr98_one_ary_16(j, width, ret[0][j], ret[1][j], ret[2][j]);
 					ReadOnlySpan<int> readOnlySpan = new ReadOnlySpan<int>(_col[j]);
 					for (int k = 0; k < readOnlySpan.Length; k++)
 					{
 						// Each worker collects its own distinct list without locking. The lists
 						// are merged afterwards in worker order, so the first occurrence sets the
 						// order of the final list.
-						if (list2.IndexOf(readOnlySpan[k]) == -1)
+						if (found.IndexOf(readOnlySpan[k]) == -1)
 						{
-							list2.Add(readOnlySpan[k]);
+							found.Add(readOnlySpan[k]);
 						}
 					}
 				}
-				a_col[i] = list2.ToArray();
+				a_col[i] = found.ToArray();
 			});
 			for (int j = 0; j < a_col.Length; j++)
 			{
@@ -466,7 +458,7 @@ namespace N_88Grph
 					}
 				}
 			}
-			return (ret: array, a_col: list.ToArray(), _col: _col);
+			return (ret: ret, a_col: list.ToArray(), _col: _col);
 		}
 
 		/// <summary>
@@ -480,38 +472,38 @@ namespace N_88Grph
 			int width = bmp.Width;
 			List<int> list = new List<int>();
 			Vector128<byte>[][] vec = new Vector128<byte>[height][];
-			int num = 4;
+			int readers = 4;
 			if (max_cpu_para.MaxDegreeOfParallelism < 4)
 			{
-				num = max_cpu_para.MaxDegreeOfParallelism;
+				readers = max_cpu_para.MaxDegreeOfParallelism;
 			}
-			int num2;
-			PTask.Tsk_init_ary(out num2, out start, num, height, 1);
+			int divide_num;
+			PTask.Tsk_init_ary(out divide_num, out start, readers, height, 1);
 			// The calling thread reads the first chunk from the original bitmap, so only the
 			// remaining chunks get clones and tasks.
-			int num3 = num2 - 1;
-			Bitmap[] nbmp = new Bitmap[num3];
+			int task_num = divide_num - 1;
+			Bitmap[] nbmp = new Bitmap[task_num];
 			for (int i = 0; i < nbmp.Length; i++)
 			{
 				nbmp[i] = (Bitmap)bmp.Clone();
 			}
-			Task[] array = new Task[num3];
-			for (int j = 0; j < array.Length; j++)
+			Task[] tasks = new Task[task_num];
+			for (int j = 0; j < tasks.Length; j++)
 			{
 				// Task j covers chunk j+1, because chunk 0 belongs to the calling thread.
 				int lo = start[j + 1];
 				int hi = start[j + 2];
 				// A copy of the loop variable is taken so each delegate keeps its own index.
 				int j_ = j;
-				array[j_] = Task.Run(delegate
+				tasks[j_] = Task.Run(delegate
 				{
-					BitmapPlus bitmapPlus2 = new BitmapPlus(nbmp[j_]);
-					bitmapPlus2.BeginAccess();
-					for (int num4 = lo; num4 < hi; num4++)
+					BitmapPlus reader = new BitmapPlus(nbmp[j_]);
+					reader.BeginAccess();
+					for (int y = lo; y < hi; y++)
 					{
-						vec[num4] = Func.Ary_to_vec_exec(bitmapPlus2.GetPixel_fast_bgr_mixed(num4)).Item1;
+						vec[y] = Func.Ary_to_vec_exec(reader.GetPixel_fast_bgr_mixed(y)).Item1;
 					}
-					bitmapPlus2.EndAccess();
+					reader.EndAccess();
 					nbmp[j_].Dispose();
 				});
 			}
@@ -522,15 +514,14 @@ namespace N_88Grph
 				vec[j] = Func.Ary_to_vec_exec(bitmapPlus.GetPixel_fast_bgr_mixed(j)).Item1;
 			}
 			bitmapPlus.EndAccess();
-			byte[][][] ret;
-			ret = new byte[3][][]
+			byte[][][] ret = new byte[3][][]
 			{
 				new byte[height][],
 				new byte[height][],
 				new byte[height][]
 			};
 			// All tasks must finish before `vec` is normalised or read.
-			PTask.Tsk_end_ary(ref array);
+			PTask.Tsk_end_ary(ref tasks);
 			if (pc_sel.is_normalize)
 			{
 				vec = Normalize_pix(vec);
@@ -539,50 +530,50 @@ namespace N_88Grph
 			Vector128<long>[][][] o128 = new Vector128<long>[2][][];
 			o128[0] = new Vector128<long>[height][];
 			o128[1] = new Vector128<long>[height][];
-			PTask.Tsk_init_ary(out num2, out start, max_cpu_para.MaxDegreeOfParallelism, height, 1);
-			int[][] a_col = new int[num2][];
+			PTask.Tsk_init_ary(out divide_num, out start, max_cpu_para.MaxDegreeOfParallelism, height, 1);
+			int[][] a_col = new int[divide_num][];
 			if (pc_sel.Max_col == 16)
 			{
-				Parallel.For(0, num2, max_cpu_para, delegate(int i)
+				Parallel.For(0, divide_num, max_cpu_para, delegate(int i)
 				{
-					int num18 = start[i + 1];
-					List<int> list2 = new List<int>();
-					for (int j = start[i]; j < num18; j++)
+					int end = start[i + 1];
+					List<int> found = new List<int>();
+					for (int j = start[i]; j < end; j++)
 					{
 						Col_ary_y_stp(vec, width, j, ret, o128);
 						_col[j] = Pal_sr98_one_ary_16(j, width, vec[j]);
 						ReadOnlySpan<int> readOnlySpan = new ReadOnlySpan<int>(_col[j]);
 						for (int k = 0; k < readOnlySpan.Length; k++)
 						{
-							if (list2.IndexOf(readOnlySpan[k]) == -1)
+							if (found.IndexOf(readOnlySpan[k]) == -1)
 							{
-								list2.Add(readOnlySpan[k]);
+								found.Add(readOnlySpan[k]);
 							}
 						}
 					}
-					a_col[i] = list2.ToArray();
+					a_col[i] = found.ToArray();
 				});
 			}
 			else
 			{
-				Parallel.For(0, num2, max_cpu_para, delegate(int i)
+				Parallel.For(0, divide_num, max_cpu_para, delegate(int i)
 				{
-					int num19 = start[i + 1];
-					List<int> list3 = new List<int>();
-					for (int j = start[i]; j < num19; j++)
+					int end = start[i + 1];
+					List<int> found = new List<int>();
+					for (int j = start[i]; j < end; j++)
 					{
 						Col_ary_y_stp(vec, width, j, ret, o128);
 						_col[j] = Pal_sr98_one_ary_8(j, width, vec[j]);
 						ReadOnlySpan<int> readOnlySpan = new ReadOnlySpan<int>(_col[j]);
 						for (int k = 0; k < readOnlySpan.Length; k++)
 						{
-							if (list3.IndexOf(readOnlySpan[k]) == -1)
+							if (found.IndexOf(readOnlySpan[k]) == -1)
 							{
-								list3.Add(readOnlySpan[k]);
+								found.Add(readOnlySpan[k]);
 							}
 						}
 					}
-					a_col[i] = list3.ToArray();
+					a_col[i] = found.ToArray();
 				});
 			}
 			for (int j = 0; j < a_col.Length; j++)
@@ -719,35 +710,35 @@ namespace N_88Grph
 			int width = bmp.Width;
 			List<int> list = new List<int>();
 			Vector256<byte>[][] vec = new Vector256<byte>[height][];
-			int num = 4;
+			int readers = 4;
 			if (max_cpu_para.MaxDegreeOfParallelism < 4)
 			{
-				num = max_cpu_para.MaxDegreeOfParallelism;
+				readers = max_cpu_para.MaxDegreeOfParallelism;
 			}
-			int num2;
-			PTask.Tsk_init_ary(out num2, out start, num, height, 1);
-			int num3 = num2 - 1;
-			Bitmap[] nbmp = new Bitmap[num3];
+			int divide_num;
+			PTask.Tsk_init_ary(out divide_num, out start, readers, height, 1);
+			int task_num = divide_num - 1;
+			Bitmap[] nbmp = new Bitmap[task_num];
 			for (int i = 0; i < nbmp.Length; i++)
 			{
 				nbmp[i] = (Bitmap)bmp.Clone();
 			}
-			Task[] array = new Task[num3];
-			for (int j = 0; j < array.Length; j++)
+			Task[] tasks = new Task[task_num];
+			for (int j = 0; j < tasks.Length; j++)
 			{
 				int lo = start[j + 1];
 				int hi = start[j + 2];
 				int j_ = j;
-				array[j_] = Task.Run(delegate
+				tasks[j_] = Task.Run(delegate
 				{
-					BitmapPlus bitmapPlus2 = new BitmapPlus(nbmp[j_]);
-					bitmapPlus2.BeginAccess();
-					for (int num4 = lo; num4 < hi; num4++)
+					BitmapPlus reader = new BitmapPlus(nbmp[j_]);
+					reader.BeginAccess();
+					for (int y = lo; y < hi; y++)
 					{
-						byte[] pix = bitmapPlus2.GetPixel_fast_bgr_mixed(num4);
-						vec[num4] = Avx_Math.Ary_to_vec(ref pix).Item1;
+						byte[] pix = reader.GetPixel_fast_bgr_mixed(y);
+						vec[y] = Avx_Math.Ary_to_vec(ref pix).Item1;
 					}
-					bitmapPlus2.EndAccess();
+					reader.EndAccess();
 					nbmp[j_].Dispose();
 				});
 			}
@@ -759,64 +750,63 @@ namespace N_88Grph
 				vec[j] = Avx_Math.Ary_to_vec(ref pix).Item1;
 			}
 			bitmapPlus.EndAccess();
-			byte[][][] ret;
-			ret = new byte[3][][]
+			byte[][][] ret = new byte[3][][]
 			{
 				new byte[height][],
 				new byte[height][],
 				new byte[height][]
 			};
-			PTask.Tsk_end_ary(ref array);
+			PTask.Tsk_end_ary(ref tasks);
 			if (pc_sel.is_normalize)
 			{
 				vec = Normalize_pix(vec);
 			}
 			int[][] _col = new int[height][];
 			Vector256<long>[][] o256 = new Vector256<long>[height][];
-			PTask.Tsk_init_ary(out num2, out start, max_cpu_para.MaxDegreeOfParallelism, height, 1);
-			int[][] a_col = new int[num2][];
+			PTask.Tsk_init_ary(out divide_num, out start, max_cpu_para.MaxDegreeOfParallelism, height, 1);
+			int[][] a_col = new int[divide_num][];
 			if (pc_sel.Max_col == 16)
 			{
-				Parallel.For(0, num2, max_cpu_para, delegate(int i)
+				Parallel.For(0, divide_num, max_cpu_para, delegate(int i)
 				{
-					int num19 = start[i + 1];
-					List<int> list2 = new List<int>();
-					for (int j = start[i]; j < num19; j++)
+					int end = start[i + 1];
+					List<int> found = new List<int>();
+					for (int j = start[i]; j < end; j++)
 					{
 						Col_ary_y_stp(vec, width, j, ret, o256);
 						_col[j] = Pal_sr98_one_ary_16(j, width, vec[j]);
 						ReadOnlySpan<int> readOnlySpan = new ReadOnlySpan<int>(_col[j]);
 						for (int k = 0; k < readOnlySpan.Length; k++)
 						{
-							if (list2.IndexOf(readOnlySpan[k]) == -1)
+							if (found.IndexOf(readOnlySpan[k]) == -1)
 							{
-								list2.Add(readOnlySpan[k]);
+								found.Add(readOnlySpan[k]);
 							}
 						}
 					}
-					a_col[i] = list2.ToArray();
+					a_col[i] = found.ToArray();
 				});
 			}
 			else
 			{
-				Parallel.For(0, num2, max_cpu_para, delegate(int i)
+				Parallel.For(0, divide_num, max_cpu_para, delegate(int i)
 				{
-					int num20 = start[i + 1];
-					List<int> list3 = new List<int>();
-					for (int j = start[i]; j < num20; j++)
+					int end = start[i + 1];
+					List<int> found = new List<int>();
+					for (int j = start[i]; j < end; j++)
 					{
 						Col_ary_y_stp(vec, width, j, ret, o256);
 						_col[j] = Pal_sr98_one_ary_8(j, width, vec[j]);
 						ReadOnlySpan<int> readOnlySpan = new ReadOnlySpan<int>(_col[j]);
 						for (int k = 0; k < readOnlySpan.Length; k++)
 						{
-							if (list3.IndexOf(readOnlySpan[k]) == -1)
+							if (found.IndexOf(readOnlySpan[k]) == -1)
 							{
-								list3.Add(readOnlySpan[k]);
+								found.Add(readOnlySpan[k]);
 							}
 						}
 					}
-					a_col[i] = list3.ToArray();
+					a_col[i] = found.ToArray();
 				});
 			}
 			for (int j = 0; j < a_col.Length; j++)
@@ -840,101 +830,97 @@ namespace N_88Grph
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		private static Bitmap Resize_bmp(Bitmap bmp, PC_Setting pc_sel, bool div)
 		{
-			double num = bmp.Width;
-			double num2 = bmp.Height;
-			int num3 = pc_sel.Height * pc_sel.y_zoom;
-			int num4 = pc_sel.Width * pc_sel.x_zoom;
+			double w = bmp.Width;
+			double h = bmp.Height;
+			int scr_h = pc_sel.Height * pc_sel.y_zoom;
+			int scr_w = pc_sel.Width * pc_sel.x_zoom;
 			// With both flags set, the image first fits the height and then shrinks if it is too
 			// wide. For example, 800x600 into a 640x400 target becomes 533x400, which already
 			// fits.
 			if (pc_sel.is_adjust_y && pc_sel.is_adjust_x)
 			{
-				double num5 = (double)num3 / num2;
-				num2 = num3;
-				num *= num5;
-				int num6 = num4;
-				if (num > (double)num6)
+				double scale = scr_h / h;
+				h = scr_h;
+				w *= scale;
+				if (w > scr_w)
 				{
-					double num7 = (double)num6 / num;
-					num = num6;
-					num2 *= num7;
+					double shrink = scr_w / w;
+					w = scr_w;
+					h *= shrink;
 				}
 			}
 			else if (pc_sel.is_adjust_y)
 			{
-				double num8 = (double)num3 / num2;
-				num2 = num3;
-				num *= num8;
+				double scale = scr_h / h;
+				h = scr_h;
+				w *= scale;
 			}
 			else if (pc_sel.is_adjust_x)
 			{
-				double num9 = (double)num4 / num;
-				num2 *= num9;
-				num = num4;
+				double scale = scr_w / w;
+				h *= scale;
+				w = scr_w;
 			}
-			int num10 = (int)(num2 / (double)pc_sel.Height_mul);
-			int num11 = (int)(num / (double)pc_sel.Width_mul);
+			int new_h = (int)(h / pc_sel.Height_mul);
+			int new_w = (int)(w / pc_sel.Width_mul);
 			if (pc_sel.is_attr)
 			{
 				// Attribute mode rounds the height down to a multiple of 4 and the width down to
 				// an even number.
-				if (num10 % 4 != 0)
+				if (new_h % 4 != 0)
 				{
-					num10 -= num10 % 4;
+					new_h -= new_h % 4;
 				}
-				if (num11 % 2 == 1)
+				if (new_w % 2 == 1)
 				{
-					num11--;
+					new_w--;
 				}
 			}
 			// The size is never less than 4 by 2, even for tiny sources.
-			if (num10 < 4)
+			if (new_h < 4)
 			{
-				num10 = 4;
+				new_h = 4;
 			}
-			if (num11 < 2)
+			if (new_w < 2)
 			{
-				num11 = 2;
+				new_w = 2;
 			}
 			if (div)
 			{
 				// Halving rounds up, so 7 becomes 4.
-				num11 = (num11 >> 1) + num11 % 2;
-				num10 = (num10 >> 1) + num10 % 2;
+				new_w = (new_w >> 1) + new_w % 2;
+				new_h = (new_h >> 1) + new_h % 2;
 			}
-			Bitmap bitmap = new Bitmap(num11, num10);
-			Graphics graphics = Graphics.FromImage(bitmap);
-			Bitmap bitmap2 = bmp;
+			Bitmap scaled = new Bitmap(new_w, new_h);
+			Graphics graphics = Graphics.FromImage(scaled);
 			graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
-			graphics.DrawImage(bitmap2, 0, 0, num11, num10);
-			bitmap2.Dispose();
+			graphics.DrawImage(bmp, 0, 0, new_w, new_h);
+			bmp.Dispose();
 			graphics.Dispose();
 			// With both flags set, the scaled image is centred on a full-size canvas of the
 			// target, leaving margins on the short side.
 			if (pc_sel.is_adjust_x && pc_sel.is_adjust_y)
 			{
-				int num12 = num4 / pc_sel.Width_mul;
-				int num13 = num3 / pc_sel.Height_mul;
+				int can_w = scr_w / pc_sel.Width_mul;
+				int can_h = scr_h / pc_sel.Height_mul;
 				if (div)
 				{
-					num12 = (num12 >> 1) + num12 % 2;
-					num13 = (num13 >> 1) + num13 % 2;
+					can_w = (can_w >> 1) + can_w % 2;
+					can_h = (can_h >> 1) + can_h % 2;
 				}
-				Bitmap bitmap3 = new Bitmap(num12, num13);
-				int width = num11;
-				int height = num10;
+				Bitmap canvas = new Bitmap(can_w, can_h);
 				// Centring offset is half of the free space. The subtraction binds before the
 				// shift.
-				int num14 = bitmap3.Width - width >> 1;
-				int num15 = bitmap3.Height - height >> 1;
-				Graphics graphics2 = Graphics.FromImage(bitmap3);
+				int off_x = canvas.Width - new_w >> 1;
+				int off_y = canvas.Height - new_h >> 1;
+				Graphics graphics2 = Graphics.FromImage(canvas);
 				graphics2.InterpolationMode = InterpolationMode.NearestNeighbor;
-				graphics2.DrawImage(bitmap, num14, num15, width, height);
-				bitmap.Dispose();
+				graphics2.DrawImage(scaled, off_x, off_y, new_w, new_h);
+				scaled.Dispose();
 				graphics2.Dispose();
-				return bitmap3;
+				return canvas;
 			}
-			return bitmap;
+			return scaled;
 		}
 
 		/// <summary>
@@ -958,30 +944,29 @@ namespace N_88Grph
 				return null;
 			}
 			lok.ExitWriteLock();
-			Bitmap bitmap = (Bitmap)image;
 			// Redrawing into Format32bppArgb gives the later pixel readers one fixed layout
 			// whatever the file format.
-			Bitmap bitmap2 = new Bitmap(bitmap.Width, bitmap.Height, PixelFormat.Format32bppArgb);
-			Graphics graphics = Graphics.FromImage(bitmap2);
-			graphics.DrawImage(bitmap, 0, 0, bitmap.Width, bitmap.Height);
-			bitmap.Dispose();
+			Bitmap argb = new Bitmap(image.Width, image.Height, PixelFormat.Format32bppArgb);
+			Graphics graphics = Graphics.FromImage(argb);
+			graphics.DrawImage(image, 0, 0, image.Width, image.Height);
+			image.Dispose();
 			if (pc_sel == null)
 			{
 				// With no settings, the result is an unscaled clone so that the drawing surface
 				// can be disposed.
-				Bitmap result = (Bitmap)bitmap2.Clone();
+				Bitmap result = (Bitmap)argb.Clone();
 				graphics.Dispose();
-				bitmap2.Dispose();
+				argb.Dispose();
 				return result;
 			}
-			Bitmap result2 = Resize_bmp((Bitmap)bitmap2.Clone(), pc_sel, div: false);
+			Bitmap ret = Resize_bmp((Bitmap)argb.Clone(), pc_sel, div: false);
 			if (pc_sel.is_hybrid)
 			{
-				hyb = Resize_bmp((Bitmap)bitmap2.Clone(), pc_sel, div: true);
+				hyb = Resize_bmp((Bitmap)argb.Clone(), pc_sel, div: true);
 			}
 			graphics.Dispose();
-			bitmap2.Dispose();
-			return result2;
+			argb.Dispose();
+			return ret;
 		}
 
 		/// <summary>

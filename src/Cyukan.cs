@@ -386,15 +386,11 @@ namespace N_88Grph
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static byte[][][] Col_ary_y(Bitmap bmp)
         {
-            var (y, x) = (bmp.Height, bmp.Width);
+            var y = bmp.Height;
             var ret = new byte[3][][];
-            var a = new byte[y][];
-            var b = new byte[y][];
-            var c = new byte[y][];
-            ret[0] = a;
-            ret[1] = b;
-            ret[2] = c;
-            var hast = new List<int>();
+            ret[0] = new byte[y][];
+            ret[1] = new byte[y][];
+            ret[2] = new byte[y][];
             // Each task gets its own clone of the bitmap, so no single Bitmap is locked or read
             // from two threads at once. Each clone is disposed after its row range is read.
             PTask.Tsk_init_ary(out int loop, out int[] start, 4, y, 1);
@@ -405,12 +401,12 @@ namespace N_88Grph
             }
             Parallel.For(0, loop, i =>
             {
-                var aificount = start[i + 1];
+                var end = start[i + 1];
                 var bitmp = new BitmapPlus(nbmp[i]);
                 bitmp.BeginAccess();
-                for (int tmp = start[i]; tmp < aificount; tmp++)
+                for (int row = start[i]; row < end; row++)
                 {
-                    (ret[2][tmp], ret[1][tmp], ret[0][tmp]) = bitmp.GetPixel_fast_bgr(tmp);
+                    (ret[2][row], ret[1][row], ret[0][row]) = bitmp.GetPixel_fast_bgr(row);
                 }
                 bitmp.EndAccess();
                 nbmp[i].Dispose();

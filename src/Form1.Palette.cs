@@ -377,8 +377,8 @@ namespace N_88Grph {
 				all_ave1 = new Vector128<long>[29];
 				all_ave2 = new Vector128<long>[29];
 				pal = new Dictionary<int, uint>[col.Length];
-				for (int qq = 0; qq < pal.Length; qq++) {
-					pal[qq] = new Dictionary<int, uint>();
+				for (int k = 0; k < pal.Length; k++) {
+					pal[k] = new Dictionary<int, uint>();
 				}
 				lok = new ReaderWriterLockSlim();
 				lok2 = new ReaderWriterLockSlim();
@@ -387,16 +387,16 @@ namespace N_88Grph {
 				zpal = Palette_default_new(_pc_sel);
 				// The locks are used only inside this parallel pass and are disposed straight
 				// after it, so they must not be touched later.
-				Parallel.For(0, max_para, max_cpu_para, fx);
+				Parallel.For(0, max_para, max_cpu_para, Count_rows);
 				lok2.Dispose();
 				lok.Dispose();
 				srt = new List<int>[col.Length];
 				l_srt = new int[col.Length];
 				PTask.Tsk_init_ary(out max_para, out start, max_cpu_para.MaxDegreeOfParallelism, col.Length, 1);
 				if (_pc_sel.Max_col <= 8) {
-					Parallel.For(0, max_para, max_cpu_para, fy);
+					Parallel.For(0, max_para, max_cpu_para, Pick_8);
 				} else {
-					Parallel.For(0, max_para, max_cpu_para, fz);
+					Parallel.For(0, max_para, max_cpu_para, Pick_16);
 				}
 				for (int i = 1; i < col.Length; i++) {
 					// If any sorted pick appears again further on, two slots want the same colour,
@@ -411,10 +411,10 @@ namespace N_88Grph {
 			}
 		lop3:
 			#endregion
-			foreach (var ss in ex_pal) {
+			foreach (var kv in ex_pal) {
 				// Only keys already in ex_pal are refreshed, each with the final colour at that
 				// index, so every key has to be a valid index into col.
-				ex_pal[ss.Key] = col[ss.Key];
+				ex_pal[kv.Key] = col[kv.Key];
 			}
 			// Digital 8 or fewer colours returns the first 8 entries. Analog 8-colour (hi_over)
 			// and 16-colour return 16.
@@ -425,12 +425,12 @@ namespace N_88Grph {
 			}
 			// Each picture colour counts under the entry of zpal nearest to it; org_pix adds the
 			// pixel's (R, G) and (B, 1) to that slot's sums.
-			void fx(int ix) => Count(ix, col_pix, (y, x, s) => {
+			void Count_rows(int ix) => Count(ix, col_pix, (y, x, s) => {
 				Add(ref all_ave1[s], org_pix[0][y][x]);
 				Add(ref all_ave2[s], org_pix[1][y][x]);
 			});
-			void fy(int ix) => Pick(ix, Pal_sr98_one_8_org, Sums);
-			void fz(int ix) => Pick(ix, Pal_sr98_one_16_org, Sums);
+			void Pick_8(int ix) => Pick(ix, Pal_sr98_one_8_org, Sums);
+			void Pick_16(int ix) => Pick(ix, Pal_sr98_one_16_org, Sums);
 			(long, long, long, long) Sums(int s) => (all_ave1[s].GetElement(0), all_ave1[s].GetElement(1), all_ave2[s].GetElement(0), all_ave2[s].GetElement(1));
 		}
 		}
@@ -450,24 +450,24 @@ namespace N_88Grph {
 			if (_pc_sel.is_analog) {
 				all_ave2 = new Vector256<long>[29];
 				pal = new Dictionary<int, uint>[col.Length];
-				for (int ss = 0; ss < pal.Length; ss++) {
-					pal[ss] = new Dictionary<int, uint>();
+				for (int k = 0; k < pal.Length; k++) {
+					pal[k] = new Dictionary<int, uint>();
 				}
 				lok = new ReaderWriterLockSlim();
 				lok2 = new ReaderWriterLockSlim();
 				int max_para;
 				PTask.Tsk_init_ary(out max_para, out start, max_cpu_para.MaxDegreeOfParallelism, col_pix.Length, 1);
 				zpal = Palette_default_new(_pc_sel);
-				Parallel.For(0, max_para, max_cpu_para, ga);
+				Parallel.For(0, max_para, max_cpu_para, Count_rows);
 				lok2.Dispose();
 				lok.Dispose();
 				srt = new List<int>[col.Length];
 				l_srt = new int[col.Length];
 				PTask.Tsk_init_ary(out max_para, out start, max_cpu_para.MaxDegreeOfParallelism, col.Length, 1);
 				if (_pc_sel.Max_col <= 8) {
-					Parallel.For(0, max_para, max_cpu_para, gb);
+					Parallel.For(0, max_para, max_cpu_para, Pick_8);
 				} else {
-					Parallel.For(0, max_para, max_cpu_para, gc);
+					Parallel.For(0, max_para, max_cpu_para, Pick_16);
 				}
 				for (int i = 1; i < col.Length; i++) {
 					if (Array.IndexOf(l_srt, l_srt[i - 1], i) != -1) {
@@ -479,18 +479,18 @@ namespace N_88Grph {
 			}
 		lop3:
 			#endregion
-			foreach (var ss in ex_pal) {
-				ex_pal[ss.Key] = col[ss.Key];
+			foreach (var kv in ex_pal) {
+				ex_pal[kv.Key] = col[kv.Key];
 			}
 			if (_pc_sel.Max_col <= 8 && !hi_over) {
 				return new Span<int>(col, 0, 8);
 			} else {
 				return new Span<int>(col, 0, 16);
 			}
-			// As fx, with the pixel's (R, G, B, 1) in one vector.
-			void ga(int ix) => Count(ix, col_pix, (y, x, s) => Add(ref all_ave2[s], org_pix[y][x]));
-			void gb(int ix) => Pick(ix, Pal_sr98_one_8_org, Sums);
-			void gc(int ix) => Pick(ix, Pal_sr98_one_16_org, Sums);
+			// As Pal_sse's Count_rows, with the pixel's (R, G, B, 1) in one vector.
+			void Count_rows(int ix) => Count(ix, col_pix, (y, x, s) => Add(ref all_ave2[s], org_pix[y][x]));
+			void Pick_8(int ix) => Pick(ix, Pal_sr98_one_8_org, Sums);
+			void Pick_16(int ix) => Pick(ix, Pal_sr98_one_16_org, Sums);
 			(long, long, long, long) Sums(int s) => (all_ave2[s].GetElement(0), all_ave2[s].GetElement(1), all_ave2[s].GetElement(2), all_ave2[s].GetElement(3));
 		}
 		}

@@ -331,7 +331,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 
 	private (int[][][], int[][][]) N80_dot(PC_Setting pc, short[][] marge, short[][] marge2, int x_siz, int y_siz, bool is_no_zero)
 	{
-		bm m=new();
+		Cell_map m=new();
 		m.pc = pc;
 		m.is_no_zero = is_no_zero;
 		m.y_siz = y_siz;
@@ -349,7 +349,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 		// The rows are split into cnt chunks. Worker io handles rows start[io] up to start[io+1].
 		PTask.Tsk_init_ary(out int cnt, out m.start, max_cpu_para.MaxDegreeOfParallelism,m.dot_map.Length, 1);
 
-		Parallel.For(0, cnt, max_cpu_para, m.gg);
+		Parallel.For(0, cnt, max_cpu_para, m.Fill_rows);
 
 		return (m.dot_map,m.dot_map2);
 	}
@@ -357,7 +357,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 	/// <summary>
 	/// N80_dot's state, one object a call, so two conversions can run at once.
 	/// </summary>
-	private sealed class bm
+	private sealed class Cell_map
 	{
 		public PC_Setting pc;
 		public bool is_no_zero;
@@ -373,7 +373,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 		/// for none). dot_map2: the second map's most frequent colour under the cell's zero dots,
 		/// or -32768 with -1 as the fallback.
 		/// </summary>
-		public void gg(int i)
+		public void Fill_rows(int i)
 		{
 			Span<int> cou = stackalloc int[64];
 			Span<int> cou2 = stackalloc int[64];
@@ -461,7 +461,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 	/// Paints each cell's attribute over the non-zero pixels of ret. Zero pixels get the second
 	/// attribute in ret2.
 	/// </summary>
-	private static (short[][],short[][])  Box_fill_ary(int[][] col, int[][] col2, int x_siz, int y_siz, short[][] marge, short[][] _1)
+	private static (short[][],short[][])  Box_fill_ary(int[][] col, int[][] col2, int x_siz, int y_siz, short[][] marge, short[][] marge2)
 	{
 		short[][] ret = new short[marge.Length][];
 		short[][] ret2 = new short[marge.Length][];
@@ -475,19 +475,19 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 		PTask.Tsk_init_ary(out int cnt, out var start, max_cpu_para.MaxDegreeOfParallelism, col.Length, 1);
 		Parallel.For(0, cnt, max_cpu_para, (io) =>
 		{
-			for (int ix = start[io + 1], _2 = start[io]; _2 < ix; _2++)
+			for (int ix = start[io + 1], r = start[io]; r < ix; r++)
 			{
-				int y_st = _2 * y_siz;
+				int y_st = r * y_siz;
 				int y_ed = y_st + y_siz;
 				if (y_ed > marge.Length)
 				{
 					y_ed = marge.Length;
 				}
-				for (int i = 0; i < col[_2].Length; i++)
+				for (int i = 0; i < col[r].Length; i++)
 				{
 					int x_st = i * x_siz;
-					int _10 = col[_2][i];
-					int _11 = col2[_2][i];
+					int a = col[r][i];
+					int a2 = col2[r][i];
 					int len = x_siz;
 					// The last cell column is cut down to fit. Example: width 639 with x_siz 2
 					// gives 1 pixel for the final cell.
@@ -504,17 +504,17 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 						{
 							if (src[x] != 0)
 							{
-								dst[x] = (short)_10;
+								dst[x] = (short)a;
 							}
 							else
 							{
 								// int.MaxValue means no second attribute was found. It is stored
 								// as the -32768 empty marker because it does not fit in a short.
-								if (_11 == int.MaxValue)
+								if (a2 == int.MaxValue)
 								{
-									_11 = -32768;
+									a2 = -32768;
 								}
-								dst2[x] = (short)_11;
+								dst2[x] = (short)a2;
 							}
 						}
 					}
@@ -534,160 +534,156 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 		int[][] ret = new int[col.Length][];
 		int[][] ret2 = new int[col.Length][];
 		PTask.Tsk_init_ary(out int cnt,out var start, max_cpu_para.MaxDegreeOfParallelism, col.Length, 1);
-		Parallel.For(0, cnt, max_cpu_para, (_0) =>
+		Parallel.For(0, cnt, max_cpu_para, (io) =>
 		{
-			for (int ix = start[_0 + 1], _2 = start[_0]; _2 < ix; _2++)
+			for (int ix = start[io + 1], r = start[io]; r < ix; r++)
 			{
-				int[][] format = col[_2];
-				int[][] format2 = col2[_2];
-				List<int> list_0 = new List<int>();
-				List<List<int>>[] list_1=new List<List<int>>[] { 
+				int[][] cells = col[r];
+				int[][] cells2 = col2[r];
+				List<int> attr = new List<int>();
+				List<List<int>>[] subs=new List<List<int>>[] { 
 					new (),	
 					new (),
 					new ()
 				};
-				List<int> list_2 = new List<int>();
+				List<int> run_len = new List<int>();
 
-				int _13 = format[0][0];
+				int first = cells[0][0];
 				int ip1 = 1;
 				// When zero is not allowed as an attribute, the next entry is used, so the three
 				// sub-values that follow start one slot later.
-				if (_13 == 0 & is_no_zero)
+				if (first == 0 & is_no_zero)
 				{
-					_13 = format[0][1];
+					first = cells[0][1];
 					ip1 = 2;
 				}
 				// -1 means there is no foreground attribute. The second map is used instead, and
 				// its value is offset by 100 to mark it as coming from there.
-				if (_13 == -1)
+				if (first == -1)
 				{
-					_13 = format2[0][0];
-					if(_13 == -32768)
+					first = cells2[0][0];
+					if(first == -32768)
 					{
-						_13 = -1;
-						if(format2[0].Length > 1)
+						first = -1;
+						if(cells2[0].Length > 1)
 						{
-							_13 = format2[0][1];
+							first = cells2[0][1];
 						}
 					}
-					if(_13 != -1){
-						_13 += 100;
+					if(first != -1){
+						first += 100;
 					}
 				}
-				list_0.Add(_13);
-				list_2.Add(1);
-				list_1[0].Add(new ()); 
-				list_1[1].Add(new ());
-				list_1[2].Add(new ());
-				list_1[0][0].Add(format[0][ip1++]);
-				list_1[1][0].Add(format[0][ip1++]);
-				list_1[2][0].Add(format[0][ip1  ]);
-				List<int> _71;
-				for (int x = 1; x < col[_2].Length; x++)
+				attr.Add(first);
+				run_len.Add(1);
+				subs[0].Add(new ()); 
+				subs[1].Add(new ());
+				subs[2].Add(new ());
+				subs[0][0].Add(cells[0][ip1++]);
+				subs[1][0].Add(cells[0][ip1++]);
+				subs[2][0].Add(cells[0][ip1  ]);
+				for (int x = 1; x < col[r].Length; x++)
 				{
-					int _91 = format[x][0];
+					int a = cells[x][0];
 					int ip2 = 1;
-					if (_91 == 0 && is_no_zero)
+					if (a == 0 && is_no_zero)
 					{
-						_91 = format[x][1];
+						a = cells[x][1];
 						ip2 = 2;
 					}
-					if (_91==-1)
+					if (a==-1)
 					{
-						_91 = format2[x][0];
-						if(_91==-32768)
+						a = cells2[x][0];
+						if(a==-32768)
 						{
-							_91 = -1;
-							if(format2[x].Length > 1)
+							a = -1;
+							if(cells2[x].Length > 1)
 							{
-								_91 = format2[x][1];
+								a = cells2[x][1];
 							}
 						}
-						if(_91!=-1){
-							_91 += 100;
+						if(a!=-1){
+							a += 100;
 						}
 					}
-					if (list_0[list_0.Count - 1] == _91)
+					if (attr[attr.Count - 1] == a)
 					{ 
-						_71 = list_2; _71[^1] = _71[^1] + 1;
+						run_len[^1] = run_len[^1] + 1;
 					}
 					else
 					{
-						list_0.Add(_91);
-						list_1[0].Add(new ()); 
-						list_1[1].Add(new ());
-						list_1[2].Add(new ());
-						list_1[0][^1].Add(format[x][ip2++]); 
-						list_1[1][^1].Add(format[x][ip2++]);
-						list_1[2][^1].Add(format[x][ip2  ]);
-						list_2.Add(1);
+						attr.Add(a);
+						subs[0].Add(new ()); 
+						subs[1].Add(new ());
+						subs[2].Add(new ());
+						subs[0][^1].Add(cells[x][ip2++]); 
+						subs[1][^1].Add(cells[x][ip2++]);
+						subs[2][^1].Add(cells[x][ip2  ]);
+						run_len.Add(1);
 					}
 				}
 
 				while(true){
 					// A row that is entirely undefined defaults to attribute 7.
-					if(list_0.Count == 1 && list_0[0] == -1){
-						list_0[0] = 7; 
+					if(attr.Count == 1 && attr[0] == -1){
+						attr[0] = 7; 
 						break;
 					}
-					int _3 = list_0.IndexOf(-1);
-					if (_3 == -1){ 
+					int front = attr.IndexOf(-1);
+					if (front == -1){ 
 						break;
 					}
 					// A -1 run is merged into its neighbour. This is tried from the front and then
 					// from the back in turn, so both ends shrink evenly.
-					if (_3 == 0)
+					if (front == 0)
 					{
-						list_2[0] = list_2[0] + list_2[1];
-						list_0.RemoveAt(0);
-						list_2.RemoveAt(1);
-						list_1[0].RemoveAt(0);
-						list_1[1].RemoveAt(0);
-						list_1[2].RemoveAt(0);
+						run_len[0] = run_len[0] + run_len[1];
+						attr.RemoveAt(0);
+						run_len.RemoveAt(1);
+						subs[0].RemoveAt(0);
+						subs[1].RemoveAt(0);
+						subs[2].RemoveAt(0);
 					}
 					else
 					{
-						_71 = list_2;
-						int id = _3 - 1;
-						_71[id] = _71[id] + list_2[_3];
-						list_0.RemoveAt(_3);
-						list_2.RemoveAt(_3);
-						list_1[0].RemoveAt(_3);
-						list_1[1].RemoveAt(_3);
-						list_1[2].RemoveAt(_3);
+						int id = front - 1;
+						run_len[id] = run_len[id] + run_len[front];
+						attr.RemoveAt(front);
+						run_len.RemoveAt(front);
+						subs[0].RemoveAt(front);
+						subs[1].RemoveAt(front);
+						subs[2].RemoveAt(front);
 					}
 
-					if (list_0.Count == 1 && list_0[0] == -1)
+					if (attr.Count == 1 && attr[0] == -1)
 					{
-						list_0[0] = 7; 
+						attr[0] = 7; 
 						break;
 					}
-					int _4 = list_0.LastIndexOf(-1);
-					if (_4 == -1){ 
+					int back = attr.LastIndexOf(-1);
+					if (back == -1){ 
 						break;
 					}
-					if(_4 == list_2.Count-1)
+					if(back == run_len.Count-1)
 					{
-						_71 = list_2;
-						int id = list_2.Count-2;
-						_71[id] = _71[id] + list_2[_71.Count - 1];
-						list_0.RemoveAt(_4);
-						list_2.RemoveAt(_4);
-						list_1[0].RemoveAt(_4);
-						list_1[1].RemoveAt(_4);
-						list_1[2].RemoveAt(_4);
+						int id = run_len.Count-2;
+						run_len[id] = run_len[id] + run_len[run_len.Count - 1];
+						attr.RemoveAt(back);
+						run_len.RemoveAt(back);
+						subs[0].RemoveAt(back);
+						subs[1].RemoveAt(back);
+						subs[2].RemoveAt(back);
 
 					}
 					else
 					{
-						_71 = list_2;
-						int id = _4 + 1;
-						_71[id] = _71[id] + list_2[_4];
-						list_0.RemoveAt(_4);
-						list_2.RemoveAt(_4);
-						list_1[0].RemoveAt(_4);
-						list_1[1].RemoveAt(_4);
-						list_1[2].RemoveAt(_4);
+						int id = back + 1;
+						run_len[id] = run_len[id] + run_len[back];
+						attr.RemoveAt(back);
+						run_len.RemoveAt(back);
+						subs[0].RemoveAt(back);
+						subs[1].RemoveAt(back);
+						subs[2].RemoveAt(back);
 					}
 				}
 				bool tra_f = false;
@@ -696,27 +692,26 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 				// longer run's entry and collects both runs' sub-values.
 				while (true)
 				{
-					for (int _5 = list_2.Count - 2; _5 >= 0; _5--)
+					for (int i = run_len.Count - 2; i >= 0; i--)
 					{
-						int _6 = _5 + 1;
-						if (list_0[_5] == list_0[_6])
+						int drop = i + 1;
+						if (attr[i] == attr[drop])
 						{
-							int _7 = _5;
-							if(list_2[_5] < list_2[_6])
+							int keep = i;
+							if(run_len[i] < run_len[drop])
 							{
-								(_6, _7) = (_7, _6);
+								(drop, keep) = (keep, drop);
 							}
-							_71 = list_2;
-							int id = _7;
-							_71[id] = _71[id] + list_2[_6];
-							list_2.RemoveAt(_6);
-							list_0.RemoveAt(_6);
-							list_1[0][_7].AddRange(list_1[0][_6]);
-							list_1[1][_7].AddRange(list_1[1][_6]);
-							list_1[2][_7].AddRange(list_1[2][_6]);
-							list_1[0].RemoveAt(_6);
-							list_1[1].RemoveAt(_6);
-							list_1[2].RemoveAt(_6);
+							int id = keep;
+							run_len[id] = run_len[id] + run_len[drop];
+							run_len.RemoveAt(drop);
+							attr.RemoveAt(drop);
+							subs[0][keep].AddRange(subs[0][drop]);
+							subs[1][keep].AddRange(subs[1][drop]);
+							subs[2][keep].AddRange(subs[2][drop]);
+							subs[0].RemoveAt(drop);
+							subs[1].RemoveAt(drop);
+							subs[2].RemoveAt(drop);
 							tra_f = true;
 						}
 					}
@@ -726,164 +721,161 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 					}
 					tra_f = false;
 				}
-				List<int>[] list_2_1 = new List<int>[3] { new(), new(),new() };
-				for (int _2_1 = 0; _2_1 < list_1.Length; _2_1++)
+				List<int>[] dom = new List<int>[3] { new(), new(),new() };
+				for (int s = 0; s < subs.Length; s++)
 				{
-					var _1_1 = list_1[_2_1];
-					for (int _3_1 = 0; _3_1 < _1_1.Count; _3_1++)
+					var runs = subs[s];
+					for (int k = 0; k < runs.Count; k++)
 					{
 						// The sub-values are in the range -1 to 63, shifted by one to fit 65 bins.
 						// If every value appears once, the first value wins; otherwise the most
 						// frequent value wins, with ties going to the lowest.
-						ushort[] _4_1 = new ushort[65];
-						for (int _5_1 = 0; _5_1 < _1_1[_3_1].Count; _5_1++)
+						ushort[] hist = new ushort[65];
+						for (int m = 0; m < runs[k].Count; m++)
 						{
-								_4_1[_1_1[_3_1][_5_1]+1]++;
+								hist[runs[k][m]+1]++;
 						}
-						int _2_3 = _4_1.Max();
-						if (_2_3==1)
+						int top = hist.Max();
+						if (top==1)
 						{
-							list_2_1[_2_1].Add(_1_1[_3_1][0]);
+							dom[s].Add(runs[k][0]);
 						}
 						else
 						{
-							int _7_1 = Array.IndexOf(_4_1, (ushort)_2_3);
-							list_2_1[_2_1].Add(_7_1-1);
+							int v = Array.IndexOf(hist, (ushort)top);
+							dom[s].Add(v-1);
 						}
 					}
 				}
-				bool[] check = new bool[list_1[0].Count];
+				bool[] check = new bool[subs[0].Count];
 				// Only used above 20 runs. A run is merged into its left neighbour when that
 				// neighbour's attribute equals the run's dominant sub-value.
-				for (int _91 = 0; _91 < list_1.Length && list_0.Count > 20; _91++)
+				for (int s = 0; s < subs.Length && attr.Count > 20; s++)
 				{
-					bool _92 = false;
+					bool again = false;
 					while (true)
 					{
-						for (int _5 = list_2.Count - 2; _5 >= 0; _5--)
+						for (int i = run_len.Count - 2; i >= 0; i--)
 						{
-							int _6 = _5 + 1;
-							if (list_2_1[_91][_6] > 0 && !check[_6])
+							int drop = i + 1;
+							if (dom[s][drop] > 0 && !check[drop])
 							{
-								if (list_0[_5] == list_2_1[_91][_6])
+								if (attr[i] == dom[s][drop])
 								{
-									int _7 = _5;
-									if (list_2[_5] < list_2[_6])
+									int keep = i;
+									if (run_len[i] < run_len[drop])
 									{
-										(_6, _7) = (_7, _6);
-										_71 = list_2; int id = _7;
-										_71[id] = _71[id] + list_2[_6]; 
-										list_2.RemoveAt(_6);
-										list_0.RemoveAt(_6);
-										list_2_1[0].RemoveAt(_6);
-										list_2_1[1].RemoveAt(_6);
-										list_2_1[2].RemoveAt(_6);
-										Array.Copy(check, _6 + 1, check, _6, check.Length - _6 - 1);
-										if (list_0.Count <= 20)
+										(drop, keep) = (keep, drop);
+										int id = keep;
+										run_len[id] = run_len[id] + run_len[drop]; 
+										run_len.RemoveAt(drop);
+										attr.RemoveAt(drop);
+										dom[0].RemoveAt(drop);
+										dom[1].RemoveAt(drop);
+										dom[2].RemoveAt(drop);
+										Array.Copy(check, drop + 1, check, drop, check.Length - drop - 1);
+										if (attr.Count <= 20)
 										{
 											goto BREAK_SMA;
 										}
-										_92 = true;
+										again = true;
 									}
 									else
 									{
-									_71 = list_2; int id = _7;
-									_71[id] = _71[id] + list_2[_6]; 
+									int id = keep;
+									run_len[id] = run_len[id] + run_len[drop]; 
 
-									list_2.RemoveAt(_6);
-									list_0.RemoveAt(_6);
-									list_2_1[0].RemoveAt(_6);
-									list_2_1[1].RemoveAt(_6);
-									list_2_1[2].RemoveAt(_6);
-									Array.Copy(check, _6 + 1, check, _6, check.Length - _6 - 1);
+									run_len.RemoveAt(drop);
+									attr.RemoveAt(drop);
+									dom[0].RemoveAt(drop);
+									dom[1].RemoveAt(drop);
+									dom[2].RemoveAt(drop);
+									Array.Copy(check, drop + 1, check, drop, check.Length - drop - 1);
 
-									if (list_0.Count <= 20)
+									if (attr.Count <= 20)
 									{
 										goto BREAK_SMA;
 									}
-											_92 = true;
+											again = true;
 									}
 								}							
 							}
 							else
 							{
-								check[_6] = true;
+								check[drop] = true;
 							}
 						}
-						if (!_92)
+						if (!again)
 						{
 							break;
 						}
-						_92 = false;
+						again = false;
 					}
 				}
 				BREAK_SMA:
 
 				while (true)
 				{
-					if (list_0.Count <= 20)
+					if (attr.Count <= 20)
 					{
 						break;
 					}
-					var _93 = list_2.IndexOf(list_2.Min());
-					if (_93==0)
+					var shortest = run_len.IndexOf(run_len.Min());
+					if (shortest==0)
 					{
-						list_2[0] += list_2[1];
-						list_0.RemoveAt(0);
-						list_2.RemoveAt(1);
+						run_len[0] += run_len[1];
+						attr.RemoveAt(0);
+						run_len.RemoveAt(1);
 					}
 					else
 					{
-						_71 = list_2;
-						int id = _93 - 1;
-						_71[id] = _71[id] + list_2[_93];
+						int id = shortest - 1;
+						run_len[id] = run_len[id] + run_len[shortest];
 
-						list_0.RemoveAt(_93);
-						list_2.RemoveAt(_93);
+						attr.RemoveAt(shortest);
+						run_len.RemoveAt(shortest);
 					}
-					if (list_0.Count <= 20)
+					if (attr.Count <= 20)
 					{
 						break;
 					}
-					var _94 = list_2.LastIndexOf(list_2.Min());
-					if (_94 == list_2.Count-1)
+					var shortest_last = run_len.LastIndexOf(run_len.Min());
+					if (shortest_last == run_len.Count-1)
 					{
-						_71 = list_2;
-						int id = list_2.Count - 2;
-						_71[id] = _71[id] + list_2[_94];
-						list_0.RemoveAt(_94);
-						list_2.RemoveAt(_94);
+						int id = run_len.Count - 2;
+						run_len[id] = run_len[id] + run_len[shortest_last];
+						attr.RemoveAt(shortest_last);
+						run_len.RemoveAt(shortest_last);
 					}
 					else
 					{
-						_71 = list_2;
-						int id = _94 + 1;
-						_71[id] = _71[id] + list_2[_94];
-						list_0.RemoveAt(_94);
-						list_2.RemoveAt(_94);
+						int id = shortest_last + 1;
+						run_len[id] = run_len[id] + run_len[shortest_last];
+						attr.RemoveAt(shortest_last);
+						run_len.RemoveAt(shortest_last);
 					}
 				}
-				List<int> _51 = new();
-				List<int> _52 = new();
-				for (int _53 = 0; _53 < list_0.Count; _53++)
+				List<int> row = new();
+				List<int> row2 = new();
+				for (int k = 0; k < attr.Count; k++)
 				{
-					int _54 = list_0[_53];
+					int a = attr[k];
 					// Values of 100 and above come from the second map. They go into ret2 with the
 					// offset removed, while ret gets 0.
-					if (_54 >= 100 && _54!=int.MaxValue) 
+					if (a >= 100 && a!=int.MaxValue) 
 					{
-						_52.AddRange(Util.Init_ary(_54 - 100, list_2[_53]));
-						_54 = 0; 
+						row2.AddRange(Util.Init_ary(a - 100, run_len[k]));
+						a = 0; 
 					}
 					else
 					{
-						_52.AddRange(Util.Init_ary(int.MaxValue, list_2[_53]));
+						row2.AddRange(Util.Init_ary(int.MaxValue, run_len[k]));
 					}
-					_51.AddRange(Util.Init_ary(_54, list_2[_53]));
+					row.AddRange(Util.Init_ary(a, run_len[k]));
 				}
 
-				ret[_2] = _51.ToArray();
-				ret2[_2] = _52.ToArray();
+				ret[r] = row.ToArray();
+				ret2[r] = row2.ToArray();
 
 			}
 				});
@@ -922,15 +914,15 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 			}
 		}
 		// Cells are 2 pixels wide and 4 lines high.
-		const int _x = 2;
-		const int _y = 4;
+		const int cell_w = 2;
+		const int cell_h = 4;
 
 		var is_no_zero = Hyb_pal_is_false(pc, 0);
 
-		(int[][][] col7, int[][][] col8) = N80_dot(pc, marge,marge2,_x, _y, is_no_zero);
-		(int[][] _7, int[][] _8) = Attr_set(col7, col8, is_no_zero);
+		(int[][][] dot_map, int[][][] dot_map2) = N80_dot(pc, marge,marge2,cell_w, cell_h, is_no_zero);
+		(int[][] attr, int[][] attr2) = Attr_set(dot_map, dot_map2, is_no_zero);
 
-		return Box_fill_ary(_7, _8, _x, _y, marge, marge2);
+		return Box_fill_ary(attr, attr2, cell_w, cell_h, marge, marge2);
 	}
 
 	/// <summary>
@@ -940,33 +932,33 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 	/// </summary>
 	private static (int[], int[][]) Color4_marge_pal(PC_Setting pc_sel)
 	{
-		sbyte _no_setting = pc_sel.P80mk2_pal;
+		sbyte pal_mode = pc_sel.P80mk2_pal;
 		ReadOnlySpan<int> col4 = new(pc_sel.color_4_dat);
 
-		List<int[]> _0 = new();
+		List<int[]> pairs = new();
 		for(int io = 1; io < col4.Length; io++)
 		{
-			int _21 = col4[io - 1];
+			int c = col4[io - 1];
 			for(int ip = io;ip < col4.Length; ip++)
 			{
-				_0.Add(new int[]{_21, col4[ip]});
+				pairs.Add(new int[]{c, col4[ip]});
 			}
 		}
 
 		List<int> sima = new();
 		List<int[]> sima2 = new();
 
-		const int _x = -1;
+		const int none = -1;
 
-		for(int l = 0; l < _0.Count; l++)
+		for(int l = 0; l < pairs.Count; l++)
 		{
-			int a = _0[l][0];
-			int a2 = _x;
+			int a = pairs[l][0];
+			int a2 = none;
 
 			switch (a)
 			{
 				case 0:
-					switch (_0[l][1])
+					switch (pairs[l][1])
 					{
 						case 2:
 							if (col4.IndexOf(7) == -1 && col4.IndexOf(1) == -1)
@@ -992,7 +984,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 					}
 					break;
 				case 1:
-					switch (_0[l][1])
+					switch (pairs[l][1])
 					{
 						case 2:
 							a2 = 3;
@@ -1015,7 +1007,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 					}
 					break;
 				case 2:
-					switch (_0[l][1])
+					switch (pairs[l][1])
 					{
 						case 0:
 							if (col4.IndexOf(7) == -1 && col4.IndexOf(1) == -1)
@@ -1042,7 +1034,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 					}
 					break;
 				case 3:
-					switch (_0[l][1])
+					switch (pairs[l][1])
 					{
 						case 0:
 							a2 = 2;
@@ -1068,7 +1060,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 					}
 					break;
 				case 4:
-					switch (_0[l][1])
+					switch (pairs[l][1])
 					{
 						case 0:
 							if (col4.IndexOf(6) == -1 && col4.IndexOf(7) == -1 && col4.IndexOf(1) == -1)
@@ -1090,7 +1082,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 							break;
 
 						case 6:
-							if(_no_setting != 0)
+							if(pal_mode != 0)
 							{
 								a2 = 5;
 							}
@@ -1103,7 +1095,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 					break;
 
 				case 5:
-					switch (_0[l][1])
+					switch (pairs[l][1])
 					{
 						case 0:
 							a2 = 1;
@@ -1123,14 +1115,14 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 					break;
 
 				case 6:
-					switch (_0[l][1])
+					switch (pairs[l][1])
 					{
 						case 2:
 
 							break;
 
 						case 4:
-							if (_no_setting != 0)
+							if (pal_mode != 0)
 							{
 								a2 = 5;
 							}
@@ -1139,7 +1131,7 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 					break;
 
 				case 7:
-					switch (_0[l][1])
+					switch (pairs[l][1])
 					{
 						case 1:
 							a2 = 5;
@@ -1157,25 +1149,25 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 
 			// When the first colour of the pair is 0, the stored pair is reversed, so zero always
 			// goes second.
-			if(a2 != _x && col4.IndexOf(a2) == -1)
+			if(a2 != none && col4.IndexOf(a2) == -1)
 			{
 				sima.Add(a2);
 				if(a != 0)
 				{
-					sima2.Add(new int[] { a,_0[l][1] });
+					sima2.Add(new int[] { a,pairs[l][1] });
 				}
 				else
 				{
-					sima2.Add(new int[] { _0[l][1],a });
+					sima2.Add(new int[] { pairs[l][1],a });
 				}
 			}
 		}
 		// P80mk2_pal adds fixed mixes: 6+6 gives 7, and 6+2 gives 6. Mode 3 instead adds 1+5 for 4
 		// and 1+1 for 0 when those colours are missing.
-		if (_no_setting == 2)
+		if (pal_mode == 2)
 		{
-			bool no_setting_7 = Hyb_pal_is_false(pc_sel, 7);
-			if (col4.IndexOf(6) != -1 && !no_setting_7)
+			bool not_hyb_7 = Hyb_pal_is_false(pc_sel, 7);
+			if (col4.IndexOf(6) != -1 && !not_hyb_7)
 			{
 				sima.Add(7);
 				sima2.Add(new int[] { 6, 6 });
@@ -1188,14 +1180,14 @@ public unsafe partial class Form1 : System.Windows.Forms.Form
 				sima2.Add(new int[] { 6, 2 });
 			}
 		}
-		else if(_no_setting == 0)
+		else if(pal_mode == 0)
 		{
 			sima.Add(7);
 			sima2.Add(new int[] { 6, 6 });
 			sima.Add(6);
 			sima2.Add(new int[] { 6, 2 });
 		}
-		else if(_no_setting == 3)
+		else if(pal_mode == 3)
 		{
 			if (col4.IndexOf(4) == -1)
 			{

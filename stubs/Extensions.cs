@@ -1,5 +1,5 @@
 // Stand-in for Math.FusedMultiplyAdd and Application.SetHighDpiMode/HighDpiMode, which .NET Framework 4.8 does not have: C# 14 static
-// extension members, so the first commit's calls stay as they are; see README.md (stubs).
+// extension members, so the calls read as they do on newer .NET; see README.md (stubs).
 namespace System.Windows.Forms
 {
     /// <summary>The DPI mode that the code passes to Application.SetHighDpiMode; Windows Forms on Mono has none, so it is not used.</summary>

@@ -4,7 +4,7 @@ using static N_88Grph.Tests.TestKit;
 
 namespace N_88Grph.Tests;
 
-/// <summary>One test a job, through Form1 as the program joins it.</summary>
+/// <summary>The program's jobs, each run through Form1 as the window runs it.</summary>
 public class JobTests
 {
 	static readonly int[] digital = { 0x000000, 0x0000FF, 0xFF0000, 0xFF00FF, 0x00FF00, 0x00FFFF, 0xFFFF00, 0xFFFFFF };

@@ -261,7 +261,7 @@ namespace N_88Grph {
                 return;
             }
             ReaderWriterLockSlim RWLS = new ReaderWriterLockSlim();
-            Bitmap b;b=Load_bmp(file_name,null,ref RWLS, out _);
+            Bitmap b=Load_bmp(file_name,null,ref RWLS, out _);
             byte[][][] ary= Cyu.Col_ary_y(b);
             b.Dispose();
             int kaku_n = 8;

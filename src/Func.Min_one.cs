@@ -16,7 +16,7 @@ namespace N_88Grph {
 			// With 4 or more valid lanes, the all-valid lower half is reduced at once, then lanes
 			// 4 to amari-1 are added one by one. Example: amari 5 reduces lanes 0-3, then checks
 			// lane 4.
-			if(amari >= 1 * 8 / 2) {
+			if(amari >= 4) {
 				for(int i = 0; i < vec.Length - 1; i++) {
 					min_all[i] = Avx_Math.Min_one(vec[i]);
 				}
@@ -24,7 +24,7 @@ namespace N_88Grph {
 				//最後の部分
 				min_all[min_all.Length - 1] = Sse2_Math.Min_one(vec[vec.Length - 1].GetLower());
 				// Lanes at amari and above hold no data and must stay out of the minimum.
-				for(int i = 1 * 8 / 2; i < amari; i++) {
+				for(int i = 4; i < amari; i++) {
 					min_all[min_all.Length - 1] = Math.Min(min_all[min_all.Length - 1], vec[vec.Length - 1].GetElement(i));
 				}
 

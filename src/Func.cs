@@ -19,7 +19,7 @@ namespace N_88Grph {
 			// amari is the count of valid lanes in the last vector. With 4 or more, the lower
 			// 128-bit half is all valid and is reduced in one step, then lanes 4 to amari-1 are
 			// added one by one. Example: amari 6 reduces lanes 0-3, then checks lanes 4 and 5.
-			if(amari >= 1 * 8 / 2) {
+			if(amari >= 4) {
 				for(int i = 0; i < vec.Length - 1; i++) {
 					max_all[i] = Avx_Math.Max_one(vec[i]);
 				}
@@ -28,7 +28,7 @@ namespace N_88Grph {
 				max_all[max_all.Length - 1] = Sse2_Math.Max_one(vec[vec.Length - 1].GetLower());
 				// Starts at 4 because the lower half already covered lanes 0-3; lanes at amari and
 				// above are never read.
-				for(int i = 1 * 8 / 2; i < amari; i++) {
+				for(int i = 4; i < amari; i++) {
 					max_all[max_all.Length - 1] = Math.Max(max_all[max_all.Length - 1], vec[vec.Length - 1].GetElement(i));
 				}
 				return max_all.ToArray().Max();

@@ -114,11 +114,10 @@ namespace N_88Grph
         /// </summary>
         public static int Ex_timer_start(TimerFlag tfg, ref DgMmTimerCallback buf, DgMmTimerCallback dgtc, int time, int track)
         {
-            int a = time;
             // The delegate is stored in buf so it stays reachable while native code calls it. The
             // caller must keep buf alive until Ex_timer_end.
             buf = new DgMmTimerCallback(dgtc);
-            return timeSetEvent(a, a, buf, (IntPtr)track, tfg);
+            return timeSetEvent(time, time, buf, (IntPtr)track, tfg);
         }
 
         /// <summary>

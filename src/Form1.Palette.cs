@@ -355,7 +355,7 @@ namespace N_88Grph {
 			var pif = Sse2_Math.To_flo(pi);
 			var p2 = Sse2_Math.MultiplyAdd(pif, _32f, _m1);
 			var p2i = Sse2_Math.To_int(p2);
-			var p3 = Sse2.And(Sse2.CompareGreaterThan(p2i, Vector128.Create(31)), (p2i));
+			var p3 = Sse2.And(Sse2.CompareGreaterThan(p2i, Vector128.Create(31)), p2i);
 			Sse2.Store(ret, p3);
 			return Col_conv_argb((byte)*ret, (byte)ret[1], (byte)ret[2]);
 		}

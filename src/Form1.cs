@@ -39,11 +39,11 @@ namespace N_88Grph
 			int top2 = Buffer.ByteLength(array2);
 			int top3 = Buffer.ByteLength(array3);
 			int top4 = Buffer.ByteLength(array4);
-			int num = top + top2;
+			int top3_at = top + top2;
 			Array.Resize(ref array1, array1.Length + array2.Length + array3.Length + array4.Length);
 			Buffer.BlockCopy(array2, 0, array1, top, top2);
-			Buffer.BlockCopy(array3, 0, array1, num, top3);
-			Buffer.BlockCopy(array4, 0, array1, num + top3, top4);
+			Buffer.BlockCopy(array3, 0, array1, top3_at, top3);
+			Buffer.BlockCopy(array4, 0, array1, top3_at + top3, top4);
 			return array1;
 		}
 
